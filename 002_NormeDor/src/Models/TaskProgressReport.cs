@@ -1,0 +1,9 @@
+namespace NormeDor.Models
+{
+    public class TaskProgressReport
+    {
+        public double CurrentProgressAmount { get; set; }
+        public double TotalProgressAmount { get; set; }
+        public string CurrentProgressMessage { get; set; }
+    }
+}

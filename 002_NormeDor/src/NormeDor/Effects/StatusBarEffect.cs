@@ -1,0 +1,21 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace NormeDor.Services
+{
+    public partial class StatusBarEffect : RoutingEffect
+    {
+        public static void SetBackgroundColor(Color color)
+        {
+            BackgroundColor = color;
+        }
+        public static Color GetBackgroundColor()
+        {
+            return BackgroundColor;
+        }
+
+        public StatusBarEffect() : base($"{AppInfo.PackageName}.StatusBarEffect")
+        {
+        }
+    }
+}

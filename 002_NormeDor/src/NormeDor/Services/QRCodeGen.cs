@@ -1,0 +1,11 @@
+namespace NormeDor.Services
+{
+    using SkiaSharp;
+
+    public class QRCodeGen
+    {
+        public QRCodeGen()
+        {
+        }
+    }
+}

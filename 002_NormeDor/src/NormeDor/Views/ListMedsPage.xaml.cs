@@ -1,0 +1,102 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Newtonsoft.Json;
+using MagicGradients;
+using Expandable;
+
+namespace NormeDor.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ListMedsPage : ContentPage
+    {
+        private void InitializeComponent()
+        {
+            SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
+            Title = "Elenco Medici";
+            SetDynamicResource(StyleProperty, "ContentPageStyle");
+
+            var homeItem = new ToolbarItem
+            {
+                Text = "Home",
+                IconImageSource = "ic_home",
+                Order = ToolbarItemOrder.Primary,
+                Priority = 0
+            };
+            homeItem.Clicked += ToolbarItemHome_Clicked;
+            ToolbarItems.Add(homeItem);
+
+            var grid = new Grid();
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(10, GridUnitType.Star) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(90, GridUnitType.Star) });
+
+            var background = new GradientView
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                GradientSource = new CssGradientSource
+                {
+                    Stylesheet = (string)Application.Current.Resources["BackgroundGradient"]
+                }
+            };
+            Grid.SetRow(background, 0);
+            Grid.SetRowSpan(background, 2);
+            grid.Children.Add(background);
+
+            var logo = new Image
+            {
+                Source = "logo",
+                BackgroundColor = Color.Transparent,
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                Margin = new Thickness(0, 0, 10, 0)
+            };
+            Grid.SetRow(logo, 0);
+            grid.Children.Add(logo);
+
+            var specialties = new StackLayout
+            {
+                Spacing = 10,
+                Padding = new Thickness(20, 0)
+            };
+            specialties.Children.Add(CreateSpecialtyExpander("Cardiologia", LoadCardiologyTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Chirurgia Generale", LoadGeneralSurgeryTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Chirurgia Vascolare", LoadVascularSurgeryTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Dermatologia", LoadDermatologyTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Ecografia", LoadUltrasoundTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Fisiatria", LoadPhysiatryTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Ginecologia", LoadGynecologyTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Neurochirurgia", LoadNeurosurgeryTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Neurologia", LoadNeurologyTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Oculistica", LoadOphthalmologyTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Ortopedia", LoadOrthopedicsTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Otorinolaringoiatria", LoadOtolaryngologyTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Radiologia", LoadRadiologyTemplate));
+            specialties.Children.Add(CreateSpecialtyExpander("Urologia", LoadUrologyTemplate));
+
+            var scroll = new ScrollView { Content = specialties };
+            Grid.SetRow(scroll, 1);
+            grid.Children.Add(scroll);
+
+            Content = grid;
+        }
+
+        private ExpandableView CreateSpecialtyExpander(string specialty, Func<object> loadDoctorsTemplate)
+        {
+            var header = new Label { Text = specialty };
+            header.SetDynamicResource(StyleProperty, "LabelItemExpanderPrimaryStyle");
+
+            var headerView = new ContentView
+            {
+                Padding = new Thickness(10),
+                Content = header
+            };
+            headerView.SetDynamicResource(BackgroundColorProperty, "Primary");
+
+            return new ExpandableView
+            {
+                PrimaryView = headerView,
+                SecondaryViewTemplate = new DataTemplate(loadDoctorsTemplate)
+            };
+        }
+    }
+}

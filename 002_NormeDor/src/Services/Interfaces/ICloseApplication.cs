@@ -1,0 +1,7 @@
+namespace NormeDor.Services.Interfaces
+{
+    public interface ICloseApplication
+    {
+        void CloseApp();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace NormeDor.Services.Interfaces
+{
+    public interface ICookiesManager
+    {
+        Task ClearAllCookies();
+    }
+}

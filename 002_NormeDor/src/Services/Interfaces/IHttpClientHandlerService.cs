@@ -1,0 +1,11 @@
+using System.Net.Http;
+
+namespace NormeDor.Services.Interfaces
+{
+    public interface IHttpClientHandlerService
+    {
+        HttpClientHandler GetIgnoreCertErrorsHandler();
+        HttpClientHandler GetInsecureHandler();
+        HttpClientHandler GetSelfSignedCertHandler();
+    }
+}

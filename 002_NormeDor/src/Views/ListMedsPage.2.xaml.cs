@@ -1,0 +1,55 @@
+using NormeDor.Models;
+using NormeDor.Services.QuadaTro;
+using NormeDor.ViewModels;
+using NormeDor.Views.PatientItems;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace NormeDor.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ListMedsPage : ContentPage
+    {
+        public StackLayout MedsStackLayout;
+        public ListMedsPage ()
+        {
+            InitializeComponent ();
+
+            ContentStackLayout.BindingContext = new ListMedsViewModel(this);
+        }
+
+        private DataTemplate CreateMedsItemTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var medsLayout = new StackLayout
+                {
+                    Spacing = 10,
+                    Padding = new Thickness(20, 0)
+                };
+
+                var firstMedLabel = new Label { Text = "Dott. Bianchi Paolo" };
+                firstMedLabel.SetDynamicResource(VisualElement.StyleProperty, "LabelItemExpanderSecondaryStyle");
+                var firstMedView = new ContentView
+                {
+                    Padding = new Thickness(10),
+                    Content = firstMedLabel
+                };
+                firstMedView.SetDynamicResource(VisualElement.BackgroundColorProperty, "PrimaryLight");
+                medsLayout.Children.Add(firstMedView);
+
+                var secondMedLabel = new Label { Text = "Dott. Neri Carlo" };
+                secondMedLabel.SetDynamicResource(VisualElement.StyleProperty, "LabelItemExpanderSecondaryStyle");
+                var secondMedView = new ContentView
+                {
+                    Padding = new Thickness(10),
+                    Content = secondMedLabel
+                };
+                secondMedView.SetDynamicResource(VisualElement.BackgroundColorProperty, "PrimaryLight");
+                medsLayout.Children.Add(secondMedView);
+
+                return medsLayout;
+            });
+        }
+    }
+}
