@@ -364,7 +364,7 @@ namespace NormeDor.ViewModels
                     this.IsLoadFenneraServices = true;
                     try
                     {
-                        bool boolLoadFenneraServices = await AppFenneraServices.Instance.LoadFenneraServices(true);
+                        await AppFenneraServices.Instance.LoadFenneraServices(true);
                         LoadFenneraService("Area Cliente");
                     }
                     finally

@@ -1,5 +1,5 @@
 using NormeDor.Models;
-using NormeDor.Models.Options;
+using static NormeDor.Models.Options;
 using NormeDor.Services;
 using NormeDor.ViewModels;
 using System;

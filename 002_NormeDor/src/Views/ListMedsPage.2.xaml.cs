@@ -1,23 +1,13 @@
 using NormeDor.Models;
-using NormeDor.Services.QuadaTro;
 using NormeDor.ViewModels;
-using NormeDor.Views.PatientItems;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NormeDor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListMedsPage : ContentPage
     {
         public StackLayout MedsStackLayout;
-        public ListMedsPage ()
-        {
-            InitializeComponent ();
-
-            ContentStackLayout.BindingContext = new ListMedsViewModel(this);
-        }
-
         private DataTemplate CreateMedsItemTemplate()
         {
             return new DataTemplate(() =>

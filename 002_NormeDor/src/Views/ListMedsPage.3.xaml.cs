@@ -6,10 +6,9 @@ using Expandable;
 
 namespace NormeDor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListMedsPage : ContentPage
     {
-        private static DataTemplate CreateDoctorsTemplate()
+        private static DataTemplate CreateDoctorsTemplateB()
         {
             return new DataTemplate(() =>
             {
@@ -23,24 +22,6 @@ namespace NormeDor.Views
                 layout.Children.Add(CreateDoctorItem("Dott. Neri Stefano"));
                 return layout;
             });
-        }
-
-        private static View CreateDoctorItem(string name)
-        {
-            var item = new ContentView
-            {
-                Padding = new Thickness(10)
-            };
-            item.SetDynamicResource(VisualElement.BackgroundColorProperty, "PrimaryLight");
-
-            var label = new Label
-            {
-                Text = name
-            };
-            label.SetDynamicResource(VisualElement.StyleProperty, "LabelItemExpanderSecondaryStyle");
-
-            item.Content = label;
-            return item;
         }
     }
 

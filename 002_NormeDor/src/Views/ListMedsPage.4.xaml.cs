@@ -16,7 +16,6 @@ using MediaManager;
 
 namespace NormeDor.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ListMedsPage : ContentPage
 	{
 		public bool isEmpty = false;
@@ -75,11 +74,6 @@ namespace NormeDor.Views
                 mediLoader.IsVisible = false;
             }
         }
-
-        public ListMedsPage()
-		{
-			InitializeComponent();
-		}
 
 		private static DataTemplate CreateDoctorTemplate()
 		{

@@ -17,6 +17,8 @@ namespace NormeDor.Services
 
         readonly string sharedName;
 
+        private Color color;
+
         /// <summary>
         /// Crea una instanza di 
         /// </summary>

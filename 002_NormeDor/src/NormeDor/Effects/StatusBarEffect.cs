@@ -5,6 +5,8 @@ namespace NormeDor.Services
 {
     public partial class StatusBarEffect : RoutingEffect
     {
+        private static Color BackgroundColor;
+
         public static void SetBackgroundColor(Color color)
         {
             BackgroundColor = color;

@@ -26,6 +26,9 @@ namespace NormeDor
 
         private ConnectionWatcher connWatch;
 
+        private static MedicineDatabase database;
+        public static MedicineDatabase Database => database ?? (database = new MedicineDatabase(System.IO.Path.Combine(FileSystem.AppDataDirectory, "medicinali.db3")));
+
         public App(PreSetsApp preSetsApp)
         {
             PreSets = preSetsApp;

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using NormeDor.Data;
 using NormeDor.Models;
 
 namespace NormeDor.Services

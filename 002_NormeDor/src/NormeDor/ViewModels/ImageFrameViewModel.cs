@@ -122,7 +122,7 @@ namespace NormeDor.ViewModels
             }
         }
 
-        public void Show(Page contentPage, Stream stream, Action actionOnClose, Action actionOnDelete)
+        public void Show(Page contentPage, Stream stream, Action actionOnClose, Action actionOnDelete = null)
         {
             framePage = contentPage;
             FrameImage.Source = ImageSource.FromStream(() => new MemoryStream(stream.StreamToBytes()));

@@ -185,7 +185,7 @@ namespace NormeDor.ViewModels
             IsBusy = true;
             try
             {
-                if (carouselView is CarouselView cv)
+                if (carouselView is Xamarin.Forms.CarouselView cv)
                     cv.ScrollTo(scrollToIndex, -1, position: ScrollToPosition.MakeVisible, animate: true);
 
                 await Task.CompletedTask;
@@ -384,7 +384,7 @@ namespace NormeDor.ViewModels
                     ProcedureCompleted = false;
                     preTriageFinished = false;
 
-                    if (carouselView is CarouselView cv)
+                    if (carouselView is Xamarin.Forms.CarouselView cv)
                         cv.ScrollTo(0, -1, position: ScrollToPosition.MakeVisible, animate: true);
                 }
                 await Task.CompletedTask;

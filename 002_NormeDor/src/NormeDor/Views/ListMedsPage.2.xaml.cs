@@ -4,11 +4,6 @@ namespace NormeDor.Views
 {
     public partial class ListMedsPage : ContentPage
     {
-        public ListMedsPage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateDoctorItemTemplate()
         {
             return new DataTemplate(() =>

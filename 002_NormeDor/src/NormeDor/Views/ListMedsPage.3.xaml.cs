@@ -3,20 +3,12 @@ using ZXing.Net.Mobile.Forms;
 
 using NormeDor.Models;
 using NormeDor.Services;
-using NormeDor.Utils;
 using NormeDor.ViewModels;
 
 namespace NormeDor.Views
 {
-    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class ListMedsPage : ContentPage
     {
-        public ListMedsPage () {
-            InitializeComponent();
-
-            OnBackTabClicked(null, null);
-        }
-
         private DataTemplate FirstDoctorTemplate => CreateDoctorItemTemplate("Dott. Bianchi Luca");
 
         private DataTemplate SecondDoctorTemplate => CreateDoctorItemTemplate("Dott. Verdi Marco");

@@ -4,12 +4,15 @@ using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
 using MagicGradients;
 using Expandable;
+using Lottie.Forms;
 
 namespace NormeDor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListMedsPage : ContentPage
     {
+        private Entry SearchMedicina;
+        private AnimationView mediLoader;
+
         private void InitializeComponent()
         {
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
@@ -58,6 +61,29 @@ namespace NormeDor.Views
                 Spacing = 10,
                 Padding = new Thickness(20, 0)
             };
+            SearchMedicina = new Entry { Placeholder = "Nome del medicinale" };
+            SearchMedicina.SetDynamicResource(StyleProperty, "EntryStyle");
+            SearchMedicina.TextChanged += Handle_OnTextChangedAsync;
+            specialties.Children.Add(SearchMedicina);
+
+            var searchButton = new Button { Text = "Cerca" };
+            searchButton.SetDynamicResource(StyleProperty, "ButtonStyle");
+            searchButton.Clicked += Handle_Clicked;
+            specialties.Children.Add(searchButton);
+
+            mediLoader = new AnimationView { IsVisible = false, HeightRequest = 50 };
+            specialties.Children.Add(mediLoader);
+
+            var medsListView = new ListView { HasUnevenRows = true, ItemTemplate = new DataTemplate(() =>
+            {
+                var medLabel = new Label { Margin = new Thickness(10) };
+                medLabel.SetBinding(Label.TextProperty, "Name");
+                return new ViewCell { View = medLabel };
+            }) };
+            medsListView.SetBinding(ListView.ItemsSourceProperty, "Meds");
+            medsListView.ItemTapped += ListView_ItemTapped;
+            specialties.Children.Add(medsListView);
+
             specialties.Children.Add(CreateSpecialtyExpander("Cardiologia", LoadCardiologyTemplate));
             specialties.Children.Add(CreateSpecialtyExpander("Chirurgia Generale", LoadGeneralSurgeryTemplate));
             specialties.Children.Add(CreateSpecialtyExpander("Chirurgia Vascolare", LoadVascularSurgeryTemplate));
@@ -98,5 +124,39 @@ namespace NormeDor.Views
                 SecondaryViewTemplate = new DataTemplate(loadDoctorsTemplate)
             };
         }
+
+        private void ToolbarItemHome_Clicked(object sender, EventArgs e)
+        {
+            Shell.Current.GoToAsync("//home");
+        }
+
+        #region DOCTORS TEMPLATES
+
+        private object LoadCardiologyTemplate()
+        {
+            var assembly = typeof(ListMedsPage).Assembly;
+            var resourceName = Array.Find(assembly.GetManifestResourceNames(), (name) => name.EndsWith("Bribenix.NormeDor.NormeDor.Views.ListMedsPage.xaml"));
+            using (var reader = new System.IO.StreamReader(assembly.GetManifestResourceStream(resourceName)))
+            {
+                var xamlPage = new ContentPage().LoadFromXaml(reader.ReadToEnd());
+                return ((ExpandableView)((StackLayout)xamlPage.Content).Children[0]).SecondaryViewTemplate.CreateContent();
+            }
+        }
+
+        private object LoadGeneralSurgeryTemplate() => CreateMedsList();
+        private object LoadVascularSurgeryTemplate() => CreateDoctorsTemplate().CreateContent();
+        private object LoadDermatologyTemplate() => LoadDataTemplate();
+        private object LoadUltrasoundTemplate() => CreateDoctorItemTemplate().CreateContent();
+        private object LoadPhysiatryTemplate() => FirstDoctorTemplate.CreateContent();
+        private object LoadGynecologyTemplate() => SecondDoctorTemplate.CreateContent();
+        private object LoadNeurosurgeryTemplate() => new DoctorsTemplate().LoadDataTemplate();
+        private object LoadNeurologyTemplate() => CreateMedsItemTemplate().CreateContent();
+        private object LoadOphthalmologyTemplate() => CreateDoctorsTemplateB().CreateContent();
+        private object LoadOrthopedicsTemplate() => CreateDoctorTemplate().CreateContent();
+        private object LoadOtolaryngologyTemplate() => LoadFirstMedsTemplate();
+        private object LoadRadiologyTemplate() => LoadSecondMedsTemplate();
+        private object LoadUrologyTemplate() => LoadSpecialistsTemplate();
+
+        #endregion
     }
 }

@@ -6,6 +6,8 @@ namespace NormeDor.Views
         {
             internal sealed partial class ai
             {
+                internal PreTriagePage root;
+
                 internal object LoadDataTemplate()
                 {
                     var answerCell = new global::Xamarin.Forms.ViewCell();
@@ -36,7 +38,7 @@ namespace NormeDor.Views
                         HorizontalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand,
                         VerticalOptions = global::Xamarin.Forms.LayoutOptions.FillAndExpand
                     };
-                    tapOverlay.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("BindingContext.DetailQuestion.MutualAnswers", source: root.FindByName("DetailQuestionAnswersListView")));
+                    tapOverlay.SetBinding(global::Xamarin.Forms.VisualElement.IsVisibleProperty, new global::Xamarin.Forms.Binding("BindingContext.DetailQuestion.MutualAnswers", source: new global::Xamarin.Forms.RelativeBindingSource(global::Xamarin.Forms.RelativeBindingSourceMode.FindAncestor, typeof(global::Xamarin.Forms.ListView))));
                     global::Xamarin.Forms.Grid.SetColumn(tapOverlay, 0);
                     var overlayTap = new global::Xamarin.Forms.TapGestureRecognizer
                     {

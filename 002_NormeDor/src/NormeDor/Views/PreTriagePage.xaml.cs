@@ -13,6 +13,7 @@ namespace NormeDor.Views
         public PreTriagePage()
         {
             InitializeComponent();
+            QuestionsCarouselView.ItemTemplate = new DataTemplate(LoadQuestionTemplate);
 
             BindingContext = viewModel = new PreTriageViewModel(
                 QuestionsCarouselView,

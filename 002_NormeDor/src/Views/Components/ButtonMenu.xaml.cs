@@ -1,4 +1,4 @@
-using NormeDor.Models.Options;
+using static NormeDor.Models.Options;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

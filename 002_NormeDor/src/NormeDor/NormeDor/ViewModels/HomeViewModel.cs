@@ -11,7 +11,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using NormeDor.Models;
-using NormeDor.Models.Options;
+using static NormeDor.Models.Options;
 using NormeDor.Services;
 using NormeDor.Services.Interfaces;
 using NormeDor.Views;
@@ -671,7 +671,7 @@ namespace NormeDor.ViewModels
                 if (((App)Application.Current).PreSets.Placemarks.Length > 1)
                     await Shell.Current.GoToAsync("multigeo");
                 else
-                    await Map.OpenAsync(new Placemark()
+                    await Map.OpenAsync(new Xamarin.Essentials.Placemark()
                     {
                         CountryName = ((App)Application.Current).PreSets.Placemarks[0].CountryName,
                         AdminArea = ((App)Application.Current).PreSets.Placemarks[0].AdminArea,

@@ -3,8 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace NormeDor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\ListMedsPage.xaml")]
     public partial class ListMedsPage : ContentPage
     {
         private static DataTemplate CreateDoctorsTemplate()

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace NormeDor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListMedsPage : ContentPage
     {
         private object LoadDataTemplate() => new StackLayout {Spacing=10, Padding=new Thickness(20, 0), Children={CreateDoctorItem("Prof. Rossetti Marco"),CreateDoctorItem("Dott. Ferrandi Paolo"),CreateDoctorItem("Dott. Lanzi Bruno"),CreateDoctorItem("Dott. Galli Neri Sergio"),CreateDoctorItem("Dott. Pellegrini Carlo"),CreateDoctorItem("D.ssa Fabbri Elena"),CreateDoctorItem("D.ssa Moretti Silvia")}};

@@ -32,7 +32,7 @@ namespace NormeDor.Views
 
 
                         BoxView boxView = new BoxView();
-                        boxView.SetBinding(IsVisibleProperty, new Binding("BindingContext.MutualAnswers", source: AnswersListView));
+                        boxView.SetBinding(IsVisibleProperty, new Binding("BindingContext.MutualAnswers", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ListView))));
                         boxView.BackgroundColor = Color.Transparent;
                         Grid.SetColumn(boxView, 0);
                         boxView.HorizontalOptions = LayoutOptions.FillAndExpand;

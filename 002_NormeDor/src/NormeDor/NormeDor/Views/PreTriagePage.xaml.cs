@@ -3,17 +3,14 @@ using Xamarin.Forms.Xaml;
 using NormeDor.Models;
 using ZXing.Net.Mobile.Forms;
 using NormeDor.Services;
-using NormeDor.Helpers;
 
 namespace NormeDor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PreTriagePage : ContentPage
     {
-        public PreTriagePage()
-        {
-            BindingContext = new PreTriageQuestionsViewModel();
-        }
+        private object LoadAnswerTemplate() => CreateAnswerCell();
+
+        private object LoadDetailAnswerTemplate() => new ag.ai { root = this }.LoadDataTemplate();
 
         private object LoadQuestionTemplate()
         {

@@ -1,4 +1,3 @@
-using NormeDor.Controls;
 using NormeDor.Models;
 using NormeDor.Services;
 using NormeDor.Services.Interfaces;

@@ -65,7 +65,7 @@ namespace NormeDor.ViewModels
             JObject clientJObj = await webApiClient.JsonRequestAsync<JObject>(
                                                         RESTClient.HTTPMETHOD.GET,
                                                         string.Concat((Xamarin.Forms.Application.Current.Resources["url_webapi"]).ToString(), "/clientapp/places/"),
-                                                        headers: null, data: null, apiVersion: "1.0", isSecure: true);
+                                                        objToSend: null, version: "1.0");
 
             if (!clientJObj.TryGetValue("Birthplaces", out JToken bplacesToken) || bplacesToken.Type != JTokenType.Array)
                 throw new System.Exception("Impossibile recuperare i luoghi di nascita disponibili");
@@ -232,7 +232,7 @@ namespace NormeDor.ViewModels
                                                                           "&birthdate=", Uri.EscapeDataString(NewPatient.Birthdate.Value.ToString("dd/MM/yyyy")),
                                                                           "&sex=", Uri.EscapeDataString(NewPatient.Sex.ToString()),
                                                                           "&birthplace=", Uri.EscapeDataString(NewPatient.Birthplace.CATNAS)),
-                                                            headers: null, data: null, apiVersion: "1.0", isSecure: true);
+                                                            objToSend: null, version: "1.0");
 
                 if (!clientJObj.TryGetValue("FiscalCode", out JToken fiscalCodeToken) ||
                     fiscalCodeToken.Type != JTokenType.String)

@@ -3,17 +3,11 @@ using Xamarin.Forms.Xaml;
 
 namespace NormeDor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     /// <summary>
 ///     This page show the list of the specialist of patient
     /// </summary>
     public partial class ListMedsPage : ContentPage
     {
-        /// <summary>
-        ///     This field containt the data loaded in the page
-        /// </summary>
-        private meds meds;
-
         /// <summary>
         ///     Builds the template content with the specialists shown as cards
         /// </summary>

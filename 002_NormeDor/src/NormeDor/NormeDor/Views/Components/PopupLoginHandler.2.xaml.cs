@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace NormeDor.Views.Components
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     // ReSharper disable once RedundantExtendsListEntry
     public partial class PopupLoginHandler : Grid
     {
@@ -13,11 +12,6 @@ namespace NormeDor.Views.Components
         private Grid loginContentGrid;
         private Grid GridOperatore;
         private Grid GridCliente;
-
-        public PopupLoginHandler()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {

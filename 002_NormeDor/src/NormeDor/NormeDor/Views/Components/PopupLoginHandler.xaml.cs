@@ -63,15 +63,15 @@ namespace NormeDor.Views.Components
             set { SetValue(PopupLoginHandlerLabelBiometricsPazProperty, value); }
         }
 
-        public string PopupLoginHandlerBiometricsOP
+        public bool PopupLoginHandlerBiometricsOP
         {
-            get { return (string)GetValue(PopupLoginHandlerBiometricsOPProperty); }
+            get { return (bool)GetValue(PopupLoginHandlerBiometricsOPProperty); }
             set { SetValue(PopupLoginHandlerBiometricsOPProperty, value); }
         }
 
-        public string PopupLoginHandlerBiometricsPaz
+        public bool PopupLoginHandlerBiometricsPaz
         {
-            get { return (string)GetValue(PopupLoginHandlerBiometricsPazProperty); }
+            get { return (bool)GetValue(PopupLoginHandlerBiometricsPazProperty); }
             set { SetValue(PopupLoginHandlerBiometricsPazProperty, value); }
         }
 

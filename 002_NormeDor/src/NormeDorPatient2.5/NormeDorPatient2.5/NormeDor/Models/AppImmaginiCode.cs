@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using NormeDor.Services;
 using SkiaSharp;
 using Xamarin.Essentials;
-using NormeDor.Data;
 
 namespace NormeDor.Models
 {

@@ -7,19 +7,22 @@ namespace NormeDor.Models
         public string Text
         {
             get;
-            private set;
+            set;
         }
 
         public string Command
         {
             get;
-            private set;
+            set;
         }
 
         public object CommandParameter
         {
             get;
-            private set;
+            set;
         }
+
+        public Color BackgroundColor { get; set; }
+        public Color TextColor { get; set; }
     }
 }

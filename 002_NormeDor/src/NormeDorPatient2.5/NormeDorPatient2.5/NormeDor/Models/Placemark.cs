@@ -2,13 +2,14 @@ namespace NormeDor.Models
 {
     public class Placemark
     {
-        public string CountryName { get; private set; }
-        public string AdminArea { get; private set; }
-        public string Thoroughfare { get; private set; }
-        public string Locality { get; private set; }
-        public string Name { get; private set; }
-        public string Location { get; private set; }
-        public string Title { get; private set; }
-        public string IconName { get; private set; }
+        public string CountryName { get; set; }
+        public string AdminArea { get; set; }
+        public string Thoroughfare { get; set; }
+        public string Locality { get; set; }
+        public string Name { get; set; }
+        public string Location { get; set; }
+        public string Title { get; set; }
+        public string IconName { get; set; }
+        public Xamarin.Forms.Color IconColor { get; set; }
     }
 }

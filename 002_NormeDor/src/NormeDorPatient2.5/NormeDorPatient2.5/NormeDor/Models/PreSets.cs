@@ -10,6 +10,7 @@ namespace NormeDor.Models
     {
         #region PROPERTIES
 
+        public Dictionary<string, Color> Colors { get; private set; }
         public Placemark[] Placemarks { get; private set; }
         public LinkHomePage[] LinksHomePage { get; private set; }
         public Dictionary<string, string> Strings { get; private set; }

@@ -7,14 +7,8 @@ using NormeDor.Models;
 
 namespace NormeDor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListMedsPage : ContentPage
     {
-        public ListMedsPage()
-        {
-            InitializeComponent();
-        }
-
         private static View CreateMedsList()
         {
             var itemExpander1 = CreateMedItem("Dott. Bianchi Luca");

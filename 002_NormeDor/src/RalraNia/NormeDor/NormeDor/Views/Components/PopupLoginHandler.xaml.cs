@@ -27,10 +27,10 @@ namespace NormeDor.Views.Components
 	   BindableProperty.Create("PopupLoginHandlerLabelBiometricsPaz", typeof(string), typeof(PopupLoginHandler), default(string), BindingMode.OneWay);
 
 		public static readonly BindableProperty PopupLoginHandlerBiometricsOPProperty =
-	   BindableProperty.Create("PopupLoginHandlerBiometricsOP", typeof(string), typeof(PopupLoginHandler), default(string), BindingMode.TwoWay);
+	   BindableProperty.Create("PopupLoginHandlerBiometricsOP", typeof(bool), typeof(PopupLoginHandler), false, BindingMode.TwoWay);
 
 		public static readonly BindableProperty PopupLoginHandlerBiometricsPazProperty =
-	   BindableProperty.Create("PopupLoginHandlerBiometricsPaz", typeof(string), typeof(PopupLoginHandler), default(string), BindingMode.TwoWay);
+	   BindableProperty.Create("PopupLoginHandlerBiometricsPaz", typeof(bool), typeof(PopupLoginHandler), false, BindingMode.TwoWay);
 
 		public static readonly BindableProperty PopupLoginHandlerLoginLogoutOPCommandProperty =
 	   BindableProperty.Create("PopupLoginHandlerLoginLogoutOPCommand", typeof(Command), typeof(PopupLoginHandler), default(Command), BindingMode.OneWay);

@@ -218,7 +218,7 @@ namespace NormeDor.ViewModels
                                                                   $"{Application.Current.Resources["url_webapi"]}/api/v1.0/chat/firstvalidchat/",
                                                                   null,
                                                                   new SaxUserOP(saxUser.Username, saxUser.Password));
-                    if (result != null) await Shell.Current.GoToAsync($"{chatPageName}?saxuserusername={Uri.EscapeDataString(username)}&saxuserpassword={Uri.EscapeDataString(password)}&usertype={Uri.EscapeDataString(SaxUserOP.USERTYPE)}&urichat={Uri.EscapeDataString(result["ref"])}");
+                    if (result != null) await Shell.Current.GoToAsync($"{chatPageName}?saxuserusername={Uri.EscapeDataString(username)}&saxuserpassword={Uri.EscapeDataString(password)}&usertype={Uri.EscapeDataString(UserTypes.OP)}&urichat={Uri.EscapeDataString(result["ref"])}");
                 }
                 else if (fenneraServiceUri == FenneraServiceNativeUri.VideoChatOP)
                 {

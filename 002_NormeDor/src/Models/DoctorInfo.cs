@@ -1,0 +1,8 @@
+namespace NormeDor.Models
+{
+    public class MedicalTestPackage { }
+
+    public class Doctor { }
+
+    public class Pillow { }
+}

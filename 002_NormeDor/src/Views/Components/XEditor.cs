@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace NormeDor.Views.Components
+{
+    public class XEditor : Editor
+    {
+        public XEditor()
+        {
+            AutoSize = EditorAutoSizeOption.TextChanges;
+        }
+    }
+}

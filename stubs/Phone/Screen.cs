@@ -1,0 +1,114 @@
+// Stand-in for the phone's screen: the shown page as numbered lines of text (what a person would see and touch).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using Xamarin.Forms;
+
+namespace StandIn
+{
+    public static class Screen
+    {
+        public static List<(Element Element, string Text, int Depth)> Collect(Page page)
+        {
+            var list = new List<(Element, string, int)>();
+            if (page == null) return list;
+            foreach (var t in page.ToolbarItems) list.Add((t, "[Toolbar] " + Quote(t.Text ?? IconName(t.IconImageSource)), 0));
+            Walk(page, 0, list);
+            return list;
+        }
+
+        static void Walk(Element e, int depth, List<(Element, string, int)> list)
+        {
+            if (e is VisualElement ve && !ve.IsVisible) return;
+            var text = Describe(e);
+            if (text == null && (e.Parent is ListView || e.Parent is SelectableItemsView)) text = "[Row] " + Quote(Summary(e));
+            if (text != null) { list.Add((e, text, depth)); depth++; }
+            foreach (var c in e.LogicalChildren) Walk(c, depth, list);
+        }
+
+        static bool Tappable(Element e) => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+
+        public static string Describe(Element e)
+        {
+            string dis = e is VisualElement ve && !ve.IsEnabled ? " (disabled)" : "";
+            switch (e)
+            {
+                case Label l: return string.IsNullOrEmpty(l.Text) ? (Tappable(l) ? "[Tap] Label" : null) : (Tappable(l) ? "[Tap] " : "") + Quote(l.Text) + dis;
+                case Button b: return "[Button] " + Quote(b.Text ?? IconName(b.ImageSource)) + dis;
+                case ImageButton ib: return "[ImageButton] " + IconName(ib.Source) + dis;
+                case Image im: return (Tappable(im) ? "[Tap] " : "") + "Image " + IconName(im.Source);
+                case Entry en: return "[Entry] " + Quote(en.IsPassword && !string.IsNullOrEmpty(en.Text) ? new string('*', en.Text.Length) : en.Text) + Hint(en.Placeholder) + dis;
+                case Editor ed: return "[Editor] " + Quote(ed.Text) + Hint(ed.Placeholder) + dis;
+                case SearchBar sb: return "[Search] " + Quote(sb.Text) + Hint(sb.Placeholder) + dis;
+                case Picker p:
+                    var items = PickerItems(p);
+                    return "[Picker] " + (p.Title != null ? p.Title + ": " : "") + (p.SelectedIndex >= 0 && p.SelectedIndex < items.Count ? Quote(items[p.SelectedIndex]) : "(none)")
+                        + "  {" + string.Join(" | ", items) + "}" + dis;
+                case Switch sw: return "[Switch] " + (sw.IsToggled ? "on" : "off") + dis;
+                case CheckBox cb: return "[CheckBox] " + (cb.IsChecked ? "[x]" : "[ ]") + dis;
+                case RadioButton rb: return "[Radio] " + (rb.IsChecked ? "(o) " : "( ) ") + rb.Content + dis;
+                case Stepper st: return "[Stepper] " + st.Value.ToString(CultureInfo.InvariantCulture) + $" ({st.Minimum.ToString(CultureInfo.InvariantCulture)}..{st.Maximum.ToString(CultureInfo.InvariantCulture)})" + dis;
+                case DatePicker dp: return "[Date] " + dp.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + dis;
+                case TimePicker tp: return "[Time] " + tp.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture) + dis;
+                case ActivityIndicator ai: return ai.IsRunning ? "(attendere...)" : null;
+                case WebView wv: return "WebView " + (wv.Source is UrlWebViewSource u ? u.Url : wv.Source is HtmlWebViewSource h ? "(html " + (h.Html?.Length ?? 0) + " chars)" : "(empty)");
+                case ListView lv: return "[List] " + lv.Items.Count + " rows";
+                case Xamarin.Forms.CarouselView cv: return "[Carousel] " + cv.Items.Count + " items, at " + (cv.Position + 1);
+                case global::CarouselView.FormsPlugin.Abstractions.CarouselViewControl cc: return "[Carousel] " + cc.Count + " items, at " + (cc.Position + 1) + ": " + cc.CurrentItem;
+                case ItemsView iv: return "[List] " + iv.Items.Count + " items";
+            }
+            if (Tappable(e)) return "[Tap] " + e.GetType().Name + " " + Quote(Summary(e));
+            return null;
+        }
+
+        static string Summary(Element e)
+        {
+            var texts = new List<string>();
+            void Go(Element x)
+            {
+                if (x is VisualElement v && !v.IsVisible) return;
+                if (x is Label l && !string.IsNullOrWhiteSpace(l.Text)) texts.Add(l.Text);
+                foreach (var c in x.LogicalChildren) Go(c);
+            }
+            Go(e);
+            var s = string.Join(" / ", texts).Replace('\n', ' ');
+            return s.Length > 60 ? s.Substring(0, 57) + "..." : s;
+        }
+
+        static string Quote(string s) => "'" + (s ?? "").Replace("\n", "\\n") + "'";
+        static string Hint(string placeholder) => string.IsNullOrEmpty(placeholder) ? "" : " (" + placeholder + ")";
+
+        public static string IconName(ImageSource s) => s switch
+        {
+            null => "(none)",
+            FileImageSource f => f.File,
+            UriImageSource u => u.Uri?.ToString(),
+            _ => s.GetType().Name
+        };
+
+        public static List<string> PickerItems(Picker p)
+        {
+            if (p.Items.Count > 0 || p.ItemsSource == null) return p.Items.ToList();
+            return p.ItemsSource.Cast<object>().Select(o => o?.ToString()).ToList();
+        }
+
+        public static string Text(Page page)
+        {
+            var sb = new StringBuilder();
+            var shell = Application.Current?.MainPage as Shell;
+            sb.AppendLine("=== " + (page?.Title ?? "") + " === " + (page?.GetType().Name ?? "(no page)") + (shell?.FlyoutIsPresented == true ? "   [menu open: 'flyout' lists it]" : ""));
+            var n = 0;
+            foreach (var (_, text, depth) in Collect(page))
+                sb.AppendLine($"{++n,3} {new string(' ', depth * 2)}{text}");
+            return sb.ToString();
+        }
+
+        public static List<(string Title, BaseShellItem Item)> FlyoutEntries(Shell shell) =>
+            shell == null ? new List<(string, BaseShellItem)>() : shell.FlyoutItems.Select(i => (TitleOf(i), i)).ToList();
+
+        static string TitleOf(BaseShellItem i) => i.Title ?? (i is ShellItem si ? si.Items.Select(TitleOf).FirstOrDefault() : i is ShellSection ss ? ss.Items.Select(c => c.Title).FirstOrDefault() : null);
+    }
+}

@@ -1,0 +1,122 @@
+// Stand-in for Xamarin.Essentials DeviceInfo, AppInfo, VersionTracking and Connectivity: the stand-in phone's values.
+using System;
+using System.Collections.Generic;
+
+namespace Xamarin.Essentials
+{
+    public readonly struct DevicePlatform : IEquatable<DevicePlatform>
+    {
+        readonly string name;
+        DevicePlatform(string n) { name = n; }
+        public static DevicePlatform Android { get; } = new DevicePlatform("Android");
+        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
+        public static DevicePlatform Unknown { get; } = new DevicePlatform("Unknown");
+        public bool Equals(DevicePlatform o) => name == o.name;
+        public override bool Equals(object o) => o is DevicePlatform p && Equals(p);
+        public override int GetHashCode() => name?.GetHashCode() ?? 0;
+        public override string ToString() => name ?? "";
+        public static bool operator ==(DevicePlatform a, DevicePlatform b) => a.Equals(b);
+        public static bool operator !=(DevicePlatform a, DevicePlatform b) => !a.Equals(b);
+    }
+
+    public readonly struct DeviceIdiom : IEquatable<DeviceIdiom>
+    {
+        readonly string name;
+        DeviceIdiom(string n) { name = n; }
+        public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
+        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
+        public static DeviceIdiom Unknown { get; } = new DeviceIdiom("Unknown");
+        public bool Equals(DeviceIdiom o) => name == o.name;
+        public override bool Equals(object o) => o is DeviceIdiom p && Equals(p);
+        public override int GetHashCode() => name?.GetHashCode() ?? 0;
+        public override string ToString() => name ?? "";
+        public static bool operator ==(DeviceIdiom a, DeviceIdiom b) => a.Equals(b);
+        public static bool operator !=(DeviceIdiom a, DeviceIdiom b) => !a.Equals(b);
+    }
+
+    public enum DeviceType { Unknown, Physical, Virtual }
+
+    public static class DeviceInfo
+    {
+        public static string Name => "StandIn Phone";
+        public static string Model => "StandIn-1";
+        public static string Manufacturer => "NormeDor StandIn";
+        public static DevicePlatform Platform => DevicePlatform.Android;
+        public static string VersionString => "11";
+        public static Version Version => new Version(11, 0);
+        public static DeviceType DeviceType => DeviceType.Virtual;
+        public static DeviceIdiom Idiom => DeviceIdiom.Phone;
+    }
+
+    public static class AppInfo
+    {
+        public static string PackageName => StandIn.Phone.PackageName;
+        public static string Name => "NormeDor";
+        public static string VersionString => "1.0";
+        public static Version Version => new Version(1, 0);
+        public static string BuildString => "1";
+        public static void ShowSettingsUI() => StandIn.Phone.Show("settings", "Impostazioni di " + Name + " (" + PackageName + ")");
+    }
+
+    public static class VersionTracking
+    {
+        const string Shared = "standin.versiontracking";
+        static string trackedDir;
+        static bool firstEver, firstForVersion, firstForBuild;
+        static string previousVersion, previousBuild;
+
+        public static void Track()
+        {
+            if (trackedDir == StandIn.Phone.DataDirectory) return;
+            trackedDir = StandIn.Phone.DataDirectory;
+            var versions = History("versions");
+            var builds = History("builds");
+            firstEver = versions.Count == 0;
+            previousVersion = versions.Count > 0 ? versions[^1] : null;
+            previousBuild = builds.Count > 0 ? builds[^1] : null;
+            firstForVersion = !versions.Contains(CurrentVersion);
+            firstForBuild = !builds.Contains(CurrentBuild);
+            if (firstForVersion) { versions.Add(CurrentVersion); Preferences.Set("versions", string.Join("|", versions), Shared); }
+            if (firstForBuild) { builds.Add(CurrentBuild); Preferences.Set("builds", string.Join("|", builds), Shared); }
+        }
+
+        static List<string> History(string key)
+        {
+            var s = Preferences.Get(key, "", Shared);
+            return new List<string>(s.Length == 0 ? new string[0] : s.Split('|'));
+        }
+
+        public static bool IsFirstLaunchEver { get { Track(); return firstEver; } }
+        public static bool IsFirstLaunchForCurrentVersion { get { Track(); return firstForVersion; } }
+        public static bool IsFirstLaunchForCurrentBuild { get { Track(); return firstForBuild; } }
+        public static string CurrentVersion => AppInfo.VersionString;
+        public static string CurrentBuild => AppInfo.BuildString;
+        public static string PreviousVersion { get { Track(); return previousVersion; } }
+        public static string PreviousBuild { get { Track(); return previousBuild; } }
+        public static IEnumerable<string> VersionHistory => History("versions");
+    }
+
+    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+    public enum ConnectionProfile { Unknown, Bluetooth, Cellular, Ethernet, WiFi }
+
+    public class ConnectivityChangedEventArgs : EventArgs
+    {
+        public ConnectivityChangedEventArgs(NetworkAccess access, IEnumerable<ConnectionProfile> profiles) { NetworkAccess = access; ConnectionProfiles = profiles; }
+        public NetworkAccess NetworkAccess { get; }
+        public IEnumerable<ConnectionProfile> ConnectionProfiles { get; }
+    }
+
+    public static class Connectivity
+    {
+        public static NetworkAccess NetworkAccess => StandIn.Phone.NetworkOn ? NetworkAccess.Internet : NetworkAccess.None;
+        public static IEnumerable<ConnectionProfile> ConnectionProfiles => StandIn.Phone.NetworkOn ? new[] { ConnectionProfile.WiFi } : new ConnectionProfile[0];
+
+        static EventHandler<ConnectivityChangedEventArgs> changed;
+        static readonly Action relay = () => changed?.Invoke(null, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
+        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged
+        {
+            add { if (changed == null) StandIn.Phone.NetworkChanged += relay; changed += value; }
+            remove { changed -= value; if (changed == null) StandIn.Phone.NetworkChanged -= relay; }
+        }
+    }
+}

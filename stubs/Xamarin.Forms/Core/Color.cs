@@ -1,0 +1,188 @@
+// Stand-in for Xamarin.Forms: Color (RGBA doubles, hex, named colors, System.Drawing interop) and its type converter.
+using System;
+using System.Globalization;
+using System.Reflection;
+
+namespace Xamarin.Forms
+{
+    [TypeConverter(typeof(ColorTypeConverter))]
+    public readonly struct Color : IEquatable<Color>
+    {
+        readonly bool isDefault;
+        public double R { get; }
+        public double G { get; }
+        public double B { get; }
+        public double A { get; }
+
+        Color(double r, double g, double b, double a, bool isDefault)
+        {
+            R = Clamp(r); G = Clamp(g); B = Clamp(b); A = Clamp(a); this.isDefault = isDefault;
+            if (isDefault) { R = G = B = A = -1; }
+        }
+
+        public Color(double r, double g, double b, double a) : this(r, g, b, a, false) { }
+        public Color(double r, double g, double b) : this(r, g, b, 1, false) { }
+        public Color(double value) : this(value, value, value, 1, false) { }
+
+        static double Clamp(double v) => v < 0 ? 0 : v > 1 ? 1 : v;
+
+        public static Color Default => new Color(0, 0, 0, 0, true);
+        public bool IsDefault => isDefault;
+
+        public double Hue { get { ToHsl(out var h, out _, out _); return h; } }
+        public double Saturation { get { ToHsl(out _, out var s, out _); return s; } }
+        public double Luminosity { get { ToHsl(out _, out _, out var l); return l; } }
+
+        void ToHsl(out double h, out double s, out double l)
+        {
+            double max = Math.Max(R, Math.Max(G, B)), min = Math.Min(R, Math.Min(G, B));
+            l = (max + min) / 2; h = s = 0;
+            if (max == min) return;
+            double d = max - min;
+            s = l > 0.5 ? d / (2 - max - min) : d / (max + min);
+            if (max == R) h = (G - B) / d + (G < B ? 6 : 0);
+            else if (max == G) h = (B - R) / d + 2;
+            else h = (R - G) / d + 4;
+            h /= 6;
+        }
+
+        public static Color FromHsla(double h, double s, double l, double a = 1)
+        {
+            if (s == 0) return new Color(l, l, l, a);
+            double q = l < 0.5 ? l * (1 + s) : l + s - l * s, p = 2 * l - q;
+            double F(double t) { if (t < 0) t += 1; if (t > 1) t -= 1; if (t < 1.0 / 6) return p + (q - p) * 6 * t; if (t < 0.5) return q; if (t < 2.0 / 3) return p + (q - p) * (2.0 / 3 - t) * 6; return p; }
+            return new Color(F(h + 1.0 / 3), F(h), F(h - 1.0 / 3), a);
+        }
+
+        public Color WithLuminosity(double l) => FromHsla(Hue, Saturation, l, A);
+        public Color WithHue(double h) => FromHsla(h, Saturation, Luminosity, A);
+        public Color WithSaturation(double s) => FromHsla(Hue, s, Luminosity, A);
+        public Color AddLuminosity(double delta) => FromHsla(Hue, Saturation, Luminosity + delta, A);
+        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
+
+        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
+        public static Color FromRgb(int r, int g, int b) => new Color(r / 255.0, g / 255.0, b / 255.0, 1);
+        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
+        public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
+        public static Color FromUint(uint argb) => FromRgba((int)((argb >> 16) & 0xff), (int)((argb >> 8) & 0xff), (int)(argb & 0xff), (int)(argb >> 24));
+
+        public static Color FromHex(string hex)
+        {
+            if (string.IsNullOrEmpty(hex)) return Default;
+            hex = hex.Trim();
+            if (hex.StartsWith("#")) hex = hex.Substring(1);
+            int H(int i) => int.Parse(hex.Substring(i, 1), NumberStyles.HexNumber) * 17;
+            int HH(int i) => int.Parse(hex.Substring(i, 2), NumberStyles.HexNumber);
+            try
+            {
+                switch (hex.Length)
+                {
+                    case 3: return FromRgb(H(0), H(1), H(2));
+                    case 4: return FromRgba(H(1), H(2), H(3), H(0));
+                    case 6: return FromRgb(HH(0), HH(2), HH(4));
+                    case 8: return FromRgba(HH(2), HH(4), HH(6), HH(0));
+                }
+            }
+            catch (FormatException) { }
+            return Default;
+        }
+
+        public static bool IsValidHex(string hex)
+        {
+            if (string.IsNullOrEmpty(hex)) return false;
+            var h = hex.Trim().TrimStart('#');
+            if (h.Length != 3 && h.Length != 4 && h.Length != 6 && h.Length != 8) return false;
+            foreach (var c in h) if (!Uri.IsHexDigit(c)) return false;
+            return true;
+        }
+
+        static int Byte(double v) => (int)Math.Round(v * 255);
+        public string ToHex() => isDefault ? "#00000000" : $"#{Byte(A):X2}{Byte(R):X2}{Byte(G):X2}{Byte(B):X2}";
+        public override string ToString() => isDefault ? "[Color: Default]" : string.Format(CultureInfo.InvariantCulture, "[Color: A={0}, R={1}, G={2}, B={3}, Hue={4}, Saturation={5}, Luminosity={6}]", A, R, G, B, Hue, Saturation, Luminosity);
+
+        public bool Equals(Color o) => isDefault == o.isDefault && (isDefault || (R == o.R && G == o.G && B == o.B && A == o.A));
+        public override bool Equals(object obj) => obj is Color c && Equals(c);
+        public override int GetHashCode() => HashCode.Combine(R, G, B, A, isDefault);
+        public static bool operator ==(Color a, Color b) => a.Equals(b);
+        public static bool operator !=(Color a, Color b) => !a.Equals(b);
+
+        public static implicit operator System.Drawing.Color(Color c) =>
+            c.isDefault ? System.Drawing.Color.Empty : System.Drawing.Color.FromArgb(Byte(c.A), Byte(c.R), Byte(c.G), Byte(c.B));
+
+        public static implicit operator Color(System.Drawing.Color c) =>
+            c.IsEmpty ? Default : FromRgba(c.R, c.G, c.B, c.A);
+
+        public static readonly Color Accent = FromHex("#FF3498DB");
+        public static readonly Color AliceBlue = FromHex("#F0F8FF");
+        public static readonly Color AntiqueWhite = FromHex("#FAEBD7");
+        public static readonly Color Aqua = FromHex("#00FFFF");
+        public static readonly Color Aquamarine = FromHex("#7FFFD4");
+        public static readonly Color Azure = FromHex("#F0FFFF");
+        public static readonly Color Beige = FromHex("#F5F5DC");
+        public static readonly Color Black = FromRgb(0, 0, 0);
+        public static readonly Color Blue = FromRgb(0, 0, 255);
+        public static readonly Color BlueViolet = FromHex("#8A2BE2");
+        public static readonly Color Brown = FromHex("#A52A2A");
+        public static readonly Color Coral = FromHex("#FF7F50");
+        public static readonly Color Crimson = FromHex("#DC143C");
+        public static readonly Color Cyan = FromHex("#00FFFF");
+        public static readonly Color DarkBlue = FromHex("#00008B");
+        public static readonly Color DarkGray = FromHex("#A9A9A9");
+        public static readonly Color DarkGreen = FromHex("#006400");
+        public static readonly Color DarkOrange = FromHex("#FF8C00");
+        public static readonly Color DarkRed = FromHex("#8B0000");
+        public static readonly Color DimGray = FromHex("#696969");
+        public static readonly Color Fuchsia = FromHex("#FF00FF");
+        public static readonly Color Gold = FromHex("#FFD700");
+        public static readonly Color Gray = FromHex("#808080");
+        public static readonly Color Green = FromHex("#008000");
+        public static readonly Color GreenYellow = FromHex("#ADFF2F");
+        public static readonly Color Indigo = FromHex("#4B0082");
+        public static readonly Color LightBlue = FromHex("#ADD8E6");
+        public static readonly Color LightGray = FromHex("#D3D3D3");
+        public static readonly Color LightGreen = FromHex("#90EE90");
+        public static readonly Color Lime = FromHex("#00FF00");
+        public static readonly Color Magenta = FromHex("#FF00FF");
+        public static readonly Color Maroon = FromHex("#800000");
+        public static readonly Color Navy = FromHex("#000080");
+        public static readonly Color Olive = FromHex("#808000");
+        public static readonly Color Orange = FromHex("#FFA500");
+        public static readonly Color OrangeRed = FromHex("#FF4500");
+        public static readonly Color Pink = FromHex("#FFC0CB");
+        public static readonly Color Purple = FromHex("#800080");
+        public static readonly Color Red = FromRgb(255, 0, 0);
+        public static readonly Color Silver = FromHex("#C0C0C0");
+        public static readonly Color SkyBlue = FromHex("#87CEEB");
+        public static readonly Color Teal = FromHex("#008080");
+        public static readonly Color Tomato = FromHex("#FF6347");
+        public static readonly Color Transparent = FromRgba(255, 255, 255, 0);
+        public static readonly Color Violet = FromHex("#EE82EE");
+        public static readonly Color White = FromRgb(255, 255, 255);
+        public static readonly Color WhiteSmoke = FromHex("#F5F5F5");
+        public static readonly Color Yellow = FromHex("#FFFF00");
+        public static readonly Color YellowGreen = FromHex("#9ACD32");
+    }
+
+    public class ColorTypeConverter : TypeConverter
+    {
+        public override object ConvertFromInvariantString(string value)
+        {
+            if (value == null) throw new InvalidOperationException("Cannot convert null into Color");
+            var v = value.Trim();
+            if (v.StartsWith("#") && Color.IsValidHex(v)) return Color.FromHex(v);
+            if (v.StartsWith("Color.", StringComparison.OrdinalIgnoreCase)) v = v.Substring(6);
+            if (v.Equals("Default", StringComparison.OrdinalIgnoreCase)) return Color.Default;
+            var f = typeof(Color).GetField(v, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (f != null && f.FieldType == typeof(Color)) return (Color)f.GetValue(null);
+            if (v.StartsWith("rgb", StringComparison.OrdinalIgnoreCase) && v.Contains("("))
+            {
+                var inner = v.Substring(v.IndexOf('(') + 1).TrimEnd(')').Split(',');
+                double P(int i) => double.Parse(inner[i].Trim().TrimEnd('%'), CultureInfo.InvariantCulture);
+                if (inner.Length >= 3) return Color.FromRgba(P(0) / 255, P(1) / 255, P(2) / 255, inner.Length > 3 ? P(3) : 1);
+            }
+            throw new InvalidOperationException($"Cannot convert \"{value}\" into Color");
+        }
+
+        public override string ConvertToInvariantString(object value) => value is Color c ? c.ToHex() : base.ConvertToInvariantString(value);
+    }
+}

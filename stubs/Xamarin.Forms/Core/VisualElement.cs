@@ -1,0 +1,217 @@
+// Stand-in for Xamarin.Forms: VisualElement (appearance/layout properties, Style and implicit styles, Triggers, Resources, focus, size allocation, Navigation) and INavigation.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Forms
+{
+    public interface INavigation
+    {
+        IReadOnlyList<Page> ModalStack { get; }
+        IReadOnlyList<Page> NavigationStack { get; }
+        void InsertPageBefore(Page page, Page before);
+        Task<Page> PopAsync();
+        Task<Page> PopAsync(bool animated);
+        Task<Page> PopModalAsync();
+        Task<Page> PopModalAsync(bool animated);
+        Task PopToRootAsync();
+        Task PopToRootAsync(bool animated);
+        Task PushAsync(Page page);
+        Task PushAsync(Page page, bool animated);
+        Task PushModalAsync(Page page);
+        Task PushModalAsync(Page page, bool animated);
+        void RemovePage(Page page);
+    }
+
+    public class FocusEventArgs : EventArgs
+    {
+        public FocusEventArgs(VisualElement visualElement, bool isFocused) { VisualElement = visualElement; IsFocused = isFocused; }
+        public bool IsFocused { get; }
+        public VisualElement VisualElement { get; }
+    }
+
+    public class VisualElement : Element
+    {
+        static readonly List<WeakReference<VisualElement>> all = new List<WeakReference<VisualElement>>();
+        static VisualElement focused;
+
+        public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
+        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
+        public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d, coerceValue: (b, v) => Math.Min(1, Math.Max(0, (double)v)));
+        public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
+        public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
+        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
+        public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
+        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
+        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
+        public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
+            propertyChanged: (b, o, n) => ((VisualElement)b).UpdateStyle());
+        static readonly BindablePropertyKey XPropertyKey = BindableProperty.CreateReadOnly(nameof(X), typeof(double), typeof(VisualElement), 0d);
+        public static readonly BindableProperty XProperty = XPropertyKey.BindableProperty;
+        static readonly BindablePropertyKey YPropertyKey = BindableProperty.CreateReadOnly(nameof(Y), typeof(double), typeof(VisualElement), 0d);
+        public static readonly BindableProperty YProperty = YPropertyKey.BindableProperty;
+        static readonly BindablePropertyKey WidthPropertyKey = BindableProperty.CreateReadOnly(nameof(Width), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty WidthProperty = WidthPropertyKey.BindableProperty;
+        static readonly BindablePropertyKey HeightPropertyKey = BindableProperty.CreateReadOnly(nameof(Height), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty HeightProperty = HeightPropertyKey.BindableProperty;
+        static readonly BindablePropertyKey IsFocusedPropertyKey = BindableProperty.CreateReadOnly(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
+        public static readonly BindableProperty IsFocusedProperty = IsFocusedPropertyKey.BindableProperty;
+
+        ResourceDictionary resources;
+        ObservableCollection<TriggerBase> triggers;
+        Style appliedStyle, implicitStyle;
+        internal INavigation NavigationImpl;
+
+        public VisualElement() { lock (all) all.Add(new WeakReference<VisualElement>(this)); }
+
+        public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
+        public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
+        public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
+        public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
+        public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
+        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
+        public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
+        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
+        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
+        public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
+        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
+        public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
+        public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
+        public double X => (double)GetValue(XProperty);
+        public double Y => (double)GetValue(YProperty);
+        public double Width => (double)GetValue(WidthProperty);
+        public double Height => (double)GetValue(HeightProperty);
+        public bool IsFocused => (bool)GetValue(IsFocusedProperty);
+        public Rectangle Bounds => new Rectangle(X, Y, Width, Height);
+
+        public event EventHandler<FocusEventArgs> Focused, Unfocused;
+        public event EventHandler SizeChanged;
+        public event EventHandler ChildrenReordered, MeasureInvalidated;
+
+        public ResourceDictionary Resources
+        {
+            get => resources ?? (resources = new ResourceDictionary());
+            set
+            {
+                resources = value;
+                NotifyResourcesChanged(null);
+            }
+        }
+
+        internal override ResourceDictionary ResourcesIfAny => resources;
+
+        public IList<TriggerBase> Triggers
+        {
+            get
+            {
+                if (triggers == null)
+                {
+                    triggers = new ObservableCollection<TriggerBase>();
+                    triggers.CollectionChanged += (s, e) =>
+                    {
+                        if (e.OldItems != null) foreach (TriggerBase t in e.OldItems) t.Detach(this);
+                        if (e.NewItems != null) foreach (TriggerBase t in e.NewItems) t.Attach(this);
+                    };
+                }
+                return triggers;
+            }
+        }
+
+        public INavigation Navigation
+        {
+            get
+            {
+                for (Element e = this; e != null; e = e.Parent)
+                    if (e is VisualElement ve && ve.NavigationImpl != null) return ve.NavigationImpl;
+                return Application.Current?.MainPage is VisualElement m && m != this ? m.NavigationImpl : null;
+            }
+            internal set => NavigationImpl = value;
+        }
+
+        // styles
+        void UpdateStyle()
+        {
+            var explicitStyle = Style;
+            var want = explicitStyle ?? implicitStyle;
+            if (want == appliedStyle) return;
+            appliedStyle?.Unapply(this);
+            appliedStyle = want;
+            want?.Apply(this);
+        }
+
+        internal void UpdateImplicitStyle()
+        {
+            Style found = null;
+            for (var t = GetType(); t != null && t != typeof(Element); t = t.BaseType)
+                if (TryFindResource(t.FullName, out var o) && o is Style s && (t == GetType() || s.ApplyToDerivedTypes)) { found = s; break; }
+            if (found == implicitStyle) return;
+            implicitStyle = found;
+            UpdateStyle();
+        }
+
+        internal override void OnTreeChanged() => UpdateImplicitStyle();
+
+        internal static void RefreshImplicitStyles()
+        {
+            List<VisualElement> live = new List<VisualElement>();
+            lock (all)
+            {
+                all.RemoveAll(w => !w.TryGetTarget(out _));
+                foreach (var w in all) if (w.TryGetTarget(out var v)) live.Add(v);
+            }
+            foreach (var v in live) v.UpdateImplicitStyle();
+        }
+
+        // focus
+        public bool Focus()
+        {
+            if (IsFocused) return true;
+            if (!IsEnabled) return false;
+            var prev = focused;
+            if (prev != null && prev != this) prev.Unfocus();
+            focused = this;
+            SetValue(IsFocusedPropertyKey, true);
+            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            return true;
+        }
+
+        public void Unfocus()
+        {
+            if (!IsFocused) return;
+            if (focused == this) focused = null;
+            SetValue(IsFocusedPropertyKey, false);
+            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+        }
+
+        // layout
+        public void Layout(Rectangle bounds)
+        {
+            bool sizeChanged = bounds.Width != Width || bounds.Height != Height;
+            SetValue(XPropertyKey, bounds.X);
+            SetValue(YPropertyKey, bounds.Y);
+            if (sizeChanged) SendSizeAllocated(bounds.Width, bounds.Height);
+        }
+
+        public void SendSizeAllocated(double width, double height)
+        {
+            bool changed = width != Width || height != Height;
+            SetValue(WidthPropertyKey, width);
+            SetValue(HeightPropertyKey, height);
+            SizeAllocated(width, height);
+            if (changed) SizeChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected void SizeAllocated(double width, double height) => OnSizeAllocated(width, height);
+        protected virtual void OnSizeAllocated(double width, double height) { }
+        protected virtual void InvalidateMeasure() => MeasureInvalidated?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnChildrenReordered() => ChildrenReordered?.Invoke(this, EventArgs.Empty);
+    }
+}
