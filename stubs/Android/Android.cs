@@ -165,7 +165,6 @@ namespace Android.App
     {
         public Android.Views.Window Window { get; } = new Android.Views.Window();
         public bool IsFinishing { get; private set; }
-        public bool IsDestroyed { get; private set; }
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
         protected virtual void OnRestart() { }
@@ -173,7 +172,7 @@ namespace Android.App
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
-        public string State { get; private set; } = "new";
+        string State = "new";
 
         public void PerformCreate(Bundle savedInstanceState) { OnCreate(savedInstanceState); State = "created"; }
         public void PerformStart() { if (State == "stopped") OnRestart(); OnStart(); State = "started"; }
@@ -187,7 +186,6 @@ namespace Android.App
             IsFinishing = true;
             PerformStop();
             OnDestroy();
-            IsDestroyed = true;
             State = "destroyed";
             StandIn.Phone.Show("closed", StandIn.Phone.PackageName);
         }

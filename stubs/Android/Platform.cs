@@ -11,8 +11,7 @@ namespace Xamarin.Forms
     public static class Forms
     {
         public static bool IsInitialized { get; private set; }
-        public static Android.Content.Context Context { get; private set; }
-        public static void Init(Android.Content.Context activity, Bundle bundle) { Context = activity; IsInitialized = true; }
+        public static void Init(Android.Content.Context activity, Bundle bundle) => IsInitialized = true;
     }
 }
 
@@ -44,7 +43,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         Application application;
         bool started, slept;
-        public StandIn.Renderer Renderer { get; private set; }
+        StandIn.Renderer Renderer;
 
         protected void LoadApplication(Application application)
         {
@@ -124,7 +123,7 @@ namespace StandIn
 
         void OnNavigated(object sender, ShellNavigatedEventArgs e) => Render((Element)sender);
 
-        public AView GetNative(Element element) => natives.TryGetValue(element, out var v) ? v : null;
+        public AView GetNative(Element element) => element != null && natives.TryGetValue(element, out var v) ? v : null;
 
         sealed class Provider : IEffectControlProvider
         {

@@ -57,15 +57,19 @@ namespace StandIn
             var api = new PhoneApi();
             var launcher = typeof(FOG.Droid.MainActivity).Assembly.GetTypes()
                 .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-            UiThread.InvokeAsync(async () =>
+            try
             {
-                api.Activity = (Activity)Activator.CreateInstance(launcher);
-                api.Activity.PerformCreate(null);
-                if (!string.IsNullOrWhiteSpace(startRoute)) await Shell.Current.GoToAsync(startRoute);
-                api.Activity.PerformStart();
-                api.Activity.PerformResume();
-                api.RenderOnUi();
-            }).GetAwaiter().GetResult();
+                UiThread.InvokeAsync(async () =>
+                {
+                    api.Activity = (Activity)Activator.CreateInstance(launcher);
+                    api.Activity.PerformCreate(null);
+                    if (!string.IsNullOrWhiteSpace(startRoute)) await Shell.Current.GoToAsync(startRoute);
+                    api.Activity.PerformStart();
+                    api.Activity.PerformResume();
+                    api.RenderOnUi();
+                }).GetAwaiter().GetResult();
+            }
+            catch { Phone.Shown -= api.Record; throw; }
             api.Idle();
             return api;
         }

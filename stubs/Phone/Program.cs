@@ -44,28 +44,31 @@ namespace StandIn
 
         public string Ask(string kind, string prompt, string[] choices)
         {
-            var box = new BlockingCollection<string>();
+            var menu = choices != null && choices.Length > 0 && (kind == "alert" || kind == "actionsheet");
             lock (Console.Out)
             {
                 Console.WriteLine();
                 Console.WriteLine("--- " + kind + ": " + prompt);
-                if (choices != null && choices.Length > 0 && (kind == "alert" || kind == "actionsheet"))
-                    for (var i = 0; i < choices.Length; i++) Console.WriteLine($"    {i + 1}) {choices[i]}");
+                if (menu) for (var i = 0; i < choices.Length; i++) Console.WriteLine($"    {i + 1}) {choices[i]}");
                 else if (hints.TryGetValue(kind, out var h)) Console.WriteLine("    (" + h + ")");
-                Console.Write("answer> ");
             }
-            lock (gate) answer = box;
-            var line = box.Take()?.Trim();
-            Wake("\0refresh");
-            if (line == null) return null;
-            if (choices != null && choices.Length > 0 && (kind == "alert" || kind == "actionsheet"))
+            try
             {
-                if (int.TryParse(line, out var n) && n >= 1 && n <= choices.Length) return choices[n - 1];
-                var match = choices.FirstOrDefault(c => string.Equals(c, line, StringComparison.OrdinalIgnoreCase));
-                if (match != null) return match;
-                return kind == "alert" ? choices[choices.Length - 1] : null;
+                while (true)
+                {
+                    var box = new BlockingCollection<string>();
+                    lock (Console.Out) Console.Write("answer> ");
+                    lock (gate) answer = box;
+                    var line = box.Take()?.Trim();
+                    if (line == null || !menu) return line;
+                    if (line == "") return kind == "alert" ? choices[choices.Length - 1] : null;
+                    if (int.TryParse(line, out var n) && n >= 1 && n <= choices.Length) return choices[n - 1];
+                    var match = choices.FirstOrDefault(c => string.Equals(c, line, StringComparison.OrdinalIgnoreCase));
+                    if (match != null) return match;
+                    lock (Console.Out) Console.WriteLine("    (type the number or the text of a choice)");
+                }
             }
-            return line;
+            finally { Wake("\0refresh"); }
         }
     }
 
@@ -78,7 +81,7 @@ namespace StandIn
         static int Main(string[] args)
         {
             Console.OutputEncoding = System.Text.Encoding.UTF8;
-            string route = null, data = Path.Combine(Environment.CurrentDirectory, "phone-data");
+            string route = null, data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".normedor-phone");
             for (var i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--data" && i + 1 < args.Length) data = Path.GetFullPath(args[++i]);

@@ -37,7 +37,10 @@ namespace StandIn
             switch (e)
             {
                 case Label l: return string.IsNullOrEmpty(l.Text) ? (Tappable(l) ? "[Tap] Label" : null) : (Tappable(l) ? "[Tap] " : "") + Quote(l.Text) + dis;
-                case Button b: return "[Button] " + Quote(b.Text ?? IconName(b.ImageSource)) + dis;
+                case Button b:
+                    var over = string.IsNullOrEmpty(b.Text) && b.ImageSource == null && b.Parent != null ? Summary(b.Parent) : "";
+                    if (over != "") return "[Button] (over " + Quote(over) + ")" + dis;
+                    return "[Button] " + Quote(string.IsNullOrEmpty(b.Text) && b.ImageSource != null ? IconName(b.ImageSource) : b.Text) + dis;
                 case ImageButton ib: return "[ImageButton] " + IconName(ib.Source) + dis;
                 case Image im: return (Tappable(im) ? "[Tap] " : "") + "Image " + IconName(im.Source);
                 case Entry en: return "[Entry] " + Quote(en.IsPassword && !string.IsNullOrEmpty(en.Text) ? new string('*', en.Text.Length) : en.Text) + Hint(en.Placeholder) + dis;
