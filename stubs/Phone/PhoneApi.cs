@@ -54,6 +54,7 @@ namespace StandIn
         {
             if (dataDirectory != null) Phone.DataDirectory = dataDirectory;
             Phone.User = user;
+            DependencyService.Reset(); // a launch is a new process: no services of an earlier launch (stores read from the old data folder)
             var api = new PhoneApi();
             var launcher = typeof(FOG.Droid.MainActivity).Assembly.GetTypes()
                 .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);

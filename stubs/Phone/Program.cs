@@ -76,7 +76,7 @@ namespace StandIn
     {
         const string Help =
 @"commands:  tap N | type N text | pick N item | set N value | back | flyout | flyout N | go <route>
-           net on|off | sleep | resume | shown | help | quit      (empty line: show the page again)";
+           net on|off | sleep | resume | shown | notifications | help | quit      (empty line: show the page again)";
 
         static int Main(string[] args)
         {
@@ -136,6 +136,7 @@ namespace StandIn
                         case "sleep": phone.Sleep(); Console.WriteLine("  (app in background: 'resume' brings it back)"); continue;
                         case "resume": phone.Resume(); break;
                         case "shown": foreach (var (k, t) in phone.Shown) Console.WriteLine($"  [{k}] {t}"); continue;
+                        case "notifications": foreach (var r in Plugin.LocalNotification.NotificationCenter.Pending) Console.WriteLine($"  [{r.NotifyTime:dd/MM/yyyy HH:mm}] {r.Title}: {r.Description}"); continue;
                         case "help": Console.WriteLine(Help); continue;
                         case "quit": case "exit": phone.Dispose(); return 0;
                         case "flyout":

@@ -26,7 +26,8 @@ namespace StandIn
             var text = Describe(e);
             if (text == null && (e.Parent is ListView || e.Parent is SelectableItemsView)) text = "[Row] " + Quote(Summary(e));
             if (text != null) { list.Add((e, text, depth)); depth++; }
-            foreach (var c in e.LogicalChildren) Walk(c, depth, list);
+            var shown = e is Xamarin.Forms.CarouselView cv && cv.Position >= 0 && cv.Position < cv.RealizedItems.Count ? new[] { cv.RealizedItems[cv.Position] } : e.LogicalChildren;
+            foreach (var c in shown) Walk(c, depth, list);
         }
 
         static bool Tappable(Element e) => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
@@ -42,6 +43,7 @@ namespace StandIn
                     if (over != "") return "[Button] (over " + Quote(over) + ")" + dis;
                     return "[Button] " + Quote(string.IsNullOrEmpty(b.Text) && b.ImageSource != null ? IconName(b.ImageSource) : b.Text) + dis;
                 case ImageButton ib: return "[ImageButton] " + IconName(ib.Source) + dis;
+                case MenuItem mi when mi.Parent is Cell: return "[Action] " + Quote(mi.Text) + (mi.IsEnabled ? "" : " (disabled)");
                 case Image im: return (Tappable(im) ? "[Tap] " : "") + "Image " + IconName(im.Source);
                 case Entry en: return "[Entry] " + Quote(en.IsPassword && !string.IsNullOrEmpty(en.Text) ? new string('*', en.Text.Length) : en.Text) + Hint(en.Placeholder) + dis;
                 case Editor ed: return "[Editor] " + Quote(ed.Text) + Hint(ed.Placeholder) + dis;
@@ -59,7 +61,7 @@ namespace StandIn
                 case ActivityIndicator ai: return ai.IsRunning ? "(attendere...)" : null;
                 case WebView wv: return "WebView " + (wv.Source is UrlWebViewSource u ? u.Url : wv.Source is HtmlWebViewSource h ? "(html " + (h.Html?.Length ?? 0) + " chars)" : "(empty)");
                 case ListView lv: return "[List] " + lv.Items.Count + " rows";
-                case Xamarin.Forms.CarouselView cv: return "[Carousel] " + cv.Items.Count + " items, at " + (cv.Position + 1);
+                case Xamarin.Forms.CarouselView cv: return "[Carousel] " + cv.Items.Count + " items, at " + (cv.Position + 1) + (cv.Items.Count == 0 && cv.EmptyView is string ev && ev != "" ? " " + Quote(ev) : "");
                 case global::CarouselView.FormsPlugin.Abstractions.CarouselViewControl cc: return "[Carousel] " + cc.Count + " items, at " + (cc.Position + 1) + ": " + cc.CurrentItem;
                 case ItemsView iv: return "[List] " + iv.Items.Count + " items";
             }

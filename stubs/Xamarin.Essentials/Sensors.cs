@@ -29,13 +29,14 @@ namespace Xamarin.Essentials
             protected virtual string Name => GetType().Name;
             public virtual Task<PermissionStatus> CheckStatusAsync() =>
                 Task.FromResult(Preferences.Get(Name, null, Shared) == "granted" ? PermissionStatus.Granted : PermissionStatus.Denied);
-            public virtual Task<PermissionStatus> RequestAsync()
+            public virtual async Task<PermissionStatus> RequestAsync()
             {
-                if (Preferences.Get(Name, null, Shared) == "granted") return Task.FromResult(PermissionStatus.Granted);
+                if (Preferences.Get(Name, null, Shared) == "granted") return PermissionStatus.Granted;
+                await Task.Yield();
                 var answer = StandIn.Phone.Ask("permission", "Consentire a " + AppInfo.Name + " l'accesso: " + Name + "?", "yes", "no");
-                if (string.Equals(answer?.Trim(), "no", StringComparison.OrdinalIgnoreCase)) return Task.FromResult(PermissionStatus.Denied);
+                if (string.Equals(answer?.Trim(), "no", StringComparison.OrdinalIgnoreCase)) return PermissionStatus.Denied;
                 Preferences.Set(Name, "granted", Shared);
-                return Task.FromResult(PermissionStatus.Granted);
+                return PermissionStatus.Granted;
             }
         }
 

@@ -1,7 +1,7 @@
 using NormeDor.Models;
 using NormeDor.Services;
-using NormeDor.Services.Interfaces;
 using System;
+using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -75,19 +75,13 @@ namespace NormeDor.ViewModels
                 if (string.IsNullOrWhiteSpace(ScanResult))
                     throw new Exception("Nessun codice da inviare alla piattaforma Fennera");
 
-                var saxUserOP = new SaxUserOP();
-                await DependencyService.Get<IStore<ISaxUser>>().GetItemAsync(saxUserOP);
-                string user = string.IsNullOrWhiteSpace(saxUserOP.Username) ? username : saxUserOP.Username;
-
-                var myItem = new TVocText(Convert.ToBase64String(Encoding.UTF8.GetBytes(user)), Convert.ToBase64String(Encoding.UTF8.GetBytes(ScanResult)));
-                var myTPresenter = new TPresenter(DateTime.Now, DeviceInfos.GetClientName(), typeof(TVocText).Name, myItem);
-                var myResult = await RESTClient.Instance.StringRequestAsync_OLD("post", Application.Current.Resources["url_webapi"].ToString() + "/normedor/vocaltext/", myTPresenter, new SaxUserOP(username, password), "");
-
-                if (string.IsNullOrWhiteSpace(myResult))
-                    throw new Exception("Errore durante l'invio del codice. Riprovare.");
-
-                if (myResult != user)
-                    throw new Exception(myResult);
+                using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(ScanResult)))
+                {
+                    await RESTClient.Instance.FileUploadRequestAsync_OLD("post",
+                                  $"{Application.Current.Resources["url_webapi"]}/normedor/upload-file/?option=ck_NormeDor_SendBarcode",
+                                  stream, "Barcode_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt",
+                                  new SaxUserOP(username, password));
+                }
 
                 Toast.ShortAlert("Invio riuscito");
             }

@@ -204,7 +204,7 @@ namespace NormeDor.ViewModels
             {
                 Toast.ShortAlert(ex.Message);
 
-                SaxUserPaz lTempSaxUser = (await (Login.ExecuteLoginPortal<SaxUserPaz>()) as SaxUserPaz);
+                SaxUserPaz lTempSaxUser = (await (Login.ExecuteLogin<SaxUserPaz>()) as SaxUserPaz);
                 if (lTempSaxUser is SaxUserPaz && !lTempSaxUser.IsEmpty())
                 {
                     Username = lTempSaxUser.Username;

@@ -163,7 +163,7 @@ namespace NormeDor.ViewModels
                             bioLogin = await CheckBioToken(saxUserOP);
                         }
                     }
-                    if (!isLogin)
+                    else if (!isLogin)
                     {
                         await Shell.Current.GoToAsync("web?usertype=OP&url=" + Uri.EscapeDataString(fenneraService.URI));
                     }
@@ -172,7 +172,7 @@ namespace NormeDor.ViewModels
             catch (PortalSessionException error)
             {
                 Toast.ShortAlert(error.Message);
-                var saxUserOP = await Login.ExecuteLoginPortal<SaxUserOP>() as SaxUserOP;
+                var saxUserOP = await Login.ExecuteLogin<SaxUserOP>() as SaxUserOP;
                 if (saxUserOP is SaxUserOP && !(saxUserOP.IsEmpty()))
                 {
                     Username = saxUserOP.Username;

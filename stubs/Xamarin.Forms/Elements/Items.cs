@@ -416,12 +416,13 @@ namespace Xamarin.Forms
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
 
         // Scrolling from one item to another: one Scrolled while two items show (the target at the centre), then one when it has settled.
+        // As on the phone, the scroll happens after the caller has returned (posted to the UI thread).
         public override void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true)
         {
             var count = realizer.Count;
             if (index < 0 || index >= count) return;
-            if (index == Position) { SendScrolled(index, index, index); return; }
-            Position = index;
+            if (index == Position) { StandIn.UiThread.Post(() => SendScrolled(index, index, index)); return; }
+            StandIn.UiThread.Post(() => Position = index);
         }
 
         // Stand-in hook: a swipe on the phone (honours IsSwipeEnabled).

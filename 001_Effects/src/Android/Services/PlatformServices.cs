@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Android.Widget;
@@ -7,6 +9,8 @@ using NormeDor.Services.Interfaces;
 [assembly: Xamarin.Forms.Dependency(typeof(FOG.Droid.Services.CloseApplication))]
 [assembly: Xamarin.Forms.Dependency(typeof(FOG.Droid.Services.CookiesManager))]
 [assembly: Xamarin.Forms.Dependency(typeof(FOG.Droid.Services.HttpClientHandlerService))]
+[assembly: Xamarin.Forms.Dependency(typeof(FOG.Droid.Services.RecordAudio))]
+[assembly: Xamarin.Forms.Dependency(typeof(FOG.Droid.Services.SpeechToText))]
 
 namespace FOG.Droid.Services
 {
@@ -42,5 +46,40 @@ namespace FOG.Droid.Services
 
         public HttpClientHandler GetIgnoreCertErrorsHandler() =>
             new HttpClientHandler { ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator };
+    }
+
+    // The phone's microphone: the recording made between start and stop is the audio file the phone is given.
+    public class RecordAudio : IRecordAudio
+    {
+        string recording;
+
+        public Task<string> StartRecordAudioAsync()
+        {
+            recording = Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, "AudioRec_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".m4a");
+            return Task.FromResult(recording);
+        }
+
+        public Task<Stream> StopRecordAudioAsync()
+        {
+            var source = StandIn.Phone.Ask("microphone", "Registrazione audio: percorso del file registrato")?.Trim().Trim('"');
+            if (recording == null || string.IsNullOrEmpty(source) || !File.Exists(source)) return Task.FromResult<Stream>(null);
+            File.Copy(source, recording, true);
+            recording = null;
+            return Task.FromResult<Stream>(new MemoryStream(File.ReadAllBytes(source)));
+        }
+    }
+
+    // Android's speech recogniser: the words it hears are the ones the phone is given.
+    public class SpeechToText : ISpeechToText
+    {
+        public Task SpeechRecognizerAsync(Action<string> callback)
+        {
+            var words = StandIn.Phone.Ask("speech", "Parla ora");
+            if (!string.IsNullOrWhiteSpace(words)) callback(words);
+            return Task.CompletedTask;
+        }
+
+        public Task StopRecording() => Task.CompletedTask;
+        public Task CancelRecording() => Task.CompletedTask;
     }
 }

@@ -112,19 +112,13 @@ namespace NormeDor.Services
             {
                 settings = item;
 
-                if (SecureStorage.Remove(this.USER + "SrvIPAddress"))
-                {
-                    await SecureStorage.SetAsync(this.USER + "SrvIPAddress", settings.SrvIPAddress);
-                }
-                if (SecureStorage.Remove(this.USER + "DettVocInterpreter"))
-                {
-                    await SecureStorage.SetAsync(this.USER + "DettVocInterpreter", settings.DettVocInterpreter.ToString());
-                }
+                SecureStorage.Remove(this.USER + "SrvIPAddress");
+                await SecureStorage.SetAsync(this.USER + "SrvIPAddress", settings.SrvIPAddress);
+                SecureStorage.Remove(this.USER + "DettVocInterpreter");
+                await SecureStorage.SetAsync(this.USER + "DettVocInterpreter", settings.DettVocInterpreter.ToString());
 
-                if (SecureStorage.Remove(this.USER + "VoiceCommands"))
-                {
-                    await SecureStorage.SetAsync(this.USER + "VoiceCommands", settings.VoiceCommands.ToDictionaryString());
-                }
+                SecureStorage.Remove(this.USER + "VoiceCommands");
+                await SecureStorage.SetAsync(this.USER + "VoiceCommands", settings.VoiceCommands.ToDictionaryString());
                 return await Task.FromResult(true);
             }
             catch

@@ -53,7 +53,9 @@ namespace NormeDor
                 Application.Current.Resources["url_customer_extra2"] = preSetsApp.Strings["url_customer_extra2"];
                 Application.Current.Resources["email_recipient"] = preSetsApp.Strings["email_recipient"];
                 Application.Current.Resources["tel_number"] = preSetsApp.Strings["tel_number"];
-                Application.Current.Resources["url_webapi"] = preSetsApp.Strings["url_webapi"];
+                var mySettings = new Settings();
+                DependencyService.Get<IStore<Settings>>().GetItemAsync(mySettings).Wait();
+                Application.Current.Resources["url_webapi"] = string.IsNullOrWhiteSpace(mySettings.SrvIPAddress) ? preSetsApp.Strings["url_webapi"] : mySettings.SrvIPAddress;
                 Application.Current.Resources["BackgroundGradient"] = preSetsApp.Strings["background_gradient"];
                 Application.Current.Resources["Primary"] = preSetsApp.Colors["primary"];
                 Application.Current.Resources["PrimaryLight"] = preSetsApp.Colors["primary_light"];

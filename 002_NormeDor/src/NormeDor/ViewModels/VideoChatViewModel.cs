@@ -162,6 +162,11 @@ namespace NormeDor.ViewModels
 
                 await Task.CompletedTask;
             }
+            catch (Exception ex)
+            {
+                IsEnded = true;
+                Toast.ShortAlert(ex.Message);
+            }
             finally
             {
                 IsBusy = false;

@@ -485,7 +485,7 @@ namespace NormeDor.Services
             while ((bytesRead = await item.ReadAsync(myBufferBytes, 0, BUFFERSIZE)) > 0)
             {
                 byte[] myData = new byte[bytesRead];
-                bool isFinal = (part == 0 && item.Length <= BUFFERSIZE) || (part > 0 && bytesRead < BUFFERSIZE);
+                bool isFinal = item.Position >= item.Length;
                 Array.Copy(myBufferBytes, 0, myData, 0, bytesRead);
 
                 if (part == 0)

@@ -12,7 +12,8 @@ namespace NormeDor.Views.Components {
                 returnType: typeof(bool),
                 declaringType: typeof(PopupLogin),
                 defaultValue: false,
-                defaultBindingMode: BindingMode.OneWay);
+                defaultBindingMode: BindingMode.OneWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((App)Application.Current).IsPopupLoginOpen = (bool)newValue);
 
         public static readonly BindableProperty PopupLoginTitleProperty =
             BindableProperty.Create(

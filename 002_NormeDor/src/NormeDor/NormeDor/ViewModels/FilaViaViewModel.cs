@@ -3,6 +3,7 @@ using NormeDor.Services;
 using NormeDor.Services.Interfaces;
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
@@ -117,8 +118,8 @@ namespace NormeDor.ViewModels
 
                     //Verifico se il dispositivo si trova sufficientemente vicino al punto configurato
                     pointInfo = ((App)Application.Current).PreSets.Placemarks[0].Location;
-                    latitude = double.Parse(pointInfo.Substring(0, pointInfo.IndexOf('*')));
-                    longitude = double.Parse(pointInfo.Substring(pointInfo.IndexOf('*') + 1, pointInfo.Length - pointInfo.IndexOf('*') - 1));
+                    latitude = double.Parse(pointInfo.Substring(0, pointInfo.IndexOf('*')), CultureInfo.InvariantCulture);
+                    longitude = double.Parse(pointInfo.Substring(pointInfo.IndexOf('*') + 1, pointInfo.Length - pointInfo.IndexOf('*') - 1), CultureInfo.InvariantCulture);
 
                     if (Location.CalculateDistance(latitude, longitude, myLocation.Latitude, myLocation.Longitude, DistanceUnits.Kilometers) <= MAXDISTANCEFORFILAVIA)
                             throw new Exception("Non è possibile prenotare un servizio quando ci si trova entro un raggio di " + (MAXDISTANCEFORFILAVIA*1000).ToString() + " metri dalla struttura");

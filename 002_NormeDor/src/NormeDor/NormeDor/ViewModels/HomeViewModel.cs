@@ -578,14 +578,6 @@ namespace NormeDor.ViewModels
                             await Shell.Current.GoToAsync($"web?usertype=Paz&url={Uri.EscapeDataString(fenneraService.URI)}");
                         else
                             await Shell.Current.GoToAsync($"web?usertype=Paz&url={Uri.EscapeDataString(fenneraService.URI)}");
-
-                    if (!this.isLogin)
-                        if (typeof(T) == typeof(SaxUserOP))
-                            await Shell.Current.GoToAsync($"web?usertype=OP&url={Uri.EscapeDataString(fenneraService.URI)}");
-                        else if (typeof(T) == typeof(SaxUserPaz))
-                            await Shell.Current.GoToAsync($"web?usertype=Paz&url={Uri.EscapeDataString(fenneraService.URI)}");
-                        else
-                            await Shell.Current.GoToAsync($"web?usertype=Paz&url={Uri.EscapeDataString(fenneraService.URI)}");
                 }
             }
         }

@@ -58,7 +58,7 @@ namespace NormeDor.Views.Components
           typeof(string),
           typeof(PopupValue),
           null,
-          BindingMode.OneWay,
+          BindingMode.TwoWay,
           null);
         public string PopupValueValue
         {

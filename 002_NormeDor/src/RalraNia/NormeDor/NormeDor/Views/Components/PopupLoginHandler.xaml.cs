@@ -6,7 +6,8 @@ namespace NormeDor.Views.Components
 	public partial class PopupLoginHandler : Grid
 	{
 		public static readonly BindableProperty PopupLoginHandlerIsShowProperty =
-			BindableProperty.Create("PopupLoginHandlerIsShow", typeof(bool), typeof(PopupLoginHandler), false, BindingMode.OneWay);
+			BindableProperty.Create("PopupLoginHandlerIsShow", typeof(bool), typeof(PopupLoginHandler), false, BindingMode.OneWay,
+				propertyChanged: (bindable, oldValue, newValue) => ((App)Application.Current).IsPopupLoginHandlerOpen = (bool)newValue);
 
 		public static readonly BindableProperty PopupLoginHandlerUsernameOPProperty =
 	   BindableProperty.Create("PopupLoginHandlerUsernameOP", typeof(string), typeof(PopupLoginHandler), default(string), BindingMode.TwoWay);

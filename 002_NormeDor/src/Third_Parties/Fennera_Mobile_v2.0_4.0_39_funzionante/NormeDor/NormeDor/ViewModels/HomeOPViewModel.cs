@@ -158,7 +158,7 @@ namespace NormeDor.ViewModels
             catch (PortalSessionException ex)
             {
                 Toast.ShortAlert(ex.Message);
-                ISaxUser aSaxUser = (ISaxUser)await Login.ExecuteLoginPortal<SaxUserOP>();
+                ISaxUser aSaxUser = (ISaxUser)await Login.ExecuteLogin<SaxUserOP>();
                 if (aSaxUser is SaxUserOP && !((SaxUserOP)aSaxUser).IsEmpty())
                 {
                     Username = ((SaxUserOP)aSaxUser).Username;
