@@ -41,6 +41,7 @@ namespace NormeDor.Tests
         protected AppTest(ServerFixture server)
         {
             Server = server;
+            StandIn.Phone.NetworkOn = true;
             User = new ScriptedUser((kind, prompt, choices) => Answer(kind, prompt, choices));
         }
 

@@ -10,7 +10,7 @@ namespace NormeDor.Tests
 {
     public class CatalogueTests : AppTest
     {
-        public CatalogueTests(ServerFixture server) : base(server) { StandIn.Phone.NetworkOn = true; }
+        public CatalogueTests(ServerFixture server) : base(server) { }
 
         Element At(string text)
         {

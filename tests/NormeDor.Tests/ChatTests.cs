@@ -14,7 +14,6 @@ namespace NormeDor.Tests
 
         public ChatTests(ServerFixture server) : base(server)
         {
-            StandIn.Phone.NetworkOn = true;
             var dir = ServerFixture.TempFolder("normedor-chat-");
             File.WriteAllBytes(photo = Path.Combine(dir, "foto" + Guid.NewGuid().ToString("N") + ".jpg"), new byte[] { 0xFF, 0xD8, 1, 2, 3 });
             File.WriteAllText(doc = Path.Combine(dir, "referto" + Guid.NewGuid().ToString("N") + ".txt"), "referto");
