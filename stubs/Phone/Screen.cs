@@ -25,10 +25,19 @@ namespace StandIn
             if (e is VisualElement ve && !ve.IsVisible) return;
             var text = Describe(e);
             if (text == null && (e.Parent is ListView || e.Parent is SelectableItemsView)) text = "[Row] " + Quote(Summary(e));
-            if (text != null) { list.Add((e, text, depth)); depth++; }
+            if (text != null) { list.Add((e, text + Tint(e), depth)); depth++; }
             var shown = e is Xamarin.Forms.CarouselView cv && cv.Position >= 0 && cv.Position < cv.RealizedItems.Count ? new[] { cv.RealizedItems[cv.Position] } : e.LogicalChildren;
             foreach (var c in shown) Walk(c, depth, list);
         }
+
+        // The colours the head's effects put on the element's stand-in native control.
+        static string Tint(Element e) => Renderer.Current?.GetNative(e) switch
+        {
+            Android.Widget.ImageView iv when iv.ColorFilter != null => "  {tint " + iv.ColorFilter + "}",
+            Android.Widget.TextView tv when tv.HighlightColor != null => "  {tint " + tv.BackgroundTintList + ", highlight " + tv.HighlightColor + "}",
+            Android.Widget.TextView tv when tv.CompoundDrawables.Any(d => d?.Tint != null) => "  {icon " + string.Join(", ", tv.CompoundDrawables.Where(d => d?.Tint != null)) + "}",
+            _ => ""
+        };
 
         static bool Tappable(Element e) => e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
@@ -105,6 +114,9 @@ namespace StandIn
             var sb = new StringBuilder();
             var shell = Application.Current?.MainPage as Shell;
             sb.AppendLine("=== " + (page?.Title ?? "") + " === " + (page?.GetType().Name ?? "(no page)") + (shell?.FlyoutIsPresented == true ? "   [menu open: 'flyout' lists it]" : ""));
+            var window = Renderer.Current?.Activity.Window;
+            if (window?.StatusBarColor != null || window?.NavigationBarColor != null)
+                sb.AppendLine($"    (status bar {window.StatusBarColor}, navigation bar {window.NavigationBarColor})");
             var n = 0;
             foreach (var (_, text, depth) in Collect(page))
                 sb.AppendLine($"{++n,3} {new string(' ', depth * 2)}{text}");

@@ -195,5 +195,17 @@ namespace NormeDor.Tests
             Assert.True(Phone.Ui(() => home.SendBackButtonPressed()));
             Assert.False(Vm.IsLoginHandlerShow);
         }
+
+        [Fact]
+        public void ConnectionWatcherToastsLossAndRecovery()
+        {
+            Launch("//imc");
+            Phone.Network(false);
+            Assert.True(Phone.WaitUntil(() => Phone.Shown.Any(s => s.Text.StartsWith("Connessione ad internet persa")), 15000));
+            System.Threading.Thread.Sleep(6000); // off for a whole 5.5 s poll: the toast may come from an earlier app's watcher, stopped but still polling once
+            var before = Phone.Shown.Count;
+            Phone.Network(true);
+            Assert.True(Phone.WaitUntil(() => Phone.Shown.Skip(before).Any(s => s.Text == "Connessione ad internet recuperata"), 15000));
+        }
     }
 }
