@@ -3,6 +3,7 @@ using System.Linq;
 using FenneraServer;
 using NormeDor.Services;
 using NormeDor.Views;
+using StandIn;
 using Xamarin.Forms;
 using Xunit;
 
@@ -12,11 +13,7 @@ namespace NormeDor.Tests
     {
         public CatalogueTests(ServerFixture server) : base(server) { }
 
-        Element At(string text)
-        {
-            var (t, els) = Phone.Snapshot();
-            return els[t.Split('\n').Skip(1).ToList().FindIndex(l => l.Contains(text))];
-        }
+        Element At(string text) => Phone.Ui(() => Screen.Collect(Phone.CurrentPage).First(x => x.Text.Contains(text)).Element);
 
         bool Shows(string text) => Phone.WaitUntil(() => Phone.Text().Contains(text));
 
@@ -94,9 +91,10 @@ namespace NormeDor.Tests
         }
 
         [Fact]
-        public void UtilityLoginOpensItsPageAndAddsTheUnavailableServicesToTheFlyout()
+        public void UtilityLoginOpensItsPageAndAddsTheUnavailableServicesToTheFlyoutAtTheNextStart()
         {
-            Launch("//saxutilities");
+            var data = ServerFixture.TempFolder("normedor-phone-");
+            Phone = PhoneApi.Launch("//saxutilities", User, data);
             Phone.OpenFlyout();
             Assert.DoesNotContain(Phone.Flyout(), f => f.Title == "Funzionalità non disponibili");
             Phone.Ui(() => { Shell.Current.FlyoutIsPresented = false; });
@@ -105,6 +103,9 @@ namespace NormeDor.Tests
             Assert.True(Phone.WaitUntil(() => Phone.CurrentPage is SpeechToTextPage));
             Assert.True(Toasted("Login Operatore Effettuato"));
             Phone.OpenFlyout();
+            Assert.False(Phone.WaitUntil(() => Phone.Flyout().Any(f => f.Title == "Funzionalità non disponibili"), 1000));
+            Phone.Dispose();
+            Phone = PhoneApi.Launch("//saxutilities", User, data);
             Assert.True(Phone.WaitUntil(() => Phone.Flyout().Any(f => f.Title == "Funzionalità non disponibili")));
             Phone.GoFlyout(Phone.Flyout().ToList().FindIndex(f => f.Title == "Funzionalità non disponibili") + 1);
             Assert.True(Phone.WaitUntil(() => Phone.CurrentPage is FenneraServicesDisabPage));

@@ -56,6 +56,9 @@ namespace NormeDor.Tests
             Assert.True(Phone.WaitUntil(() => Phone.Text().Contains("Ultimo contenuto inviato alle ")));
             Send("Documento");
             Assert.True(Toasted("Funzionalità non disponibile"));
+            Phone.Tap(At("(over 'Apri Conversazione"));
+            Assert.True(Phone.WaitUntil(() => Phone.CurrentPage is WebPage));
+            Assert.Null(Xamarin.Essentials.SecureStorage.GetAsync("User_SaxUserPaz").Result);
         }
 
         [Fact]

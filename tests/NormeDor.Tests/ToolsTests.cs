@@ -23,6 +23,10 @@ namespace NormeDor.Tests
             Phone.Tap(El<Button>("Calcola"));
             Assert.Equal("IMC: 22.86", Text("risultatoIMC"));
             Assert.Equal("Regolare", Text("classificazioneIMC"));
+            Phone.Type(Phone.Find<Entry>("txtAltezza"), "163");
+            Phone.Type(Phone.Find<Entry>("txtPeso"), "93");
+            Phone.Tap(El<Button>("Calcola"));
+            Assert.Equal("Obesità di I classe (moderata)", Text("classificazioneIMC"));
         }
 
         [Fact]

@@ -109,12 +109,6 @@ namespace NormeDor
 
             if (viewModel.CheckLoginUserCommand.CanExecute(OnUserLogged))
                 viewModel.CheckLoginUserCommand.Execute(OnUserLogged);
-
-            // Login effettuato durante la sessione: la sezione viene aggiunta all'apertura del menu
-            PropertyChanged += (s, e) => {
-                if (e.PropertyName == nameof(FlyoutIsPresented) && FlyoutIsPresented && FenneraServicesDisab.Items.Count < 1 && viewModel.CheckLoginUserCommand.CanExecute(OnUserLogged))
-                    viewModel.CheckLoginUserCommand.Execute(OnUserLogged);
-            };
         }
 
         public void AddMessage(string message)

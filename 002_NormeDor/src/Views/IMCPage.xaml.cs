@@ -150,7 +150,7 @@ namespace NormeDor.Views {
             altezza = altezza / 100;
 
             //calcolo dell'IMC
-            double IMC = peso / (altezza * altezza);
+            double IMC = Math.Round(peso / (altezza * altezza), 2);
 
             //assegnazione dell'IMC
             risultatoIMC.Text = "IMC: " + IMC.ToString("0.##");

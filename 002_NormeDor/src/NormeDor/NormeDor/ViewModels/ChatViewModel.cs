@@ -146,7 +146,7 @@ namespace NormeDor.ViewModels
                 ActText = "Caricamento in corso";
 
                 //Effettuo un login per avviare la sessione dell'utente e aggiornare i dati della webview
-                ISaxUser saxUser = await Services.Login.ExecuteLogin<SaxUserPaz>(Username, Password, false);
+                ISaxUser saxUser = userType == "OP" ? await Services.Login.ExecuteLogin<SaxUserOP>(Username, Password, false) : await Services.Login.ExecuteLogin<SaxUserPaz>(Username, Password, false);
 
                 string newURL = ((string)Application.Current.Resources["url_fennera_portal"]).ToString().Replace("/?", "?");
 
@@ -160,7 +160,7 @@ namespace NormeDor.ViewModels
                 }
 
                 //Imposto la sessione corrente
-                newURL = newURL.Replace("?idsessione=", "?idsessione=" + ((SaxUserPaz)saxUser).PortalSessionID);
+                newURL = newURL.Replace("?idsessione=", "?idsessione=" + (saxUser is SaxUserOP ? ((SaxUserOP)saxUser).PortalSessionID : ((SaxUserPaz)saxUser).PortalSessionID));
 
                 //Imposto l'ID della conversazione
                 newURL = newURL.Replace("&idc=", "&idc=" + URIChat.Substring(URIChat.LastIndexOf("/") + 1));
@@ -170,7 +170,8 @@ namespace NormeDor.ViewModels
             catch (Exception ex)
             {
                 //Cancello il cookie corrente per forzare il rinnovo della sessione
-                CookieManagerPortalPaz.Instance.ClearAllCookie();
+                if (userType == "OP") CookieManagerPortalOP.Instance.ClearAllCookie();
+                else CookieManagerPortalPaz.Instance.ClearAllCookie();
 
                 //Comunico l'errore
                 Toast.ShortAlert(ex.Message);
@@ -482,7 +483,7 @@ namespace NormeDor.ViewModels
                 ActText = "Caricamento in corso";
 
                 //Effettuo un login per avviare la sessione dell'utente
-                ISaxUser saxUser = await Services.Login.ExecuteLogin<SaxUserPaz>(Username, Password, false);
+                ISaxUser saxUser = userType == "OP" ? await Services.Login.ExecuteLogin<SaxUserOP>(Username, Password, false) : await Services.Login.ExecuteLogin<SaxUserPaz>(Username, Password, false);
 
                 InfoMediaSend = string.Empty;
 
