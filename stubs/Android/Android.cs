@@ -73,9 +73,19 @@ namespace Android
     }
 }
 
+namespace Java.Lang
+{
+    public class Object { }
+}
+
 namespace Android.OS
 {
-    public class Bundle { }
+    public class Bundle
+    {
+        readonly Dictionary<string, IList<string>> stringArrayLists = new Dictionary<string, IList<string>>();
+        public void PutStringArrayList(string key, IList<string> value) => stringArrayLists[key] = value;
+        public IList<string> GetStringArrayList(string key) => stringArrayLists.TryGetValue(key, out var value) ? value : null;
+    }
 }
 
 namespace Android.Content
@@ -83,6 +93,97 @@ namespace Android.Content
     public class Context
     {
         public Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
+    }
+
+    public class Intent
+    {
+        readonly Dictionary<string, string> extras = new Dictionary<string, string>();
+        public Intent(string action) { Action = action; }
+        public string Action { get; }
+        public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
+    }
+}
+
+namespace Android.Media
+{
+    public enum AudioSource { Mic = 1 }
+    public enum OutputFormat { Mpeg4 = 2 }
+    public enum AudioEncoder { Aac = 3 }
+
+    // The phone's microphone: the recording is the audio file the phone is given at Stop, written whole to the output file
+    // (source, format and encoder are the file's own; no file given, nothing is written).
+    public class MediaRecorder
+    {
+        string outputFile;
+        public void SetAudioSource(AudioSource audioSource) { }
+        public void SetOutputFormat(OutputFormat outputFormat) { }
+        public void SetAudioEncoder(AudioEncoder audioEncoder) { }
+        public void SetOutputFile(string path) => outputFile = path;
+        public void Prepare() { }
+        public void Start() { }
+        public void Release() { }
+
+        public void Stop()
+        {
+            var recorded = StandIn.Phone.Ask("microphone", "Registrazione audio: percorso del file registrato")?.Trim().Trim('"');
+            if (!string.IsNullOrEmpty(recorded) && System.IO.File.Exists(recorded)) System.IO.File.Copy(recorded, outputFile, true);
+        }
+    }
+}
+
+namespace Android.Speech
+{
+    using Android.Content;
+    using Android.OS;
+
+    public interface IRecognitionListener
+    {
+        void OnResults(Bundle results);
+    }
+
+    public class RecognizerIntent
+    {
+        public const string ActionRecognizeSpeech = "android.speech.action.RECOGNIZE_SPEECH";
+        public const string ExtraLanguageModel = "android.speech.extra.LANGUAGE_MODEL";
+        public const string LanguageModelFreeForm = "free_form";
+    }
+
+    // Android's speech recogniser: the words it hears are the ones the phone is given, handed to the listener as the one result
+    // (no words given, no result).
+    public class SpeechRecognizer
+    {
+        public const string ResultsRecognition = "results_recognition";
+        IRecognitionListener listener;
+
+        public static SpeechRecognizer CreateSpeechRecognizer(Context context) => new SpeechRecognizer();
+        public void SetRecognitionListener(IRecognitionListener listener) => this.listener = listener;
+        public void StopListening() { }
+        public void Cancel() { }
+
+        public void StartListening(Intent recognizerIntent)
+        {
+            var words = StandIn.Phone.Ask("speech", "Parla ora");
+            if (string.IsNullOrWhiteSpace(words)) return;
+            var results = new Bundle();
+            results.PutStringArrayList(ResultsRecognition, new List<string> { words });
+            listener?.OnResults(results);
+        }
+    }
+}
+
+namespace Android.Webkit
+{
+    public interface IValueCallback
+    {
+        void OnReceiveValue(Java.Lang.Object value);
+    }
+
+    // The web views' cookie store. The stand-in web view keeps no cookies, so RemoveAllCookies removes nothing
+    // and calls back at once (with no value, where Android gives whether any were removed).
+    public class CookieManager
+    {
+        public static CookieManager Instance { get; } = new CookieManager();
+        public void RemoveAllCookies(IValueCallback callback) => callback?.OnReceiveValue(null);
     }
 }
 

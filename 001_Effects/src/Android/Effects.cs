@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-[assembly: ResolutionGroupName(StandIn.Phone.PackageName)]
+[assembly: ResolutionGroupName("it.fennera.normedor")]
 [assembly: ExportEffect(typeof(FOG.Droid.Services.Effects.EditorColorEffect), "EditorColorEffect")]
 [assembly: ExportEffect(typeof(FOG.Droid.Services.Effects.EntryColorEffect), "EntryColorEffect")]
 [assembly: ExportEffect(typeof(FOG.Droid.Services.Effects.PickerColorEffect), "PickerColorEffect")]

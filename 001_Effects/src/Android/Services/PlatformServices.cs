@@ -2,6 +2,11 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Android.Content;
+using Android.Media;
+using Android.OS;
+using Android.Speech;
+using Android.Webkit;
 using Android.Widget;
 using NormeDor.Services.Interfaces;
 
@@ -25,10 +30,22 @@ namespace FOG.Droid.Services
         public void CloseApp() => MainActivity.Instance.Finish();
     }
 
-    // The app's web views keep no cookies of their own here: nothing to clear.
+    // The cookies the app's web views keep: all removed, done when Android says so.
     public class CookiesManager : ICookiesManager
     {
-        public Task ClearAllCookies() => Task.CompletedTask;
+        public Task ClearAllCookies()
+        {
+            var cleared = new TaskCompletionSource<bool>();
+            CookieManager.Instance.RemoveAllCookies(new ValueCallback(value => cleared.TrySetResult(true)));
+            return cleared.Task;
+        }
+
+        class ValueCallback : Java.Lang.Object, IValueCallback
+        {
+            readonly Action<Java.Lang.Object> received;
+            public ValueCallback(Action<Java.Lang.Object> received) { this.received = received; }
+            public void OnReceiveValue(Java.Lang.Object value) => received(value);
+        }
     }
 
     public class HttpClientHandlerService : IHttpClientHandlerService
@@ -48,38 +65,64 @@ namespace FOG.Droid.Services
             new HttpClientHandler { ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator };
     }
 
-    // The phone's microphone: the recording made between start and stop is the audio file the phone is given.
+    // The microphone: what is recorded between start and stop, in the file whose path start returns.
     public class RecordAudio : IRecordAudio
     {
+        MediaRecorder recorder;
         string recording;
 
         public Task<string> StartRecordAudioAsync()
         {
             recording = Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, "AudioRec_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".m4a");
+            recorder = new MediaRecorder();
+            recorder.SetAudioSource(AudioSource.Mic);
+            recorder.SetOutputFormat(OutputFormat.Mpeg4);
+            recorder.SetAudioEncoder(AudioEncoder.Aac);
+            recorder.SetOutputFile(recording);
+            recorder.Prepare();
+            recorder.Start();
             return Task.FromResult(recording);
         }
 
         public Task<Stream> StopRecordAudioAsync()
         {
-            var source = StandIn.Phone.Ask("microphone", "Registrazione audio: percorso del file registrato")?.Trim().Trim('"');
-            if (recording == null || string.IsNullOrEmpty(source) || !File.Exists(source)) return Task.FromResult<Stream>(null);
-            File.Copy(source, recording, true);
-            recording = null;
-            return Task.FromResult<Stream>(new MemoryStream(File.ReadAllBytes(source)));
+            if (recorder == null) return Task.FromResult<Stream>(null);
+            recorder.Stop();
+            recorder.Release();
+            recorder = null;
+            if (!File.Exists(recording)) return Task.FromResult<Stream>(null);
+            return Task.FromResult<Stream>(new MemoryStream(File.ReadAllBytes(recording)));
         }
     }
 
-    // Android's speech recogniser: the words it hears are the ones the phone is given.
+    // Android's speech recogniser: the words it hears go to the callback.
     public class SpeechToText : ISpeechToText
     {
+        SpeechRecognizer recognizer;
+
         public Task SpeechRecognizerAsync(Action<string> callback)
         {
-            var words = StandIn.Phone.Ask("speech", "Parla ora");
-            if (!string.IsNullOrWhiteSpace(words)) callback(words);
+            recognizer = SpeechRecognizer.CreateSpeechRecognizer(MainActivity.Instance);
+            recognizer.SetRecognitionListener(new RecognitionListener(callback));
+            var intent = new Intent(RecognizerIntent.ActionRecognizeSpeech);
+            intent.PutExtra(RecognizerIntent.ExtraLanguageModel, RecognizerIntent.LanguageModelFreeForm);
+            recognizer.StartListening(intent);
             return Task.CompletedTask;
         }
 
-        public Task StopRecording() => Task.CompletedTask;
-        public Task CancelRecording() => Task.CompletedTask;
+        public Task StopRecording() { recognizer?.StopListening(); return Task.CompletedTask; }
+        public Task CancelRecording() { recognizer?.Cancel(); return Task.CompletedTask; }
+
+        class RecognitionListener : Java.Lang.Object, IRecognitionListener
+        {
+            readonly Action<string> callback;
+            public RecognitionListener(Action<string> callback) { this.callback = callback; }
+
+            public void OnResults(Bundle results)
+            {
+                var words = results.GetStringArrayList(SpeechRecognizer.ResultsRecognition);
+                if (words != null && words.Count > 0) callback(words[0]);
+            }
+        }
     }
 }
