@@ -90,6 +90,7 @@ namespace NormeDor.Tests
 
             permission = "yes";
             TapAction("Avvia");
+            Assert.True(Phone.WaitUntil(() => !((BaseViewModel)Phone.CurrentPage.BindingContext).IsBusy));
             Phone.Network(false);
             TapAction("Ferma");
             Assert.True(Shows("Invio fallito"));
