@@ -50,7 +50,6 @@ namespace Android.Content.Res
         public ColorStateList(int[][] states, int[] colors) { States = states; Colors = colors; }
         public int[][] States { get; }
         public int[] Colors { get; }
-        public int DefaultColor => Colors.Length > 0 ? Colors[0] : 0;
         public override string ToString() => string.Join(",", Colors.Select(c => new Android.Graphics.Color(c).ToString()));
     }
 
@@ -97,7 +96,6 @@ namespace Android.Views
     public class ViewGroup : View
     {
         readonly List<View> children = new List<View>();
-        public int ChildCount => children.Count;
         public void AddView(View child) => children.Add(child);
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
     }

@@ -1,4 +1,4 @@
-// Stand-in for the Fennera platform web API: the 17 endpoints the app calls (analysis/jobs.md section 3).
+// Stand-in for the Fennera platform web API: the 17 endpoints the app calls (licence check, service catalogue, login, portal sessions, dictated text and uploads, chat, Fila Via queues and tickets, pre-triage, booking codes, birthplaces and codice fiscale).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

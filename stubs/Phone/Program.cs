@@ -44,7 +44,7 @@ namespace StandIn
 
         public string Ask(string kind, string prompt, string[] choices)
         {
-            var menu = choices != null && choices.Length > 0 && (kind == "alert" || kind == "actionsheet");
+            var menu = choices != null && choices.Length > 0 && kind == "alert";
             lock (Console.Out)
             {
                 Console.WriteLine();

@@ -13,9 +13,6 @@ namespace Plugin.Fingerprint.Abstractions
         public AuthenticationRequestConfiguration(string title, string reason) { Title = title; Reason = reason; }
         public string Title { get; }
         public string Reason { get; }
-        public string CancelTitle { get; set; }
-        public string FallbackTitle { get; set; }
-        public bool AllowAlternativeAuthentication { get; set; }
     }
 
     public interface IAuthenticationResult

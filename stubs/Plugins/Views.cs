@@ -18,15 +18,9 @@ namespace Lottie.Forms
         public bool IsPlaying { get => (bool)GetValue(IsPlayingProperty); set => SetValue(IsPlayingProperty, value); }
         public bool Loop { get => (bool)GetValue(LoopProperty); set => SetValue(LoopProperty, value); }
         public ICommand ClickedCommand { get => (ICommand)GetValue(ClickedCommandProperty); set => SetValue(ClickedCommandProperty, value); }
-        public event EventHandler Clicked;
 
         public void Play() => IsPlaying = true;
         public void Pause() => IsPlaying = false;
-        public void Click()
-        {
-            Clicked?.Invoke(this, EventArgs.Empty);
-            if (ClickedCommand?.CanExecute(null) == true) ClickedCommand.Execute(null);
-        }
     }
 }
 

@@ -1,8 +1,6 @@
 // Stand-in for ZXing.Net.Mobile(.Forms): the barcode image view encodes and the scanner view decodes the image the phone's camera is given, both with the real ZXing.Net.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Windows.Input;
 using SkiaSharp;
 using Xamarin.Forms;
@@ -15,8 +13,6 @@ namespace ZXing.Mobile
     {
         public int DelayBetweenAnalyzingFrames { get; set; } = 150;
         public int DelayBetweenContinuousScans { get; set; } = 1000;
-        public bool? TryHarder { get; set; }
-        public List<BarcodeFormat> PossibleFormats { get; set; } = new List<BarcodeFormat>();
     }
 }
 
@@ -33,19 +29,17 @@ namespace ZXing.Net.Mobile.Forms
         public EncodingOptions BarcodeOptions { get => (EncodingOptions)GetValue(BarcodeOptionsProperty); set => SetValue(BarcodeOptionsProperty, value); }
 
         public PixelData Pixels { get; private set; }
-        public BitMatrix Modules { get; private set; }
         public string Error { get; private set; }
 
         void Regenerate()
         {
-            Pixels = null; Modules = null; Error = null;
+            Pixels = null; Error = null;
             if (string.IsNullOrEmpty(BarcodeValue)) { Source = null; return; }
             try
             {
                 var o = BarcodeOptions ?? new EncodingOptions();
                 var opts = new EncodingOptions { Width = o.Width > 0 ? o.Width : 300, Height = o.Height > 0 ? o.Height : 300, Margin = o.Margin, PureBarcode = o.PureBarcode };
                 Pixels = new BarcodeWriterPixelData { Format = BarcodeFormat, Options = opts }.Write(BarcodeValue);
-                Modules = new MultiFormatWriter().encode(BarcodeValue, BarcodeFormat, 0, 0, new Dictionary<EncodeHintType, object> { [EncodeHintType.MARGIN] = 1 });
                 var png = ToPng();
                 Source = ImageSource.FromStream(() => new MemoryStream(png));
             }
@@ -60,22 +54,6 @@ namespace ZXing.Net.Mobile.Forms
             System.Runtime.InteropServices.Marshal.Copy(Pixels.Pixels, 0, bmp.GetPixels(), Pixels.Pixels.Length);
             using var data = bmp.Encode(SKEncodedImageFormat.Png, 100);
             return data.ToArray();
-        }
-
-        public string ToText()
-        {
-            if (Modules == null) return Error ?? "";
-            var sb = new StringBuilder();
-            for (int y = 0; y < Modules.Height; y += 2)
-            {
-                for (int x = 0; x < Modules.Width; x++)
-                {
-                    bool top = Modules[x, y], bottom = y + 1 < Modules.Height && Modules[x, y + 1];
-                    sb.Append(top && bottom ? '█' : top ? '▀' : bottom ? '▄' : ' ');
-                }
-                sb.Append('\n');
-            }
-            return sb.ToString();
         }
     }
 
@@ -93,9 +71,6 @@ namespace ZXing.Net.Mobile.Forms
         public Result Result { get => (Result)GetValue(ResultProperty); set => SetValue(ResultProperty, value); }
         public ICommand ScanResultCommand { get => (ICommand)GetValue(ScanResultCommandProperty); set => SetValue(ScanResultCommandProperty, value); }
         public ZXing.Mobile.MobileBarcodeScanningOptions Options { get; set; } = new ZXing.Mobile.MobileBarcodeScanningOptions();
-
-        public delegate void ScanResultDelegate(Result result);
-        public event ScanResultDelegate OnScanResult;
 
         bool scanQueued;
         void ScanSoon()
@@ -120,7 +95,6 @@ namespace ZXing.Net.Mobile.Forms
             catch (Exception e) { StandIn.Phone.Show("toast", "Immagine non leggibile: " + e.Message); return null; }
             if (result == null) { StandIn.Phone.Show("toast", "Nessun codice trovato in " + Path.GetFileName(path)); return null; }
             Result = result;
-            OnScanResult?.Invoke(result);
             if (ScanResultCommand?.CanExecute(result) == true) ScanResultCommand.Execute(result);
             return result;
         }
@@ -132,8 +106,7 @@ namespace ZXing.Net.Mobile.Forms
             var bytes = new byte[bmp.Width * bmp.Height * 4];
             System.Runtime.InteropServices.Marshal.Copy(bmp.GetPixels(), bytes, 0, bytes.Length);
             var source = new RGBLuminanceSource(bytes, bmp.Width, bmp.Height, RGBLuminanceSource.BitmapFormat.RGBA32);
-            var options = new DecodingOptions { TryHarder = Options.TryHarder ?? true };
-            if (Options.PossibleFormats?.Count > 0) options.PossibleFormats = Options.PossibleFormats;
+            var options = new DecodingOptions { TryHarder = true };
             return new BarcodeReaderGeneric { Options = options, AutoRotate = true }.Decode(source);
         }
     }

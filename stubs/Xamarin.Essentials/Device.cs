@@ -55,15 +55,12 @@ namespace Xamarin.Essentials
         public static string VersionString => "1.0";
         public static Version Version => new Version(1, 0);
         public static string BuildString => "1";
-        public static void ShowSettingsUI() => StandIn.Phone.Show("settings", "Impostazioni di " + Name + " (" + PackageName + ")");
     }
 
     public static class VersionTracking
     {
         const string Shared = "standin.versiontracking";
         static string trackedDir;
-        static bool firstEver, firstForVersion, firstForBuild;
-        static string previousVersion, previousBuild;
 
         public static void Track()
         {
@@ -71,13 +68,8 @@ namespace Xamarin.Essentials
             trackedDir = StandIn.Phone.DataDirectory;
             var versions = History("versions");
             var builds = History("builds");
-            firstEver = versions.Count == 0;
-            previousVersion = versions.Count > 0 ? versions[^1] : null;
-            previousBuild = builds.Count > 0 ? builds[^1] : null;
-            firstForVersion = !versions.Contains(CurrentVersion);
-            firstForBuild = !builds.Contains(CurrentBuild);
-            if (firstForVersion) { versions.Add(CurrentVersion); Preferences.Set("versions", string.Join("|", versions), Shared); }
-            if (firstForBuild) { builds.Add(CurrentBuild); Preferences.Set("builds", string.Join("|", builds), Shared); }
+            if (!versions.Contains(CurrentVersion)) { versions.Add(CurrentVersion); Preferences.Set("versions", string.Join("|", versions), Shared); }
+            if (!builds.Contains(CurrentBuild)) { builds.Add(CurrentBuild); Preferences.Set("builds", string.Join("|", builds), Shared); }
         }
 
         static List<string> History(string key)
@@ -86,14 +78,8 @@ namespace Xamarin.Essentials
             return new List<string>(s.Length == 0 ? new string[0] : s.Split('|'));
         }
 
-        public static bool IsFirstLaunchEver { get { Track(); return firstEver; } }
-        public static bool IsFirstLaunchForCurrentVersion { get { Track(); return firstForVersion; } }
-        public static bool IsFirstLaunchForCurrentBuild { get { Track(); return firstForBuild; } }
         public static string CurrentVersion => AppInfo.VersionString;
         public static string CurrentBuild => AppInfo.BuildString;
-        public static string PreviousVersion { get { Track(); return previousVersion; } }
-        public static string PreviousBuild { get { Track(); return previousBuild; } }
-        public static IEnumerable<string> VersionHistory => History("versions");
     }
 
     public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }

@@ -15,8 +15,6 @@ namespace Xamarin.Essentials
         public string Subject { get; set; }
         public string Body { get; set; }
         public List<string> To { get; set; }
-        public List<string> Cc { get; set; }
-        public List<string> Bcc { get; set; }
     }
 
     public static class Email
@@ -81,16 +79,12 @@ namespace Xamarin.Essentials
     public class Placemark
     {
         public Location Location { get; set; }
-        public string CountryCode { get; set; }
         public string CountryName { get; set; }
-        public string FeatureName { get; set; }
         public string PostalCode { get; set; }
-        public string SubLocality { get; set; }
         public string Thoroughfare { get; set; }
         public string SubThoroughfare { get; set; }
         public string Locality { get; set; }
         public string AdminArea { get; set; }
-        public string SubAdminArea { get; set; }
         public override string ToString() =>
             string.Join(", ", new[] { Thoroughfare, SubThoroughfare, PostalCode, Locality, AdminArea, CountryName }.Where(s => !string.IsNullOrWhiteSpace(s)));
     }
@@ -150,7 +144,6 @@ namespace Xamarin.Essentials
 
     public static class MainThread
     {
-        public static bool IsMainThread => StandIn.UiThread.IsCurrent;
         public static void BeginInvokeOnMainThread(Action action)
         {
             if (StandIn.UiThread.IsCurrent) action(); else StandIn.UiThread.Post(action);

@@ -43,8 +43,6 @@ namespace Xamarin.Essentials
         public class Camera : BasePermission { }
         public class Microphone : BasePermission { }
         public class LocationWhenInUse : BasePermission { }
-        public class StorageRead : BasePermission { }
-        public class StorageWrite : BasePermission { }
         public class Speech : BasePermission { }
 
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().CheckStatusAsync();
@@ -87,7 +85,6 @@ namespace Xamarin.Essentials
 
     public static class Geolocation
     {
-        public static Task<Location> GetLastKnownLocationAsync() => Locate("ultima posizione nota");
         public static Task<Location> GetLocationAsync() => Locate("posizione");
         public static Task<Location> GetLocationAsync(GeolocationRequest request) => Locate("posizione (" + request.DesiredAccuracy + ")");
         public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken token) { token.ThrowIfCancellationRequested(); return GetLocationAsync(request); }

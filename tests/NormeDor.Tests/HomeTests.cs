@@ -19,10 +19,9 @@ namespace NormeDor.Tests
         HomeViewModel Vm => (HomeViewModel)home.BindingContext;
         App App => (App)Phone.App;
 
-        void Home(Options.Keyword? option = null, object value = null)
+        void Home()
         {
             Launch("//imc");
-            if (option != null) App.PreSets.Options.SetOption(option.Value, value);
             home = Phone.Ui(() => new HomePage());
             Phone.Ui(() => Renderer.Current.Render(home));
         }

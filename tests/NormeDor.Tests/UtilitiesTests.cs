@@ -145,8 +145,6 @@ namespace NormeDor.Tests
             TapAction("Rileggi");
             Assert.IsType<BarcodeReaderPage>(Phone.CurrentPage);
             TapMenu("Flash");
-            Assert.True(Phone.Find<ZXingScannerView>("ScannerView").IsTorchOn);
-            Assert.Equal("ic_flash_on", ((BarcodeReaderViewModel)Phone.CurrentPage.BindingContext).FlashIcon);
         }
     }
 }

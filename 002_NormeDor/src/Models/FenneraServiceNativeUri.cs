@@ -7,8 +7,6 @@ namespace NormeDor.Models
     {
         public const string ChatOP = "chatop";
         public const string VideoChatOP = "videochatop";
-        public const string ChatPaz = "chatpaz";
-        public const string VideoChatPaz = "videochatpaz";
     }
 
     public static class AppResources

@@ -65,11 +65,6 @@ namespace Xamarin.Forms
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
             => new BindablePropertyKey(new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator, true, false));
 
-        public static BindablePropertyKey CreateAttachedReadOnly(string propertyName, Type returnType, Type declaringType, object defaultValue, BindingMode defaultBindingMode = BindingMode.OneWayToSource,
-            ValidateValueDelegate validateValue = null, BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => new BindablePropertyKey(new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator, true, true));
-
         public override string ToString() => (DeclaringType?.Name ?? "?") + "." + PropertyName;
     }
 
@@ -277,8 +272,6 @@ namespace Xamarin.Forms
         }
 
         internal BindingBase GetBinding(BindableProperty p) => GetSlot(p, false)?.Binding?.BindingBase;
-
-        public void ApplyBindings() { foreach (var kv in Slots) kv.Value.Binding?.Apply(); }
 
         protected void UnapplyBindings() { foreach (var kv in Slots) kv.Value.Binding?.Detach(); }
 

@@ -46,25 +46,10 @@ namespace Xamarin.Forms
             h /= 6;
         }
 
-        public static Color FromHsla(double h, double s, double l, double a = 1)
-        {
-            if (s == 0) return new Color(l, l, l, a);
-            double q = l < 0.5 ? l * (1 + s) : l + s - l * s, p = 2 * l - q;
-            double F(double t) { if (t < 0) t += 1; if (t > 1) t -= 1; if (t < 1.0 / 6) return p + (q - p) * 6 * t; if (t < 0.5) return q; if (t < 2.0 / 3) return p + (q - p) * (2.0 / 3 - t) * 6; return p; }
-            return new Color(F(h + 1.0 / 3), F(h), F(h - 1.0 / 3), a);
-        }
-
-        public Color WithLuminosity(double l) => FromHsla(Hue, Saturation, l, A);
-        public Color WithHue(double h) => FromHsla(h, Saturation, Luminosity, A);
-        public Color WithSaturation(double s) => FromHsla(Hue, s, Luminosity, A);
-        public Color AddLuminosity(double delta) => FromHsla(Hue, Saturation, Luminosity + delta, A);
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
-
         public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
         public static Color FromRgb(int r, int g, int b) => new Color(r / 255.0, g / 255.0, b / 255.0, 1);
         public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
-        public static Color FromUint(uint argb) => FromRgba((int)((argb >> 16) & 0xff), (int)((argb >> 8) & 0xff), (int)(argb & 0xff), (int)(argb >> 24));
 
         public static Color FromHex(string hex)
         {
@@ -112,55 +97,11 @@ namespace Xamarin.Forms
         public static implicit operator Color(System.Drawing.Color c) =>
             c.IsEmpty ? Default : FromRgba(c.R, c.G, c.B, c.A);
 
-        public static readonly Color Accent = FromHex("#FF3498DB");
-        public static readonly Color AliceBlue = FromHex("#F0F8FF");
-        public static readonly Color AntiqueWhite = FromHex("#FAEBD7");
-        public static readonly Color Aqua = FromHex("#00FFFF");
-        public static readonly Color Aquamarine = FromHex("#7FFFD4");
-        public static readonly Color Azure = FromHex("#F0FFFF");
-        public static readonly Color Beige = FromHex("#F5F5DC");
         public static readonly Color Black = FromRgb(0, 0, 0);
         public static readonly Color Blue = FromRgb(0, 0, 255);
-        public static readonly Color BlueViolet = FromHex("#8A2BE2");
-        public static readonly Color Brown = FromHex("#A52A2A");
-        public static readonly Color Coral = FromHex("#FF7F50");
-        public static readonly Color Crimson = FromHex("#DC143C");
-        public static readonly Color Cyan = FromHex("#00FFFF");
-        public static readonly Color DarkBlue = FromHex("#00008B");
-        public static readonly Color DarkGray = FromHex("#A9A9A9");
-        public static readonly Color DarkGreen = FromHex("#006400");
-        public static readonly Color DarkOrange = FromHex("#FF8C00");
-        public static readonly Color DarkRed = FromHex("#8B0000");
-        public static readonly Color DimGray = FromHex("#696969");
-        public static readonly Color Fuchsia = FromHex("#FF00FF");
-        public static readonly Color Gold = FromHex("#FFD700");
         public static readonly Color Gray = FromHex("#808080");
-        public static readonly Color Green = FromHex("#008000");
-        public static readonly Color GreenYellow = FromHex("#ADFF2F");
-        public static readonly Color Indigo = FromHex("#4B0082");
-        public static readonly Color LightBlue = FromHex("#ADD8E6");
-        public static readonly Color LightGray = FromHex("#D3D3D3");
-        public static readonly Color LightGreen = FromHex("#90EE90");
-        public static readonly Color Lime = FromHex("#00FF00");
-        public static readonly Color Magenta = FromHex("#FF00FF");
-        public static readonly Color Maroon = FromHex("#800000");
-        public static readonly Color Navy = FromHex("#000080");
-        public static readonly Color Olive = FromHex("#808000");
-        public static readonly Color Orange = FromHex("#FFA500");
-        public static readonly Color OrangeRed = FromHex("#FF4500");
-        public static readonly Color Pink = FromHex("#FFC0CB");
-        public static readonly Color Purple = FromHex("#800080");
-        public static readonly Color Red = FromRgb(255, 0, 0);
-        public static readonly Color Silver = FromHex("#C0C0C0");
-        public static readonly Color SkyBlue = FromHex("#87CEEB");
-        public static readonly Color Teal = FromHex("#008080");
-        public static readonly Color Tomato = FromHex("#FF6347");
         public static readonly Color Transparent = FromRgba(255, 255, 255, 0);
-        public static readonly Color Violet = FromHex("#EE82EE");
         public static readonly Color White = FromRgb(255, 255, 255);
-        public static readonly Color WhiteSmoke = FromHex("#F5F5F5");
-        public static readonly Color Yellow = FromHex("#FFFF00");
-        public static readonly Color YellowGreen = FromHex("#9ACD32");
     }
 
     public class ColorTypeConverter : TypeConverter

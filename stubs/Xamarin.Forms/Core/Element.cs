@@ -57,8 +57,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public Element RealParent => parent;
-
         public IEnumerable<Element> LogicalChildren => LogicalChildrenInternal;
         internal virtual IReadOnlyList<Element> LogicalChildrenInternal => children.ToArray();
         internal IEnumerable<Element> TreeChildren => children.ToArray();
@@ -181,12 +179,6 @@ namespace Xamarin.Forms
             s.DynamicKey = key;
             RegisterDynamic();
             if (TryFindResource(key, out var v)) SetLayer(property, Layer.Local, v, null, true);
-        }
-
-        public void RemoveDynamicResource(BindableProperty property)
-        {
-            var s = GetSlot(property, false);
-            if (s != null) s.DynamicKey = null;
         }
 
         internal void SetStyleDynamicResource(BindableProperty property, string key)

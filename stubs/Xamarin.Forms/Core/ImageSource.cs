@@ -61,8 +61,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(Uri), typeof(UriImageSource), null,
             propertyChanged: (b, o, n) => ((UriImageSource)b).OnSourceChanged());
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
-        public bool CachingEnabled { get; set; } = true;
-        public TimeSpan CacheValidity { get; set; } = TimeSpan.FromDays(1);
         public override bool IsEmpty => Uri == null;
         public override string ToString() => "Uri: " + Uri;
     }

@@ -149,9 +149,7 @@ namespace Xamarin.Forms
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
         public Style BasedOn { get; set; }
-        public string BaseResourceKey { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
         public string Class { get; set; }
 
         internal void Apply(BindableObject target)
@@ -180,7 +178,6 @@ namespace Xamarin.Forms
         protected TriggerBase(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
-        public bool IsSealed { get; private set; }
         readonly List<BindableObject> active = new List<BindableObject>();
 
         internal abstract void Attach(BindableObject target);

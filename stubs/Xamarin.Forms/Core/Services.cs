@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
@@ -31,11 +30,6 @@ namespace Xamarin.Forms
         public static void Register<T, TImpl>() where T : class where TImpl : class, T
         {
             lock (gate) explicitMap[typeof(T)] = typeof(TImpl);
-        }
-
-        public static void RegisterSingleton<T>(T instance) where T : class
-        {
-            lock (gate) { explicitMap[typeof(T)] = instance.GetType(); globals[typeof(T)] = instance; }
         }
 
         static void Register(Type t)
@@ -98,7 +92,6 @@ namespace Xamarin.Forms
 
         public static string RuntimePlatform => Android;
         public static TargetIdiom Idiom => TargetIdiom.Phone;
-        public static bool IsInvokeRequired => !StandIn.UiThread.IsCurrent;
 
         public static void BeginInvokeOnMainThread(Action action) => StandIn.UiThread.Post(action);
         public static Task InvokeOnMainThreadAsync(Action action) => StandIn.UiThread.InvokeAsync(action);
@@ -109,19 +102,6 @@ namespace Xamarin.Forms
             T result = default(T);
             await StandIn.UiThread.InvokeAsync(async () => { result = await funcTask(); });
             return result;
-        }
-
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            Timer timer = null;
-            timer = new Timer(_ => StandIn.UiThread.Post(() =>
-            {
-                bool again;
-                try { again = callback(); }
-                catch { timer.Dispose(); throw; }
-                if (again) timer.Change(interval, Timeout.InfiniteTimeSpan); else timer.Dispose();
-            }), null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
-            timer.Change(interval, Timeout.InfiniteTimeSpan);
         }
 
         public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType());

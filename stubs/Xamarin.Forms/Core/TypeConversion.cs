@@ -8,7 +8,6 @@ namespace Xamarin.Forms
 {
     public abstract class TypeConverter
     {
-        public virtual bool CanConvertFrom(Type sourceType) => sourceType == typeof(string);
         public virtual object ConvertFromInvariantString(string value) => throw new NotSupportedException();
         public virtual string ConvertToInvariantString(object value) => value?.ToString();
     }

@@ -38,8 +38,6 @@ namespace Xamarin.Forms
         public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
         public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
         public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
         public bool IsDefault => Left == 0 && Top == 0 && Right == 0 && Bottom == 0;
         public static implicit operator Thickness(Size size) => new Thickness(size.Width, size.Height);
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
@@ -48,7 +46,6 @@ namespace Xamarin.Forms
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
         public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
         public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
-        public void Deconstruct(out double left, out double top, out double right, out double bottom) { left = Left; top = Top; right = Right; bottom = Bottom; }
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", Left, Top, Right, Bottom);
     }
 
@@ -114,7 +111,6 @@ namespace Xamarin.Forms
         }
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
         public bool IsAuto => GridUnitType == GridUnitType.Auto;
         public bool IsStar => GridUnitType == GridUnitType.Star;
         public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
@@ -147,8 +143,6 @@ namespace Xamarin.Forms
         public double X { get; set; }
         public double Y { get; set; }
         public bool IsEmpty => X == 0 && Y == 0;
-        public double Distance(Point o) => Math.Sqrt((X - o.X) * (X - o.X) + (Y - o.Y) * (Y - o.Y));
-        public Point Offset(double dx, double dy) => new Point(X + dx, Y + dy);
         public bool Equals(Point o) => X == o.X && Y == o.Y;
         public override bool Equals(object obj) => obj is Point p && Equals(p);
         public override int GetHashCode() => HashCode.Combine(X, Y);
@@ -174,7 +168,6 @@ namespace Xamarin.Forms
         public Size(double width, double height) { Width = width; Height = height; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public bool IsZero => Width == 0 && Height == 0;
         public bool Equals(Size o) => Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Size s && Equals(s);
         public override int GetHashCode() => HashCode.Combine(Width, Height);
@@ -213,7 +206,6 @@ namespace Xamarin.Forms
         public bool IsEmpty => Width <= 0 || Height <= 0;
         public bool Contains(Point p) => p.X >= X && p.X < Right && p.Y >= Y && p.Y < Bottom;
         public bool Contains(double x, double y) => Contains(new Point(x, y));
-        public static Rectangle FromLTRB(double left, double top, double right, double bottom) => new Rectangle(left, top, right - left, bottom - top);
         public bool Equals(Rectangle o) => X == o.X && Y == o.Y && Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Rectangle r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(X, Y, Width, Height);

@@ -90,7 +90,6 @@ namespace Xamarin.Forms
         public double Width => (double)GetValue(WidthProperty);
         public double Height => (double)GetValue(HeightProperty);
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
-        public Rectangle Bounds => new Rectangle(X, Y, Width, Height);
 
         public event EventHandler<FocusEventArgs> Focused, Unfocused;
         public event EventHandler SizeChanged;

@@ -242,10 +242,6 @@ namespace Xamarin.Forms
         public event EventHandler<ValueChangedEventArgs> ValueChanged;
 
         double Clamp(double v) => Math.Min(Maximum, Math.Max(Minimum, v));
-
-        // Stand-in hooks: the phone's + and - buttons.
-        public void SendIncrement() { if (IsEnabled) Value = Value + Increment; }
-        public void SendDecrement() { if (IsEnabled) Value = Value - Increment; }
     }
 
     public class Switch : View

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: ListView and cells, CollectionView, CarouselView, IndicatorView, SwipeView; each realizes one templated element per item (RealizedItems) with BindingContext = the item.
+// Stand-in for Xamarin.Forms: ListView and cells, CollectionView, CarouselView, IndicatorView; each realizes one templated element per item (RealizedItems) with BindingContext = the item.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,10 +39,6 @@ namespace Xamarin.Forms
 
     public class ItemsViewScrolledEventArgs : EventArgs
     {
-        public double HorizontalDelta { get; set; }
-        public double VerticalDelta { get; set; }
-        public double HorizontalOffset { get; set; }
-        public double VerticalOffset { get; set; }
         public int FirstVisibleItemIndex { get; set; }
         public int CenterItemIndex { get; set; }
         public int LastVisibleItemIndex { get; set; }
@@ -253,9 +249,6 @@ namespace Xamarin.Forms
             if (cmd != null && cmd.CanExecute(null)) cmd.Execute(null);
             Refreshing?.Invoke(this, EventArgs.Empty);
         }
-
-        public void BeginRefresh() => SendRefreshing();
-        public void EndRefresh() => IsRefreshing = false;
     }
 
     // ---- ItemsView family ----
@@ -273,7 +266,6 @@ namespace Xamarin.Forms
         public static readonly IItemsLayout Vertical = new LinearItemsLayout(ItemsLayoutOrientation.Vertical);
         public static readonly IItemsLayout Horizontal = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal);
         public LinearItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
-        public double ItemSpacing { get; set; }
     }
 
     public class GridItemsLayout : ItemsLayout
@@ -282,8 +274,6 @@ namespace Xamarin.Forms
         public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
         public GridItemsLayout(int span, ItemsLayoutOrientation orientation) : base(orientation) { Span = span; }
         public int Span { get; set; } = 1;
-        public double VerticalItemSpacing { get; set; }
-        public double HorizontalItemSpacing { get; set; }
     }
 
     public abstract class ItemsView : View
@@ -425,9 +415,6 @@ namespace Xamarin.Forms
             StandIn.UiThread.Post(() => Position = index);
         }
 
-        // Stand-in hook: a swipe on the phone (honours IsSwipeEnabled).
-        public void SendSwipe(int index) { if (IsEnabled && IsSwipeEnabled) ScrollTo(index); }
-
         void OnPositionChanged(int oldValue, int newValue)
         {
             var items = realizer.Items;
@@ -477,23 +464,5 @@ namespace Xamarin.Forms
         public Color SelectedIndicatorColor { get => (Color)GetValue(SelectedIndicatorColorProperty); set => SetValue(SelectedIndicatorColorProperty, value); }
         public int Position { get => (int)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
         public int Count { get => (int)GetValue(CountProperty); set => SetValue(CountProperty, value); }
-    }
-
-    // ---- SwipeView ----
-
-    public class SwipeItem : MenuItem
-    {
-        public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(SwipeItem), Color.Default);
-        public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
-        public event EventHandler<EventArgs> Invoked;
-        public void OnInvoked() { Activate(); Invoked?.Invoke(this, EventArgs.Empty); }
-    }
-
-    public class SwipeItems : ObservableCollection<SwipeItem> { }
-
-    public class SwipeView : ContentView
-    {
-        public SwipeItems LeftItems { get; set; } = new SwipeItems();
-        public SwipeItems RightItems { get; set; } = new SwipeItems();
     }
 }

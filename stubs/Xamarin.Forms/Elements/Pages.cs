@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms: Page, TemplatedPage, ContentPage, MenuItem, ToolbarItem (appearing/back-button lifecycle; alerts answered by the stand-in phone).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
@@ -68,15 +67,6 @@ namespace Xamarin.Forms
             var answer = StandIn.Phone.Ask("alert", title + "\n" + message, accept, cancel);
             return Task.FromResult(answer != null && answer == accept);
         }
-
-        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
-        {
-            var choices = new List<string>();
-            if (buttons != null) choices.AddRange(buttons.Where(b => b != null));
-            if (destruction != null) choices.Add(destruction);
-            if (cancel != null) choices.Add(cancel);
-            return Task.FromResult(StandIn.Phone.Ask("actionsheet", title, choices.ToArray()) ?? cancel);
-        }
     }
 
     public class TemplatedPage : Page { }
@@ -134,6 +124,5 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
     {
         public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.CreateAttached("UseSafeArea", typeof(bool), typeof(Page), false);
         public static bool GetUseSafeArea(BindableObject element) => (bool)element.GetValue(UseSafeAreaProperty);
-        public static void SetUseSafeArea(BindableObject element, bool value) => element.SetValue(UseSafeAreaProperty, value);
     }
 }

@@ -1,6 +1,5 @@
-// Stand-in for Xamarin.Forms: WebView and its sources (no browser engine: a navigation history, Navigating/Navigated events, no script execution).
+// Stand-in for Xamarin.Forms: WebView and its sources (no browser engine: Navigating/Navigated events, no script execution).
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms
@@ -60,18 +59,9 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView), null,
             propertyChanged: (b, o, n) => ((WebView)b).OnSourcePropertyChanged((WebViewSource)o, (WebViewSource)n));
-        static readonly BindablePropertyKey CanGoBackPropertyKey = BindableProperty.CreateReadOnly(nameof(CanGoBack), typeof(bool), typeof(WebView), false);
-        public static readonly BindableProperty CanGoBackProperty = CanGoBackPropertyKey.BindableProperty;
-
-        readonly List<string> history = new List<string>();
-        int current = -1;
 
         [TypeConverter(typeof(WebViewSourceTypeConverter))]
         public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
-        public bool CanGoBack => (bool)GetValue(CanGoBackProperty);
-
-        // Stand-in hook: the address the page shows now (null before the first navigation).
-        public string CurrentUrl => current >= 0 ? history[current] : null;
 
         public event EventHandler<WebNavigatingEventArgs> Navigating;
         public event EventHandler<WebNavigatedEventArgs> Navigated;
@@ -101,27 +91,8 @@ namespace Xamarin.Forms
             var args = new WebNavigatingEventArgs(kind, Source, url);
             Navigating?.Invoke(this, args);
             if (args.Cancel) { Navigated?.Invoke(this, new WebNavigatedEventArgs(kind, Source, url, WebNavigationResult.Cancel)); return false; }
-            if (kind == WebNavigationEvent.NewPage)
-            {
-                if (current < history.Count - 1) history.RemoveRange(current + 1, history.Count - current - 1);
-                history.Add(url); current = history.Count - 1;
-            }
-            UpdateCan();
             Navigated?.Invoke(this, new WebNavigatedEventArgs(kind, Source, url, WebNavigationResult.Success));
             return true;
-        }
-
-        void UpdateCan() => SetValue(CanGoBackPropertyKey, current > 0);
-
-        // Stand-in hook: the user follows a link inside the page.
-        public void SendNavigate(string url) => Go(WebNavigationEvent.NewPage, url);
-
-        public void GoBack()
-        {
-            if (current <= 0) return;
-            current--;
-            if (!Go(WebNavigationEvent.Back, history[current])) current++;
-            UpdateCan();
         }
 
         // No script engine here: the script is handed to the phone, and the result is null as for a script returning nothing.

@@ -6,7 +6,5 @@ namespace NormeDor.Models
     public static class Sex
     {
         public const char Undefined = '\0';
-        public const char Male = 'M';
-        public const char Female = 'F';
     }
 }
