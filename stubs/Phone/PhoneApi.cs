@@ -55,6 +55,7 @@ namespace StandIn
             if (dataDirectory != null) Phone.DataDirectory = dataDirectory;
             Phone.User = user;
             DependencyService.Reset(); // a launch is a new process: no services of an earlier launch (stores read from the old data folder)
+            Plugin.LocalNotification.NotificationCenter.Rearm(); // the phone keeps scheduled notifications across app runs
             var api = new PhoneApi();
             var launcher = typeof(FOG.Droid.MainActivity).Assembly.GetTypes()
                 .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -144,6 +145,7 @@ namespace StandIn
                 case Switch sw: if (sw.IsEnabled) sw.IsToggled = !sw.IsToggled; return;
                 case RadioButton rb: if (rb.IsEnabled) rb.IsChecked = true; return;
                 case InputView iv: iv.Focus(); return;
+                case BackButton back: back.Press(); return;
             }
             for (var v = e; v != null && !(v is Page); v = v.Parent)
             {
@@ -209,6 +211,9 @@ namespace StandIn
 
         // The Shell's flyout entries as the flyout lists them.
         public IReadOnlyList<(string Title, BaseShellItem Item)> Flyout() => Ui(() => Screen.FlyoutEntries(Application.Current.MainPage as Shell));
+
+        // The flyout footer's elements as text, with their depth.
+        public IReadOnlyList<(string Text, int Depth)> FlyoutFooter() => Ui(() => Screen.Footer(Application.Current.MainPage as Shell).Select(x => (x.Text, x.Depth)).ToList());
 
         public void OpenFlyout() => Ui(() => { if (Application.Current.MainPage is Shell s) { s.FlyoutIsPresented = true; _ = s.FlyoutHeaderView; } });
 

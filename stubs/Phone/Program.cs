@@ -10,17 +10,21 @@ using Xamarin.Forms;
 namespace StandIn
 {
     // One reader of stdin: a line answers the pending question if there is one, else it is the next command.
+    // After an answer it reads on only once the page is shown again (or for the next question).
     sealed class ConsoleUser : IPhoneUser
     {
         readonly BlockingCollection<string> commands = new BlockingCollection<string>();
         readonly object gate = new object();
         BlockingCollection<string> answer;
+        int unshown; // questions asked whose outcome the phone has not shown yet
 
         public void Start() => new Thread(() =>
         {
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while (true)
             {
+                lock (gate) while (unshown > 0 && answer == null) Monitor.Wait(gate);
+                if ((line = Console.ReadLine()) == null) break;
                 lock (gate)
                 {
                     if (answer != null) { answer.Add(line); answer = null; continue; }
@@ -33,6 +37,7 @@ namespace StandIn
 
         public string NextCommand() { try { return commands.Take(); } catch (InvalidOperationException) { return null; } }
         public void Wake(string signal) { try { commands.Add(signal); } catch (InvalidOperationException) { } }
+        public void PageShown() { lock (gate) { if (unshown > 0) unshown--; Monitor.PulseAll(gate); } }
 
         static readonly Dictionary<string, string> hints = new Dictionary<string, string>
         {
@@ -52,13 +57,14 @@ namespace StandIn
                 if (menu) for (var i = 0; i < choices.Length; i++) Console.WriteLine($"    {i + 1}) {choices[i]}");
                 else if (hints.TryGetValue(kind, out var h)) Console.WriteLine("    (" + h + ")");
             }
+            lock (gate) unshown++;
             try
             {
                 while (true)
                 {
                     var box = new BlockingCollection<string>();
                     lock (Console.Out) Console.Write("answer> ");
-                    lock (gate) answer = box;
+                    lock (gate) { answer = box; Monitor.PulseAll(gate); }
                     var line = box.Take()?.Trim();
                     if (line == null || !menu) return line;
                     if (line == "") return kind == "alert" ? choices[choices.Length - 1] : null;
@@ -118,7 +124,15 @@ namespace StandIn
                 var line = user.NextCommand();
                 if (line == null) break;
                 if (line == "\0closed") break;
-                if (line == "\0refresh") { phone.Idle(); ShowPage(); continue; }
+                if (line == "\0refresh")
+                {
+                    // the app goes on after the answer: the phone waits for it (and its busy indicator) before the next command
+                    phone.Idle();
+                    phone.WaitUntil(() => !Screen.Collect(PhoneApi.CurrentPageOnUi()).Any(x => x.Element is ActivityIndicator));
+                    ShowPage();
+                    user.PageShown();
+                    continue;
+                }
                 var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
                 var cmd = parts.Length > 0 ? parts[0].ToLowerInvariant() : "";
                 try
@@ -145,6 +159,7 @@ namespace StandIn
                             var n = 0;
                             foreach (var (title, _) in phone.Flyout()) Console.WriteLine($"  F{++n,2} {title}");
                             Console.WriteLine("  ('flyout N' opens one)");
+                            foreach (var (text, depth) in phone.FlyoutFooter()) Console.WriteLine($"      {new string(' ', depth * 2)}{text}");
                             continue;
                         default: Console.WriteLine("  unknown command. " + Help); continue;
                     }

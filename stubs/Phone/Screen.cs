@@ -9,6 +9,30 @@ using Xamarin.Forms;
 
 namespace StandIn
 {
+    // The navigation bar's back button of a page pushed on a Shell section (the page's Shell.BackButtonBehavior, else its Shell's).
+    public sealed class BackButton : Element
+    {
+        Page page;
+        BackButtonBehavior behavior;
+
+        internal static BackButton Of(Page page)
+        {
+            if (!(page?.Parent is ShellSection section) || !section.Stack.Contains(page)) return null;
+            var back = new BackButton { page = page };
+            for (Element e = page; e != null && back.behavior == null; e = e.Parent) back.behavior = Shell.GetBackButtonBehavior(e);
+            return back;
+        }
+
+        internal string Text => "[Back] " + (behavior?.IconOverride != null ? Screen.IconName(behavior.IconOverride) : "'" + (behavior?.TextOverride ?? "") + "'");
+
+        // What Shell's back button does: its Command if set, else a pop.
+        internal void Press()
+        {
+            if (behavior?.Command == null) { page.Navigation.PopAsync(); return; }
+            if (behavior.Command.CanExecute(behavior.CommandParameter)) behavior.Command.Execute(behavior.CommandParameter);
+        }
+    }
+
     public static class Screen
     {
         public static List<(Element Element, string Text, int Depth)> Collect(Page page)
@@ -17,6 +41,15 @@ namespace StandIn
             if (page == null) return list;
             foreach (var t in page.ToolbarItems) list.Add((t, "[Toolbar] " + Quote(t.Text ?? IconName(t.IconImageSource)), 0));
             Walk(page, 0, list);
+            if (BackButton.Of(page) is BackButton back) list.Add((back, back.Text, 0));
+            return list;
+        }
+
+        // The flyout footer's elements, as the open flyout shows them under its items.
+        public static List<(Element Element, string Text, int Depth)> Footer(Shell shell)
+        {
+            var list = new List<(Element, string, int)>();
+            if (shell?.FlyoutFooter is Element footer) Walk(footer, 0, list);
             return list;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Plugin.LocalNotification: scheduled notifications the phone lists and shows when their time comes.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -31,6 +32,23 @@ namespace Plugin.LocalNotification
 
         public static IReadOnlyList<NotificationRequest> Pending { get { lock (pending) return pending.Values.Select(p => p.request).OrderBy(r => r.NotifyTime).ToList(); } }
 
+        // As Android keeps them when the app is closed: the scheduled ones in the phone's data folder.
+        static string SavedFile => Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "notifications.json");
+        internal static void Save() => File.WriteAllText(SavedFile, System.Text.Json.JsonSerializer.Serialize(pending.Values.Select(p => p.request).ToList()));
+
+        // At the app's start: the ones of an earlier run scheduled again (those of another data folder dropped).
+        public static void Rearm()
+        {
+            List<NotificationRequest> saved;
+            lock (pending)
+            {
+                foreach (var p in pending.Values) p.cts.Cancel();
+                pending.Clear();
+                saved = File.Exists(SavedFile) ? System.Text.Json.JsonSerializer.Deserialize<List<NotificationRequest>>(File.ReadAllText(SavedFile)) : new List<NotificationRequest>();
+            }
+            foreach (var r in saved) Current.Show(r);
+        }
+
         public static bool Fire(int notificationId)
         {
             NotificationRequest r;
@@ -40,6 +58,7 @@ namespace Plugin.LocalNotification
                 pending.Remove(notificationId);
                 p.cts.Cancel();
                 r = p.request;
+                Save();
             }
             StandIn.Phone.Show("notification", r.Title + ": " + r.Description);
             return true;
@@ -56,6 +75,7 @@ namespace Plugin.LocalNotification
             {
                 if (NotificationCenter.pending.TryGetValue(request.NotificationId, out var old)) old.cts.Cancel();
                 NotificationCenter.pending[request.NotificationId] = (request, cts);
+                NotificationCenter.Save();
             }
             _ = Wait(request, cts.Token);
             return true;
@@ -82,8 +102,11 @@ namespace Plugin.LocalNotification
         {
             var any = false;
             lock (NotificationCenter.pending)
+            {
                 foreach (var id in notificationIdList ?? new int[0])
                     if (NotificationCenter.pending.Remove(id, out var p)) { p.cts.Cancel(); any = true; }
+                if (any) NotificationCenter.Save();
+            }
             return any;
         }
 

@@ -110,7 +110,9 @@ namespace ZXing.Net.Mobile.Forms
             if (!IsScanning || !IsAnalyzing) return null;
             var path = StandIn.Phone.Ask("camera-photo", "scan")?.Trim().Trim('"');
             if (string.IsNullOrEmpty(path)) return null;
-            return ScanFile(path);
+            var result = ScanFile(path);
+            if (result == null) ScanSoon(); // a camera keeps scanning: the next picture
+            return result;
         }
 
         public Result ScanFile(string path)

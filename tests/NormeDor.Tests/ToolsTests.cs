@@ -81,12 +81,16 @@ namespace NormeDor.Tests
 
             Phone.Dispose();
             Phone = PhoneApi.Launch("//reminder", User, data);
+            Assert.Contains(NotificationCenter.Pending, r => r.Description == "Pillola");
             Assert.Contains("'Pillola", Phone.Text());
             Assert.Contains("'Visita", Phone.Text());
             Phone.Tap(El<MenuItem>("Elimina"));
             Assert.Contains(User.Asked, a => a.Prompt.Contains("cancellare il promemoria 'Pillola'"));
             Assert.DoesNotContain("'Pillola", Phone.Text());
             Assert.Contains("'Visita", Phone.Text());
+            Assert.DoesNotContain(NotificationCenter.Pending, r => r.Description == "Pillola");
+            Phone.Dispose();
+            Phone = PhoneApi.Launch("//imc", User, data);
             Assert.DoesNotContain(NotificationCenter.Pending, r => r.Description == "Pillola");
         }
     }
