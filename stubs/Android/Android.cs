@@ -190,7 +190,6 @@ namespace Android.Views
 {
     public class View
     {
-        public Android.Graphics.Drawables.Drawable Background { get; set; }
         public Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
     }
 

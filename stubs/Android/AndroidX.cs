@@ -21,10 +21,7 @@ namespace AndroidX.Core.Graphics.Drawable
 
 namespace AndroidX.Core.Content
 {
-    public static class ContextCompat // the head imports the namespace only
-    {
-        public static global::Android.Graphics.Color GetColor(global::Android.Content.Context context, int color) => new global::Android.Graphics.Color(color);
-    }
+    public static class ContextCompat { } // the head imports the namespace only
 }
 
 namespace FFImageLoading.Forms.Platform

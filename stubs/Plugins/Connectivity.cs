@@ -6,15 +6,10 @@ using Plugin.Connectivity.Abstractions;
 
 namespace Plugin.Connectivity.Abstractions
 {
-    public class ConnectivityChangedEventArgs : EventArgs { public bool IsConnected { get; set; } }
-    public delegate void ConnectivityChangedEventHandler(object sender, ConnectivityChangedEventArgs e);
-
     public interface IConnectivity
     {
         bool IsConnected { get; }
         Task<bool> IsRemoteReachable(Uri uri, TimeSpan timeout);
-        Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000);
-        event ConnectivityChangedEventHandler ConnectivityChanged;
     }
 }
 
@@ -27,27 +22,10 @@ namespace Plugin.Connectivity
 
     class PhoneConnectivity : IConnectivity
     {
-        ConnectivityChangedEventHandler changed;
-        readonly Action relay;
-        public PhoneConnectivity() { relay = () => changed?.Invoke(this, new ConnectivityChangedEventArgs { IsConnected = IsConnected }); }
-
         public bool IsConnected => StandIn.Phone.NetworkOn;
-
-        public event ConnectivityChangedEventHandler ConnectivityChanged
-        {
-            add { if (changed == null) StandIn.Phone.NetworkChanged += relay; changed += value; }
-            remove { changed -= value; if (changed == null) StandIn.Phone.NetworkChanged -= relay; }
-        }
 
         public Task<bool> IsRemoteReachable(Uri uri, TimeSpan timeout) =>
             Connect(uri.Host, uri.Port > 0 ? uri.Port : 80, timeout);
-
-        public Task<bool> IsRemoteReachable(string host, int port = 80, int msTimeout = 5000)
-        {
-            if (Uri.TryCreate(host, UriKind.Absolute, out var uri) && !string.IsNullOrEmpty(uri.Host) && host.Contains("://"))
-                return Connect(uri.Host, uri.Port > 0 ? uri.Port : port, TimeSpan.FromMilliseconds(msTimeout));
-            return Connect(host, port, TimeSpan.FromMilliseconds(msTimeout));
-        }
 
         async Task<bool> Connect(string host, int port, TimeSpan timeout)
         {

@@ -18,8 +18,6 @@ namespace Plugin.Fingerprint.Abstractions
     public interface IAuthenticationResult
     {
         bool Authenticated { get; }
-        FingerprintAuthenticationResultStatus Status { get; }
-        string ErrorMessage { get; }
     }
 
     public class FingerprintAuthenticationResult : IAuthenticationResult
@@ -31,7 +29,6 @@ namespace Plugin.Fingerprint.Abstractions
 
     public interface IFingerprint
     {
-        Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false);
         Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default);
     }
 }
@@ -45,8 +42,6 @@ namespace Plugin.Fingerprint
 
     class PhoneFingerprint : IFingerprint
     {
-        public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(true);
-
         public Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration config, CancellationToken cancellationToken = default)
         {
             cancellationToken.ThrowIfCancellationRequested();

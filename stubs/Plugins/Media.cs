@@ -39,7 +39,6 @@ namespace Plugin.FilePicker.Abstractions
                 return data = m.ToArray();
             }
         }
-        public Stream GetStream() => open();
         public void Dispose() { data = null; }
     }
 
@@ -138,9 +137,7 @@ namespace MediaManager
     public interface IMediaManager
     {
         Task Play(FileInfo file);
-        Task Play(string uri);
         Task Stop();
-        string Playing { get; }
     }
 
     public static class CrossMediaManager
@@ -177,6 +174,5 @@ namespace MediaManager.Forms
     {
         public static readonly BindableProperty ShowControlsProperty = BindableProperty.Create(nameof(ShowControls), typeof(bool), typeof(VideoView), false);
         public bool ShowControls { get => (bool)GetValue(ShowControlsProperty); set => SetValue(ShowControlsProperty, value); }
-        public string Playing => CrossMediaManager.Current.Playing;
     }
 }

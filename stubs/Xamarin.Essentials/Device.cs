@@ -9,14 +9,10 @@ namespace Xamarin.Essentials
         readonly string name;
         DevicePlatform(string n) { name = n; }
         public static DevicePlatform Android { get; } = new DevicePlatform("Android");
-        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
-        public static DevicePlatform Unknown { get; } = new DevicePlatform("Unknown");
         public bool Equals(DevicePlatform o) => name == o.name;
         public override bool Equals(object o) => o is DevicePlatform p && Equals(p);
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
         public override string ToString() => name ?? "";
-        public static bool operator ==(DevicePlatform a, DevicePlatform b) => a.Equals(b);
-        public static bool operator !=(DevicePlatform a, DevicePlatform b) => !a.Equals(b);
     }
 
     public readonly struct DeviceIdiom : IEquatable<DeviceIdiom>
@@ -24,14 +20,10 @@ namespace Xamarin.Essentials
         readonly string name;
         DeviceIdiom(string n) { name = n; }
         public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
-        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
-        public static DeviceIdiom Unknown { get; } = new DeviceIdiom("Unknown");
         public bool Equals(DeviceIdiom o) => name == o.name;
         public override bool Equals(object o) => o is DeviceIdiom p && Equals(p);
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
         public override string ToString() => name ?? "";
-        public static bool operator ==(DeviceIdiom a, DeviceIdiom b) => a.Equals(b);
-        public static bool operator !=(DeviceIdiom a, DeviceIdiom b) => !a.Equals(b);
     }
 
     public enum DeviceType { Unknown, Physical, Virtual }
@@ -43,7 +35,6 @@ namespace Xamarin.Essentials
         public static string Manufacturer => "NormeDor StandIn";
         public static DevicePlatform Platform => DevicePlatform.Android;
         public static string VersionString => "11";
-        public static Version Version => new Version(11, 0);
         public static DeviceType DeviceType => DeviceType.Virtual;
         public static DeviceIdiom Idiom => DeviceIdiom.Phone;
     }
@@ -53,7 +44,6 @@ namespace Xamarin.Essentials
         public static string PackageName => StandIn.Phone.PackageName;
         public static string Name => "NormeDor";
         public static string VersionString => "1.0";
-        public static Version Version => new Version(1, 0);
         public static string BuildString => "1";
     }
 
@@ -85,24 +75,9 @@ namespace Xamarin.Essentials
     public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
     public enum ConnectionProfile { Unknown, Bluetooth, Cellular, Ethernet, WiFi }
 
-    public class ConnectivityChangedEventArgs : EventArgs
-    {
-        public ConnectivityChangedEventArgs(NetworkAccess access, IEnumerable<ConnectionProfile> profiles) { NetworkAccess = access; ConnectionProfiles = profiles; }
-        public NetworkAccess NetworkAccess { get; }
-        public IEnumerable<ConnectionProfile> ConnectionProfiles { get; }
-    }
-
     public static class Connectivity
     {
         public static NetworkAccess NetworkAccess => StandIn.Phone.NetworkOn ? NetworkAccess.Internet : NetworkAccess.None;
         public static IEnumerable<ConnectionProfile> ConnectionProfiles => StandIn.Phone.NetworkOn ? new[] { ConnectionProfile.WiFi } : new ConnectionProfile[0];
-
-        static EventHandler<ConnectivityChangedEventArgs> changed;
-        static readonly Action relay = () => changed?.Invoke(null, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
-        public static event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged
-        {
-            add { if (changed == null) StandIn.Phone.NetworkChanged += relay; changed += value; }
-            remove { changed -= value; if (changed == null) StandIn.Phone.NetworkChanged -= relay; }
-        }
     }
 }

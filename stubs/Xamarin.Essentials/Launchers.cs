@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Essentials Email, PhoneDialer, Launcher, Browser, Map, TextToSpeech and MainThread: the phone shows what is opened or spoken.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,7 +10,6 @@ namespace Xamarin.Essentials
     public class EmailMessage
     {
         public EmailMessage() { }
-        public EmailMessage(string subject, string body, params string[] to) { Subject = subject; Body = body; To = to?.ToList(); }
         public string Subject { get; set; }
         public string Body { get; set; }
         public List<string> To { get; set; }
@@ -38,9 +36,6 @@ namespace Xamarin.Essentials
 
     public static class Launcher
     {
-        public static Task<bool> CanOpenAsync(string uri) => CanOpenAsync(new Uri(uri));
-        public static Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(uri != null && uri.IsAbsoluteUri);
-        public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri));
         public static Task OpenAsync(Uri uri)
         {
             if (uri == null) throw new ArgumentNullException(nameof(uri));
@@ -62,11 +57,8 @@ namespace Xamarin.Essentials
 
     public static class Browser
     {
-        public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri), new BrowserLaunchOptions());
         public static Task OpenAsync(string uri, BrowserLaunchMode mode) => OpenAsync(new Uri(uri), new BrowserLaunchOptions { LaunchMode = mode });
         public static Task OpenAsync(string uri, BrowserLaunchOptions options) => OpenAsync(new Uri(uri), options);
-        public static Task OpenAsync(Uri uri) => OpenAsync(uri, new BrowserLaunchOptions());
-        public static Task OpenAsync(Uri uri, BrowserLaunchMode mode) => OpenAsync(uri, new BrowserLaunchOptions { LaunchMode = mode });
         public static Task OpenAsync(Uri uri, BrowserLaunchOptions options)
         {
             if (uri == null) throw new ArgumentNullException(nameof(uri));
@@ -78,7 +70,6 @@ namespace Xamarin.Essentials
 
     public class Placemark
     {
-        public Location Location { get; set; }
         public string CountryName { get; set; }
         public string PostalCode { get; set; }
         public string Thoroughfare { get; set; }
@@ -89,25 +80,13 @@ namespace Xamarin.Essentials
             string.Join(", ", new[] { Thoroughfare, SubThoroughfare, PostalCode, Locality, AdminArea, CountryName }.Where(s => !string.IsNullOrWhiteSpace(s)));
     }
 
-    public enum NavigationMode { None, Default, Walking, Driving, Transit, Bicycling }
-
     public class MapLaunchOptions
     {
         public string Name { get; set; }
-        public NavigationMode NavigationMode { get; set; }
     }
 
     public static class Map
     {
-        public static Task OpenAsync(Location location) => OpenAsync(location.Latitude, location.Longitude, new MapLaunchOptions());
-        public static Task OpenAsync(Location location, MapLaunchOptions options) => OpenAsync(location.Latitude, location.Longitude, options);
-        public static Task OpenAsync(double latitude, double longitude) => OpenAsync(latitude, longitude, new MapLaunchOptions());
-        public static Task OpenAsync(double latitude, double longitude, MapLaunchOptions options)
-        {
-            StandIn.Phone.Show("map", Named(options, string.Format(CultureInfo.InvariantCulture, "{0},{1}", latitude, longitude)));
-            return Task.CompletedTask;
-        }
-        public static Task OpenAsync(Placemark placemark) => OpenAsync(placemark, new MapLaunchOptions());
         public static Task OpenAsync(Placemark placemark, MapLaunchOptions options)
         {
             if (placemark == null) throw new ArgumentNullException(nameof(placemark));
@@ -126,7 +105,6 @@ namespace Xamarin.Essentials
     public static class TextToSpeech
     {
         static readonly SemaphoreSlim voice = new SemaphoreSlim(1, 1);
-        public static Task SpeakAsync(string text, CancellationToken cancelToken = default) => SpeakAsync(text, null, cancelToken);
         public static async Task SpeakAsync(string text, SpeechOptions options, CancellationToken cancelToken = default)
         {
             if (string.IsNullOrWhiteSpace(text)) throw new ArgumentNullException(nameof(text));
@@ -148,8 +126,5 @@ namespace Xamarin.Essentials
         {
             if (StandIn.UiThread.IsCurrent) action(); else StandIn.UiThread.Post(action);
         }
-        public static Task InvokeOnMainThreadAsync(Action action) => StandIn.UiThread.InvokeAsync(action);
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => StandIn.UiThread.InvokeAsync(func);
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => StandIn.UiThread.InvokeAsync(funcTask);
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Essentials Permissions and Geolocation: the phone's user grants permissions and gives the position.
 using System;
 using System.Globalization;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
@@ -9,16 +8,7 @@ namespace Xamarin.Essentials
     public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
 
     public class PermissionException : UnauthorizedAccessException { public PermissionException(string message) : base(message) { } }
-    public class FeatureNotSupportedException : NotSupportedException
-    {
-        public FeatureNotSupportedException() { }
-        public FeatureNotSupportedException(string message) : base(message) { }
-    }
-    public class FeatureNotEnabledException : InvalidOperationException
-    {
-        public FeatureNotEnabledException() { }
-        public FeatureNotEnabledException(string message) : base(message) { }
-    }
+    public class FeatureNotSupportedException : NotSupportedException { }
 
     public static partial class Permissions
     {
@@ -43,7 +33,6 @@ namespace Xamarin.Essentials
         public class Camera : BasePermission { }
         public class Microphone : BasePermission { }
         public class LocationWhenInUse : BasePermission { }
-        public class Speech : BasePermission { }
 
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().CheckStatusAsync();
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().RequestAsync();
@@ -54,8 +43,6 @@ namespace Xamarin.Essentials
 
     public class GeolocationRequest
     {
-        public GeolocationRequest() { Timeout = TimeSpan.Zero; DesiredAccuracy = GeolocationAccuracy.Default; }
-        public GeolocationRequest(GeolocationAccuracy accuracy) { DesiredAccuracy = accuracy; }
         public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout) { DesiredAccuracy = accuracy; Timeout = timeout; }
         public TimeSpan Timeout { get; set; }
         public GeolocationAccuracy DesiredAccuracy { get; set; }
@@ -63,7 +50,6 @@ namespace Xamarin.Essentials
 
     public class Location
     {
-        public Location() { }
         public Location(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; Timestamp = DateTimeOffset.UtcNow; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
@@ -79,15 +65,12 @@ namespace Xamarin.Essentials
             var km = 6371.0 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
             return units == DistanceUnits.Miles ? km / 1.609344 : km;
         }
-        public static double CalculateDistance(Location start, Location end, DistanceUnits units) => CalculateDistance(start.Latitude, start.Longitude, end.Latitude, end.Longitude, units);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Latitude: {0}, Longitude: {1}", Latitude, Longitude);
     }
 
     public static class Geolocation
     {
-        public static Task<Location> GetLocationAsync() => Locate("posizione");
         public static Task<Location> GetLocationAsync(GeolocationRequest request) => Locate("posizione (" + request.DesiredAccuracy + ")");
-        public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken token) { token.ThrowIfCancellationRequested(); return GetLocationAsync(request); }
 
         static async Task<Location> Locate(string what)
         {

@@ -12,7 +12,6 @@ namespace StandIn
     {
         public static IPhoneUser User;
         public static event Action<string, string> Shown;
-        public static event Action NetworkChanged;
         public const string PackageName = "it.fennera.normedor";
         static bool networkOn = true;
         static string dataDirectory;
@@ -23,7 +22,7 @@ namespace StandIn
         public static bool NetworkOn
         {
             get => networkOn;
-            set { if (networkOn == value) return; networkOn = value; NetworkChanged?.Invoke(); }
+            set => networkOn = value;
         }
 
         public static string DataDirectory
@@ -51,7 +50,6 @@ namespace StandIn
         static bool running;
         static readonly UiContext context = new UiContext();
 
-        public static SynchronizationContext Context => context;
         public static bool IsCurrent => thread != null && Thread.CurrentThread == thread;
 
         static void Enqueue(Action a)

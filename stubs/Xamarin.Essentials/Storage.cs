@@ -45,15 +45,9 @@ namespace Xamarin.Essentials
     {
         static string FileOf(string sharedName) => "preferences." + (string.IsNullOrEmpty(sharedName) ? StandIn.Phone.PackageName : sharedName);
 
-        public static bool ContainsKey(string key) => ContainsKey(key, null);
         public static bool ContainsKey(string key, string sharedName) => JsonFile.Edit(FileOf(sharedName), d => (d.ContainsKey(key), false));
-        public static void Remove(string key) => Remove(key, null);
         public static void Remove(string key, string sharedName) => JsonFile.Edit(FileOf(sharedName), d => (0, d.Remove(key)));
-        public static void Clear() => Clear(null);
-        public static void Clear(string sharedName) => JsonFile.Edit(FileOf(sharedName), d => { var c = d.Count > 0; d.Clear(); return (0, c); });
-        public static string Get(string key, string defaultValue) => Get(key, defaultValue, null);
         public static string Get(string key, string defaultValue, string sharedName) => JsonFile.Edit(FileOf(sharedName), d => (d.TryGetValue(key, out var v) ? v : defaultValue, false));
-        public static void Set(string key, string value) => Set(key, value, null);
         public static void Set(string key, string value, string sharedName) => JsonFile.Edit(FileOf(sharedName), d =>
         {
             if (value == null) return (0, d.Remove(key));
@@ -72,6 +66,5 @@ namespace Xamarin.Essentials
             return Task.CompletedTask;
         }
         public static bool Remove(string key) => JsonFile.Edit(File, d => { var r = d.Remove(key); return (r, r); });
-        public static void RemoveAll() => JsonFile.Edit(File, d => { d.Clear(); return (0, true); });
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: attributes and markup-extension interfaces (ContentProperty, XamlCompilation, XamlFilePath, IMarkupExtension, IProvideValueTarget, ...).
+// Stand-in for Xamarin.Forms: attributes and markup-extension interfaces (ContentProperty, XamlCompilation, XamlFilePath, IMarkupExtension).
 using System;
 
 namespace Xamarin.Forms
@@ -34,17 +34,4 @@ namespace Xamarin.Forms.Xaml
     {
         object ProvideValue(IServiceProvider serviceProvider);
     }
-
-    public interface IMarkupExtension<out T> : IMarkupExtension
-    {
-        new T ProvideValue(IServiceProvider serviceProvider);
-    }
-
-    public interface IProvideValueTarget
-    {
-        object TargetObject { get; }
-        object TargetProperty { get; }
-    }
-
-    public interface IRootObjectProvider { object RootObject { get; } }
 }

@@ -234,8 +234,6 @@ namespace Xamarin.Forms
             ClearValueCore(property);
         }
 
-        public void ClearValue(BindablePropertyKey propertyKey) => ClearValueCore(propertyKey.BindableProperty);
-
         void ClearValueCore(BindableProperty p)
         {
             var s = GetSlot(p, false);
@@ -272,8 +270,6 @@ namespace Xamarin.Forms
         }
 
         internal BindingBase GetBinding(BindableProperty p) => GetSlot(p, false)?.Binding?.BindingBase;
-
-        protected void UnapplyBindings() { foreach (var kv in Slots) kv.Value.Binding?.Detach(); }
 
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
         {

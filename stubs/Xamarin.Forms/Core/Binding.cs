@@ -18,7 +18,6 @@ namespace Xamarin.Forms
     public interface IMultiValueConverter
     {
         object Convert(object[] values, Type targetType, object parameter, CultureInfo culture);
-        object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture);
     }
 
     public enum RelativeBindingSourceMode { TemplatedParent, Self, FindAncestor, FindAncestorBindingContext }
@@ -32,8 +31,6 @@ namespace Xamarin.Forms
         public RelativeBindingSourceMode Mode { get; }
         public Type AncestorType { get; }
         public int AncestorLevel { get; }
-        public static RelativeBindingSource Self { get; } = new RelativeBindingSource(RelativeBindingSourceMode.Self);
-        public static RelativeBindingSource TemplatedParent { get; } = new RelativeBindingSource(RelativeBindingSourceMode.TemplatedParent);
     }
 
     public abstract class BindingBase

@@ -21,13 +21,10 @@ namespace Xamarin.Forms
         }
 
         public Color(double r, double g, double b, double a) : this(r, g, b, a, false) { }
-        public Color(double r, double g, double b) : this(r, g, b, 1, false) { }
-        public Color(double value) : this(value, value, value, 1, false) { }
 
         static double Clamp(double v) => v < 0 ? 0 : v > 1 ? 1 : v;
 
         public static Color Default => new Color(0, 0, 0, 0, true);
-        public bool IsDefault => isDefault;
 
         public double Hue { get { ToHsl(out var h, out _, out _); return h; } }
         public double Saturation { get { ToHsl(out _, out var s, out _); return s; } }
@@ -46,7 +43,6 @@ namespace Xamarin.Forms
             h /= 6;
         }
 
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
         public static Color FromRgb(int r, int g, int b) => new Color(r / 255.0, g / 255.0, b / 255.0, 1);
         public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
@@ -88,8 +84,6 @@ namespace Xamarin.Forms
         public bool Equals(Color o) => isDefault == o.isDefault && (isDefault || (R == o.R && G == o.G && B == o.B && A == o.A));
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(R, G, B, A, isDefault);
-        public static bool operator ==(Color a, Color b) => a.Equals(b);
-        public static bool operator !=(Color a, Color b) => !a.Equals(b);
 
         public static implicit operator System.Drawing.Color(Color c) =>
             c.isDefault ? System.Drawing.Color.Empty : System.Drawing.Color.FromArgb(Byte(c.A), Byte(c.R), Byte(c.G), Byte(c.B));

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: ElementTemplate, DataTemplate (factory, values and bindings applied to created content), DataTemplateSelector.
+// Stand-in for Xamarin.Forms: ElementTemplate, DataTemplate (factory of the created content), DataTemplateSelector.
 using System;
 using System.Collections.Generic;
 
@@ -11,18 +11,12 @@ namespace Xamarin.Forms
         internal ElementTemplate(Type type) : this(() => Activator.CreateInstance(type)) { if (type == null) throw new ArgumentNullException(nameof(type)); }
         internal ElementTemplate(Func<object> loadTemplate) { this.loadTemplate = loadTemplate ?? throw new ArgumentNullException(nameof(loadTemplate)); }
 
-        public Func<object> LoadTemplate { get => loadTemplate; set => loadTemplate = value; }
-
         public object CreateContent()
         {
             if (loadTemplate == null) throw new InvalidOperationException("LoadTemplate should not be null");
             if (this is DataTemplateSelector) throw new InvalidOperationException("Cannot call CreateContent directly on a DataTemplateSelector");
-            var o = loadTemplate();
-            OnContentCreated(o);
-            return o;
+            return loadTemplate();
         }
-
-        internal virtual void OnContentCreated(object content) { }
     }
 
     public class DataTemplate : ElementTemplate
@@ -30,31 +24,6 @@ namespace Xamarin.Forms
         public DataTemplate() { }
         public DataTemplate(Type type) : base(type) { }
         public DataTemplate(Func<object> loadTemplate) : base(loadTemplate) { }
-
-        public IDictionary<BindableProperty, BindingBase> Bindings { get; } = new Dictionary<BindableProperty, BindingBase>();
-        public IDictionary<BindableProperty, object> Values { get; } = new Dictionary<BindableProperty, object>();
-
-        public void SetBinding(BindableProperty property, BindingBase binding)
-        {
-            if (property == null) throw new ArgumentNullException(nameof(property));
-            if (binding == null) throw new ArgumentNullException(nameof(binding));
-            Values.Remove(property);
-            Bindings[property] = binding;
-        }
-
-        public void SetValue(BindableProperty property, object value)
-        {
-            if (property == null) throw new ArgumentNullException(nameof(property));
-            Bindings.Remove(property);
-            Values[property] = value;
-        }
-
-        internal override void OnContentCreated(object content)
-        {
-            if (!(content is BindableObject bo)) return;
-            foreach (var kv in Values) bo.SetValue(kv.Key, kv.Value);
-            foreach (var kv in Bindings) bo.SetBinding(kv.Key, kv.Value.Clone());
-        }
     }
 
     public abstract class DataTemplateSelector : DataTemplate
@@ -74,8 +43,6 @@ namespace Xamarin.Forms
     {
         public static DataTemplate SelectDataTemplate(this DataTemplate self, object item, BindableObject container) =>
             self is DataTemplateSelector sel ? sel.SelectTemplate(item, container) : self;
-
-        public static object CreateContent(this DataTemplate self, object item, BindableObject container) => self.SelectDataTemplate(item, container).CreateContent();
     }
 
     public static class BindableObjectExtensions

@@ -8,21 +8,12 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element) { Element = element; }
-        public Element Element { get; }
-    }
-
     public interface IEffectControlProvider { void RegisterEffect(Effect effect); }
 
     public class Element : BindableObject
     {
         internal static int RelativeBindingCount;
         static readonly List<WeakReference<Element>> dynamicUsers = new List<WeakReference<Element>>();
-
-        public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element), null);
-        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element), null);
 
         Element parent;
         readonly List<Element> children = new List<Element>();
@@ -31,12 +22,8 @@ namespace Xamarin.Forms
         bool inDynamicRegistry;
         string styleId;
 
-        public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
-        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
         public string StyleId { get => styleId; set { if (styleId == value) return; styleId = value; OnPropertyChanged(); } }
-        public Guid Id { get; } = Guid.NewGuid();
 
-        public event EventHandler<ElementEventArgs> ChildAdded, ChildRemoved, DescendantAdded, DescendantRemoved;
         public event EventHandler ParentChanged;
 
         public Element Parent
@@ -62,22 +49,6 @@ namespace Xamarin.Forms
         internal IEnumerable<Element> TreeChildren => children.ToArray();
 
         protected virtual void OnParentSet() { }
-
-        protected virtual void OnChildAdded(Element child)
-        {
-            child.Parent = this;
-            ChildAdded?.Invoke(this, new ElementEventArgs(child));
-            for (var e = this; e != null; e = e.parent) e.DescendantAdded?.Invoke(e, new ElementEventArgs(child));
-        }
-
-        protected virtual void OnChildRemoved(Element child, int oldLogicalIndex) => OnChildRemoved(child);
-
-        protected virtual void OnChildRemoved(Element child)
-        {
-            if (child.parent == this) child.Parent = null;
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
-            for (var e = this; e != null; e = e.parent) e.DescendantRemoved?.Invoke(e, new ElementEventArgs(child));
-        }
 
         internal override void PropagateBindingContext()
         {
@@ -245,7 +216,6 @@ namespace Xamarin.Forms.Internals
     {
         object FindByName(string name);
         void RegisterName(string name, object scopedElement);
-        void UnregisterName(string name);
     }
 
     public class NameScope : INameScope
@@ -259,7 +229,6 @@ namespace Xamarin.Forms.Internals
             if (names.ContainsKey(name)) throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope");
             names[name] = scopedElement;
         }
-        public void UnregisterName(string name) => names.Remove(name);
         public static INameScope GetNameScope(BindableObject bindable) => (INameScope)bindable.GetValue(NameScopeProperty);
         public static void SetNameScope(BindableObject bindable, INameScope value)
         {

@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Forms: ImageSource family (file, stream, uri) with string conversion.
 using System;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -10,10 +9,8 @@ namespace Xamarin.Forms
     [TypeConverter(typeof(ImageSourceConverter))]
     public abstract class ImageSource : Element
     {
-        public virtual bool IsEmpty => false;
         public event EventHandler SourceChanged;
         protected void OnSourceChanged() => SourceChanged?.Invoke(this, EventArgs.Empty);
-        public virtual Task<bool> Cancel() => Task.FromResult(false);
 
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
         public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = ct => Task.FromResult(stream()) };
@@ -22,13 +19,6 @@ namespace Xamarin.Forms
             if (!uri.IsAbsoluteUri) throw new ArgumentException("uri is relative");
             return new UriImageSource { Uri = uri };
         }
-        public static ImageSource FromResource(string resource, Assembly sourceAssembly = null)
-        {
-            sourceAssembly = sourceAssembly ?? Assembly.GetCallingAssembly();
-            var asm = sourceAssembly;
-            return asm.GetManifestResourceInfo(resource) == null ? null : FromStream(() => asm.GetManifestResourceStream(resource));
-        }
-        public static ImageSource FromResource(string resource, Type resolvingType) => FromResource(resource, resolvingType.Assembly);
 
         public static implicit operator ImageSource(string source) =>
             source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
@@ -41,9 +31,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FileProperty = BindableProperty.Create(nameof(File), typeof(string), typeof(FileImageSource), null,
             propertyChanged: (b, o, n) => ((FileImageSource)b).OnSourceChanged());
         public string File { get => (string)GetValue(FileProperty); set => SetValue(FileProperty, value); }
-        public override bool IsEmpty => string.IsNullOrEmpty(File);
         public static implicit operator FileImageSource(string file) => file == null ? null : new FileImageSource { File = file };
-        public static implicit operator string(FileImageSource file) => file?.File;
         public override string ToString() => "File: " + File;
     }
 
@@ -52,7 +40,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty StreamProperty = BindableProperty.Create(nameof(Stream), typeof(Func<CancellationToken, Task<Stream>>), typeof(StreamImageSource), null,
             propertyChanged: (b, o, n) => ((StreamImageSource)b).OnSourceChanged());
         public Func<CancellationToken, Task<Stream>> Stream { get => (Func<CancellationToken, Task<Stream>>)GetValue(StreamProperty); set => SetValue(StreamProperty, value); }
-        public override bool IsEmpty => Stream == null;
         public override string ToString() => "Stream";
     }
 
@@ -61,7 +48,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(Uri), typeof(UriImageSource), null,
             propertyChanged: (b, o, n) => ((UriImageSource)b).OnSourceChanged());
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
-        public override bool IsEmpty => Uri == null;
         public override string ToString() => "Uri: " + Uri;
     }
 

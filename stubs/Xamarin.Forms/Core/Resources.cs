@@ -44,8 +44,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public Uri Source { get; set; }
-
         void Changed(ICollection<string> keys)
         {
             ValuesChanged?.Invoke(keys);
@@ -53,10 +51,6 @@ namespace Xamarin.Forms
         }
 
         IEnumerable<string> AllKeys() => inner.Keys.Concat(merged == null ? Enumerable.Empty<string>() : merged.SelectMany(m => m.AllKeys())).ToList();
-
-        public int Count => inner.Count;
-        public ICollection<string> Keys => inner.Keys;
-        public ICollection<object> Values => inner.Values;
 
         public object this[string index]
         {
@@ -82,24 +76,6 @@ namespace Xamarin.Forms
             inner[key] = style;
             Changed(new[] { key });
         }
-
-        public void Add(ResourceDictionary mergedResourceDictionary) => MergedDictionaries.Add(mergedResourceDictionary);
-
-        public bool Remove(string key)
-        {
-            if (!inner.Remove(key)) return false;
-            Changed(new[] { key });
-            return true;
-        }
-
-        public void Clear()
-        {
-            var keys = inner.Keys.ToList();
-            inner.Clear();
-            Changed(keys);
-        }
-
-        public bool ContainsKey(string key) => inner.ContainsKey(key);
 
         public bool TryGetValue(string key, out object value)
         {
@@ -144,13 +120,11 @@ namespace Xamarin.Forms
     public sealed class Style
     {
         public Style() { }
-        public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
         public Style BasedOn { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
-        public string Class { get; set; }
 
         internal void Apply(BindableObject target)
         {
@@ -227,32 +201,6 @@ namespace Xamarin.Forms
         internal override void Detach(BindableObject target)
         {
             target.RemoveBinding(probe);
-            SetActive(target, false);
-        }
-    }
-
-    [ContentProperty(nameof(Setters))]
-    public sealed class Trigger : TriggerBase
-    {
-        readonly Dictionary<BindableObject, System.ComponentModel.PropertyChangedEventHandler> handlers = new Dictionary<BindableObject, System.ComponentModel.PropertyChangedEventHandler>();
-        public Trigger() : this(null) { }
-        public Trigger(Type targetType) : base(targetType) { }
-        public BindableProperty Property { get; set; }
-        public object Value { get; set; }
-
-        void Evaluate(BindableObject b) { if (Property != null) SetActive(b, Matches(b.GetValue(Property), Value)); }
-
-        internal override void Attach(BindableObject target)
-        {
-            System.ComponentModel.PropertyChangedEventHandler h = (s, e) => { if (Property != null && e.PropertyName == Property.PropertyName) Evaluate(target); };
-            handlers[target] = h;
-            target.PropertyChanged += h;
-            Evaluate(target);
-        }
-
-        internal override void Detach(BindableObject target)
-        {
-            if (handlers.TryGetValue(target, out var h)) { target.PropertyChanged -= h; handlers.Remove(target); }
             SetActive(target, false);
         }
     }

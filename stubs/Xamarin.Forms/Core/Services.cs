@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace Xamarin.Forms
@@ -77,35 +76,18 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
     public enum NamedSize { Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption }
 
     public static class Device
     {
         public const string iOS = "iOS";
         public const string Android = "Android";
-        public const string UWP = "UWP";
-        public const string macOS = "macOS";
-        public const string GTK = "GTK";
-        public const string Tizen = "Tizen";
-        public const string WPF = "WPF";
 
         public static string RuntimePlatform => Android;
-        public static TargetIdiom Idiom => TargetIdiom.Phone;
 
         public static void BeginInvokeOnMainThread(Action action) => StandIn.UiThread.Post(action);
-        public static Task InvokeOnMainThreadAsync(Action action) => StandIn.UiThread.InvokeAsync(action);
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => StandIn.UiThread.InvokeAsync(func);
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => StandIn.UiThread.InvokeAsync(funcTask);
-        public static async Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask)
-        {
-            T result = default(T);
-            await StandIn.UiThread.InvokeAsync(async () => { result = await funcTask(); });
-            return result;
-        }
 
         public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType());
-        public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => GetNamedSize(size, targetElementType);
         public static double GetNamedSize(NamedSize size, Type targetElementType)
         {
             switch (size)
@@ -132,12 +114,10 @@ namespace Xamarin.Forms
         public Command(Action<object> execute) { this.execute = execute ?? throw new ArgumentNullException(nameof(execute)); }
         public Command(Action execute) : this(o => execute()) { if (execute == null) throw new ArgumentNullException(nameof(execute)); }
         public Command(Action<object> execute, Func<object, bool> canExecute) : this(execute) { this.canExecute = canExecute ?? throw new ArgumentNullException(nameof(canExecute)); }
-        public Command(Action execute, Func<bool> canExecute) : this(o => execute(), o => canExecute()) { if (execute == null) throw new ArgumentNullException(nameof(execute)); }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged { add { } remove { } }
         public bool CanExecute(object parameter) => canExecute == null || canExecute(parameter);
         public void Execute(object parameter) => execute(parameter);
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class Command<T> : Command

@@ -15,9 +15,7 @@ namespace Xamarin.Forms
     [AttributeUsage(AttributeTargets.All)]
     public sealed class TypeConverterAttribute : Attribute
     {
-        public TypeConverterAttribute(Type type) { ConverterTypeName = type.AssemblyQualifiedName; ConverterType = type; }
-        public TypeConverterAttribute(string typeName) { ConverterTypeName = typeName; ConverterType = Type.GetType(typeName); }
-        public string ConverterTypeName { get; }
+        public TypeConverterAttribute(Type type) { ConverterType = type; }
         internal Type ConverterType { get; }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: value types (Thickness, LayoutOptions, GridLength, Rectangle, Point, Size, CornerRadius, Keyboard, font sizes) and their type converters; text/image enums.
+// Stand-in for Xamarin.Forms: value types (Thickness, LayoutOptions, GridLength, Rectangle, CornerRadius, Keyboard, font sizes) and their type converters; text/image enums.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -38,14 +38,10 @@ namespace Xamarin.Forms
         public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
         public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
         public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public bool IsDefault => Left == 0 && Top == 0 && Right == 0 && Bottom == 0;
-        public static implicit operator Thickness(Size size) => new Thickness(size.Width, size.Height);
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
         public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
-        public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
-        public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", Left, Top, Right, Bottom);
     }
 
@@ -81,8 +77,6 @@ namespace Xamarin.Forms
         public bool Equals(LayoutOptions o) => Alignment == o.Alignment && Expands == o.Expands;
         public override bool Equals(object obj) => obj is LayoutOptions l && Equals(l);
         public override int GetHashCode() => HashCode.Combine(Alignment, Expands);
-        public static bool operator ==(LayoutOptions a, LayoutOptions b) => a.Equals(b);
-        public static bool operator !=(LayoutOptions a, LayoutOptions b) => !a.Equals(b);
         public override string ToString() => Alignment + (Expands ? "AndExpand" : "");
     }
 
@@ -117,8 +111,6 @@ namespace Xamarin.Forms
         public bool Equals(GridLength o) => Value == o.Value && GridUnitType == o.GridUnitType;
         public override bool Equals(object obj) => obj is GridLength g && Equals(g);
         public override int GetHashCode() => HashCode.Combine(Value, GridUnitType);
-        public static bool operator ==(GridLength a, GridLength b) => a.Equals(b);
-        public static bool operator !=(GridLength a, GridLength b) => !a.Equals(b);
         public override string ToString() => IsAuto ? "Auto" : IsStar ? Value.ToString(CultureInfo.InvariantCulture) + "*" : Value.ToString(CultureInfo.InvariantCulture);
     }
 
@@ -135,82 +127,18 @@ namespace Xamarin.Forms
         }
     }
 
-    [TypeConverter(typeof(PointTypeConverter))]
-    public struct Point : IEquatable<Point>
-    {
-        public static readonly Point Zero = new Point();
-        public Point(double x, double y) { X = x; Y = y; }
-        public double X { get; set; }
-        public double Y { get; set; }
-        public bool IsEmpty => X == 0 && Y == 0;
-        public bool Equals(Point o) => X == o.X && Y == o.Y;
-        public override bool Equals(object obj) => obj is Point p && Equals(p);
-        public override int GetHashCode() => HashCode.Combine(X, Y);
-        public static bool operator ==(Point a, Point b) => a.Equals(b);
-        public static bool operator !=(Point a, Point b) => !a.Equals(b);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{{X={0} Y={1}}}", X, Y);
-    }
-
-    public class PointTypeConverter : TypeConverter
-    {
-        public override object ConvertFromInvariantString(string value)
-        {
-            var n = Parse.Numbers(value, "Point");
-            if (n.Length == 2) return new Point(n[0], n[1]);
-            throw new InvalidOperationException($"Cannot convert \"{value}\" into Point");
-        }
-    }
-
-    [TypeConverter(typeof(SizeTypeConverter))]
-    public struct Size : IEquatable<Size>
-    {
-        public static readonly Size Zero = new Size();
-        public Size(double width, double height) { Width = width; Height = height; }
-        public double Width { get; set; }
-        public double Height { get; set; }
-        public bool Equals(Size o) => Width == o.Width && Height == o.Height;
-        public override bool Equals(object obj) => obj is Size s && Equals(s);
-        public override int GetHashCode() => HashCode.Combine(Width, Height);
-        public static bool operator ==(Size a, Size b) => a.Equals(b);
-        public static bool operator !=(Size a, Size b) => !a.Equals(b);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{{Width={0} Height={1}}}", Width, Height);
-    }
-
-    public class SizeTypeConverter : TypeConverter
-    {
-        public override object ConvertFromInvariantString(string value)
-        {
-            var n = Parse.Numbers(value, "Size");
-            if (n.Length == 2) return new Size(n[0], n[1]);
-            throw new InvalidOperationException($"Cannot convert \"{value}\" into Size");
-        }
-    }
-
     [TypeConverter(typeof(RectangleTypeConverter))]
     public struct Rectangle : IEquatable<Rectangle>
     {
         public static readonly Rectangle Zero = new Rectangle();
         public Rectangle(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-        public Rectangle(Point loc, Size sz) : this(loc.X, loc.Y, sz.Width, sz.Height) { }
         public double X { get; set; }
         public double Y { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public double Left => X;
-        public double Top => Y;
-        public double Right => X + Width;
-        public double Bottom => Y + Height;
-        public Point Location => new Point(X, Y);
-        public Point Center => new Point(X + Width / 2, Y + Height / 2);
-        public Size Size => new Size(Width, Height);
-        public bool IsEmpty => Width <= 0 || Height <= 0;
-        public bool Contains(Point p) => p.X >= X && p.X < Right && p.Y >= Y && p.Y < Bottom;
-        public bool Contains(double x, double y) => Contains(new Point(x, y));
         public bool Equals(Rectangle o) => X == o.X && Y == o.Y && Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Rectangle r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(X, Y, Width, Height);
-        public static bool operator ==(Rectangle a, Rectangle b) => a.Equals(b);
-        public static bool operator !=(Rectangle a, Rectangle b) => !a.Equals(b);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{{X={0} Y={1} Width={2} Height={3}}}", X, Y, Width, Height);
     }
 
@@ -237,8 +165,6 @@ namespace Xamarin.Forms
         public bool Equals(CornerRadius o) => TopLeft == o.TopLeft && TopRight == o.TopRight && BottomLeft == o.BottomLeft && BottomRight == o.BottomRight;
         public override bool Equals(object obj) => obj is CornerRadius c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(TopLeft, TopRight, BottomLeft, BottomRight);
-        public static bool operator ==(CornerRadius a, CornerRadius b) => a.Equals(b);
-        public static bool operator !=(CornerRadius a, CornerRadius b) => !a.Equals(b);
     }
 
     public class CornerRadiusTypeConverter : TypeConverter
@@ -270,14 +196,8 @@ namespace Xamarin.Forms
         internal Keyboard(string name, KeyboardFlags flags = KeyboardFlags.None) { Name = name; Flags = flags; }
         internal string Name { get; }
         public KeyboardFlags Flags { get; }
-        public static Keyboard Plain { get; } = new Keyboard("Plain");
-        public static Keyboard Chat { get; } = new Keyboard("Chat");
         public static Keyboard Default { get; } = new Keyboard("Default");
-        public static Keyboard Email { get; } = new Keyboard("Email");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
-        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-        public static Keyboard Text { get; } = new Keyboard("Text");
-        public static Keyboard Url { get; } = new Keyboard("Url");
         public static Keyboard Create(KeyboardFlags flags) => new Keyboard("Custom", flags);
         public override string ToString() => Name == "Custom" ? "Custom(" + Flags + ")" : Name;
     }

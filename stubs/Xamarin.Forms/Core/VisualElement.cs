@@ -44,19 +44,10 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
             propertyChanged: (b, o, n) => ((VisualElement)b).UpdateStyle());
-        static readonly BindablePropertyKey XPropertyKey = BindableProperty.CreateReadOnly(nameof(X), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty XProperty = XPropertyKey.BindableProperty;
-        static readonly BindablePropertyKey YPropertyKey = BindableProperty.CreateReadOnly(nameof(Y), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty YProperty = YPropertyKey.BindableProperty;
         static readonly BindablePropertyKey WidthPropertyKey = BindableProperty.CreateReadOnly(nameof(Width), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty WidthProperty = WidthPropertyKey.BindableProperty;
         static readonly BindablePropertyKey HeightPropertyKey = BindableProperty.CreateReadOnly(nameof(Height), typeof(double), typeof(VisualElement), -1d);
@@ -77,23 +68,14 @@ namespace Xamarin.Forms
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
-        public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
-        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
-        public double X => (double)GetValue(XProperty);
-        public double Y => (double)GetValue(YProperty);
         public double Width => (double)GetValue(WidthProperty);
         public double Height => (double)GetValue(HeightProperty);
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
 
         public event EventHandler<FocusEventArgs> Focused, Unfocused;
-        public event EventHandler SizeChanged;
-        public event EventHandler ChildrenReordered, MeasureInvalidated;
 
         public ResourceDictionary Resources
         {
@@ -191,26 +173,6 @@ namespace Xamarin.Forms
         }
 
         // layout
-        public void Layout(Rectangle bounds)
-        {
-            bool sizeChanged = bounds.Width != Width || bounds.Height != Height;
-            SetValue(XPropertyKey, bounds.X);
-            SetValue(YPropertyKey, bounds.Y);
-            if (sizeChanged) SendSizeAllocated(bounds.Width, bounds.Height);
-        }
-
-        public void SendSizeAllocated(double width, double height)
-        {
-            bool changed = width != Width || height != Height;
-            SetValue(WidthPropertyKey, width);
-            SetValue(HeightPropertyKey, height);
-            SizeAllocated(width, height);
-            if (changed) SizeChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected void SizeAllocated(double width, double height) => OnSizeAllocated(width, height);
         protected virtual void OnSizeAllocated(double width, double height) { }
-        protected virtual void InvalidateMeasure() => MeasureInvalidated?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnChildrenReordered() => ChildrenReordered?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -62,8 +62,6 @@ namespace Xamarin.Forms
         {
             void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(View view);
-            void AddVertical(View view);
         }
 
         sealed class GridChildren : IGridList<View>
@@ -83,18 +81,6 @@ namespace Xamarin.Forms
                 if (left < 0 || top < 0 || right <= left || bottom <= top) throw new ArgumentOutOfRangeException();
                 SetRow(view, top); SetColumn(view, left); SetRowSpan(view, bottom - top); SetColumnSpan(view, right - left);
                 Add(view);
-            }
-            public void AddHorizontal(View view)
-            {
-                int col = 0;
-                foreach (var v in Inner) col = Math.Max(col, GetColumn(v) + GetColumnSpan(v));
-                Add(view, col, 0);
-            }
-            public void AddVertical(View view)
-            {
-                int row = 0;
-                foreach (var v in Inner) row = Math.Max(row, GetRow(v) + GetRowSpan(v));
-                Add(view, 0, row);
             }
 
             public View this[int index] { get => Inner[index]; set => Inner[index] = value; }

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: ListView and cells, CollectionView, CarouselView, IndicatorView; each realizes one templated element per item (RealizedItems) with BindingContext = the item.
+// Stand-in for Xamarin.Forms: ListView and cells, SelectableItemsView, CarouselView, IndicatorView; each realizes one templated element per item (RealizedItems) with BindingContext = the item.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +13,6 @@ namespace Xamarin.Forms
     public enum ListViewSelectionMode { None, Single }
     public enum SeparatorVisibility { Default, None }
     public enum SelectionMode { None, Single, Multiple }
-    public enum ItemsLayoutOrientation { Vertical, Horizontal }
 
     public class ItemTappedEventArgs : EventArgs
     {
@@ -173,7 +172,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => ((ListView)b).OnSelectedItemChanged(n));
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(ListViewSelectionMode), typeof(ListView), ListViewSelectionMode.Single);
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create(nameof(HasUnevenRows), typeof(bool), typeof(ListView), false);
-        public static readonly BindableProperty RowHeightProperty = BindableProperty.Create(nameof(RowHeight), typeof(int), typeof(ListView), -1);
         public static readonly BindableProperty IsPullToRefreshEnabledProperty = BindableProperty.Create(nameof(IsPullToRefreshEnabled), typeof(bool), typeof(ListView), false);
         public static readonly BindableProperty IsRefreshingProperty = BindableProperty.Create(nameof(IsRefreshing), typeof(bool), typeof(ListView), false, BindingMode.TwoWay);
         public static readonly BindableProperty RefreshCommandProperty = BindableProperty.Create(nameof(RefreshCommand), typeof(ICommand), typeof(ListView), null);
@@ -198,7 +196,6 @@ namespace Xamarin.Forms
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public ListViewSelectionMode SelectionMode { get => (ListViewSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
         public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
-        public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
         public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
         public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
         public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
@@ -253,29 +250,6 @@ namespace Xamarin.Forms
 
     // ---- ItemsView family ----
 
-    public interface IItemsLayout { }
-
-    public abstract class ItemsLayout : BindableObject, IItemsLayout
-    {
-        protected ItemsLayout(ItemsLayoutOrientation orientation) { Orientation = orientation; }
-        public ItemsLayoutOrientation Orientation { get; set; }
-    }
-
-    public class LinearItemsLayout : ItemsLayout
-    {
-        public static readonly IItemsLayout Vertical = new LinearItemsLayout(ItemsLayoutOrientation.Vertical);
-        public static readonly IItemsLayout Horizontal = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal);
-        public LinearItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
-    }
-
-    public class GridItemsLayout : ItemsLayout
-    {
-        public GridItemsLayout() : base(ItemsLayoutOrientation.Vertical) { }
-        public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
-        public GridItemsLayout(int span, ItemsLayoutOrientation orientation) : base(orientation) { Span = span; }
-        public int Span { get; set; } = 1;
-    }
-
     public abstract class ItemsView : View
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView), null,
@@ -283,8 +257,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(ItemsView), null,
             propertyChanged: (b, o, n) => ((ItemsView)b).realizer.Rebuild());
         public static readonly BindableProperty EmptyViewProperty = BindableProperty.Create(nameof(EmptyView), typeof(object), typeof(ItemsView), null);
-        public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BindableProperty.Create(nameof(HorizontalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ItemsView), ScrollBarVisibility.Default);
-        public static readonly BindableProperty VerticalScrollBarVisibilityProperty = BindableProperty.Create(nameof(VerticalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ItemsView), ScrollBarVisibility.Default);
 
         internal readonly ItemRealizer realizer;
 
@@ -297,8 +269,6 @@ namespace Xamarin.Forms
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object EmptyView { get => GetValue(EmptyViewProperty); set => SetValue(EmptyViewProperty, value); }
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
-        public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
 
         // Stand-in hooks: one realized view per item (BindingContext = item), and the items themselves.
         public IReadOnlyList<Element> RealizedItems => realizer.Realized;
@@ -308,8 +278,6 @@ namespace Xamarin.Forms
 
         public virtual void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true)
             => SendScrolled(index, index, index);
-        public virtual void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true)
-            => ScrollTo(realizer.IndexOf(item), -1, position, animate);
 
         protected void SendScrolled(int first, int center, int last) =>
             Scrolled?.Invoke(this, new ItemsViewScrolledEventArgs { FirstVisibleItemIndex = first, CenterItemIndex = center, LastVisibleItemIndex = last });
@@ -368,17 +336,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public class CollectionView : SelectableItemsView
-    {
-        public static readonly BindableProperty ItemsLayoutProperty = BindableProperty.Create(nameof(ItemsLayout), typeof(IItemsLayout), typeof(CollectionView), null,
-            defaultValueCreator: b => new LinearItemsLayout(ItemsLayoutOrientation.Vertical));
-        public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(object), typeof(CollectionView), null);
-        public static readonly BindableProperty FooterProperty = BindableProperty.Create(nameof(Footer), typeof(object), typeof(CollectionView), null);
-        public IItemsLayout ItemsLayout { get => (IItemsLayout)GetValue(ItemsLayoutProperty); set => SetValue(ItemsLayoutProperty, value); }
-        public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
-        public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
-    }
-
     public class CarouselView : ItemsView
     {
         public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(int), typeof(CarouselView), 0, BindingMode.TwoWay,
@@ -386,9 +343,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty CurrentItemProperty = BindableProperty.Create(nameof(CurrentItem), typeof(object), typeof(CarouselView), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((CarouselView)b).OnCurrentItemChanged(o, n));
         public static readonly BindableProperty IsSwipeEnabledProperty = BindableProperty.Create(nameof(IsSwipeEnabled), typeof(bool), typeof(CarouselView), true);
-        public static readonly BindableProperty IsBounceEnabledProperty = BindableProperty.Create(nameof(IsBounceEnabled), typeof(bool), typeof(CarouselView), true);
-        public static readonly BindableProperty LoopProperty = BindableProperty.Create(nameof(Loop), typeof(bool), typeof(CarouselView), true);
-        public static readonly BindableProperty PeekAreaInsetsProperty = BindableProperty.Create(nameof(PeekAreaInsets), typeof(Thickness), typeof(CarouselView), default(Thickness));
         public static readonly BindableProperty IndicatorViewProperty = BindableProperty.Create(nameof(IndicatorView), typeof(IndicatorView), typeof(CarouselView), null,
             propertyChanged: (b, o, n) => ((CarouselView)b).LinkIndicator((IndicatorView)o, (IndicatorView)n));
 
@@ -397,9 +351,6 @@ namespace Xamarin.Forms
         public int Position { get => (int)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
         public object CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
         public bool IsSwipeEnabled { get => (bool)GetValue(IsSwipeEnabledProperty); set => SetValue(IsSwipeEnabledProperty, value); }
-        public bool IsBounceEnabled { get => (bool)GetValue(IsBounceEnabledProperty); set => SetValue(IsBounceEnabledProperty, value); }
-        public bool Loop { get => (bool)GetValue(LoopProperty); set => SetValue(LoopProperty, value); }
-        public Thickness PeekAreaInsets { get => (Thickness)GetValue(PeekAreaInsetsProperty); set => SetValue(PeekAreaInsetsProperty, value); }
         public IndicatorView IndicatorView { get => (IndicatorView)GetValue(IndicatorViewProperty); set => SetValue(IndicatorViewProperty, value); }
 
         public event EventHandler<PositionChangedEventArgs> PositionChanged;

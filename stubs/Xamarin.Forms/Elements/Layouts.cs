@@ -2,12 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
     public enum StackOrientation { Vertical, Horizontal }
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
     public enum ScrollBarVisibility { Default, Always, Never }
     public enum ScrollToPosition { MakeVisible, Start, Center, End }
     [Flags] public enum AbsoluteLayoutFlags { None = 0, XProportional = 1, YProportional = 2, WidthProportional = 4, HeightProportional = 8, PositionProportional = 3, SizeProportional = 12, All = ~0 }
@@ -62,17 +60,10 @@ namespace Xamarin.Forms
 
     public abstract class Layout : View
     {
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty CascadeInputTransparentProperty = BindableProperty.Create(nameof(CascadeInputTransparent), typeof(bool), typeof(Layout), true);
 
-        public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
 
-        public event EventHandler LayoutChanged;
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
-        protected virtual void LayoutChildren(double x, double y, double width, double height) { }
         internal virtual void RemoveLogical(Element child) { if (child.Parent == this) child.Parent = null; }
     }
 
@@ -95,10 +86,8 @@ namespace Xamarin.Forms
         protected virtual void OnRemoved(T view) { }
     }
 
-    public class TemplatedView : Layout { }
-
     [ContentProperty("Content")]
-    public class ContentView : TemplatedView
+    public class ContentView : Layout
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentView), null,
             propertyChanged: (b, o, n) => { if (o is View ov && ov.Parent == b) ov.Parent = null; if (n is View nv) nv.Parent = (Element)b; });
@@ -122,33 +111,9 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ScrollView), null,
             propertyChanged: (b, o, n) => { if (o is View ov && ov.Parent == b) ov.Parent = null; if (n is View nv) nv.Parent = (Element)b; });
-        public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(ScrollOrientation), typeof(ScrollView), ScrollOrientation.Vertical);
-        public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BindableProperty.Create(nameof(HorizontalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ScrollView), ScrollBarVisibility.Default);
-        public static readonly BindableProperty VerticalScrollBarVisibilityProperty = BindableProperty.Create(nameof(VerticalScrollBarVisibility), typeof(ScrollBarVisibility), typeof(ScrollView), ScrollBarVisibility.Default);
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
-        public ScrollOrientation Orientation { get => (ScrollOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
-        public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
-        public double ScrollX { get; private set; }
-        public double ScrollY { get; private set; }
-        public event EventHandler<ScrolledEventArgs> Scrolled;
-
-        public Task ScrollToAsync(double x, double y, bool animated)
-        {
-            ScrollX = x; ScrollY = y;
-            Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
-            return Task.CompletedTask;
-        }
-        public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated) => Task.CompletedTask;
         internal override void RemoveLogical(Element child) { if (child == Content) Content = null; else base.RemoveLogical(child); }
-    }
-
-    public class ScrolledEventArgs : EventArgs
-    {
-        public ScrolledEventArgs(double x, double y) { ScrollX = x; ScrollY = y; }
-        public double ScrollX { get; }
-        public double ScrollY { get; }
     }
 
     public class StackLayout : Layout<View>

@@ -11,9 +11,6 @@ namespace Xamarin.Forms
     public class Page : VisualElement
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
-        public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
-        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
-        public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
 
         readonly ElementCollection<ToolbarItem> toolbarItems;
         bool hasAppeared;
@@ -21,12 +18,9 @@ namespace Xamarin.Forms
         public Page() { toolbarItems = new ElementCollection<ToolbarItem>(this); }
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-        public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
         public IList<ToolbarItem> ToolbarItems => toolbarItems;
 
-        public event EventHandler Appearing, Disappearing, LayoutChanged;
+        public event EventHandler Appearing, Disappearing;
 
         // True between SendAppearing and SendDisappearing (the page is on screen).
         public bool HasAppeared => hasAppeared;
@@ -34,8 +28,6 @@ namespace Xamarin.Forms
         protected virtual void OnAppearing() { }
         protected virtual void OnDisappearing() { }
         protected virtual bool OnBackButtonPressed() => false;
-        protected virtual void LayoutChildren(double x, double y, double width, double height) { }
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
 
         public virtual void SendAppearing()
         {
@@ -106,7 +98,6 @@ namespace Xamarin.Forms
             Clicked?.Invoke(this, EventArgs.Empty);
             cmd?.Execute(p);
         }
-        public void SendClicked() => Activate();
     }
 
     public class ToolbarItem : MenuItem

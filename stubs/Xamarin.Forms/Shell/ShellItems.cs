@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms: Shell's building blocks (BaseShellItem, ShellItem/FlyoutItem/TabBar, ShellSection/Tab, ShellContent), Routing, ShellNavigationState and navigation event args, QueryPropertyAttribute, BackButtonBehavior.
+// Stand-in for Xamarin.Forms: Shell's building blocks (BaseShellItem, ShellItem/FlyoutItem, ShellSection, ShellContent), Routing, ShellNavigationState and navigation event args, QueryPropertyAttribute, BackButtonBehavior.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -181,7 +181,6 @@ namespace Xamarin.Forms
     }
 
     public class FlyoutItem : ShellItem { }
-    public class TabBar : ShellItem { }
 
     [ContentProperty("Items")]
     public class ShellSection : ShellGroupItem
@@ -219,8 +218,6 @@ namespace Xamarin.Forms
         }
         public static implicit operator ShellSection(TemplatedPage page) => (ShellContent)page;
     }
-
-    public class Tab : ShellSection { }
 
     [ContentProperty("Content")]
     public class ShellContent : BaseShellItem

@@ -123,7 +123,7 @@ namespace Xamarin.Forms.Xaml
             }
             else obj = Construct(type, node, ctx, consumed);
             Fill(obj, type, node, ctx, consumed);
-            if (obj is IMarkupExtension me && !(obj is BindingBase)) return me.ProvideValue(new Services(obj, null, ctx.Root));
+            if (obj is IMarkupExtension me && !(obj is BindingBase)) return me.ProvideValue(new Services());
             return obj;
         }
 
@@ -584,7 +584,7 @@ namespace Xamarin.Forms.Xaml
                 var pi = FindProp(type, name) ?? throw new XamlParseException($"No property {name} on {type.Name}", li);
                 pi.SetValue(ext, ConvertTo(Arg(kv.Value, context, li, ctx), pi.PropertyType, pi, li, ctx));
             }
-            if (ext is IMarkupExtension me) return me.ProvideValue(new Services(ext, null, ctx.Root));
+            if (ext is IMarkupExtension me) return me.ProvideValue(new Services());
             return ext;
         }
 
@@ -625,12 +625,8 @@ namespace Xamarin.Forms.Xaml
 
         static object ResolveReference(string name, Ctx ctx) => FindName(name, ctx) ?? throw new NotYet(name);
 
-        sealed class Services : IServiceProvider, IProvideValueTarget, IRootObjectProvider
+        sealed class Services : IServiceProvider
         {
-            public Services(object obj, object prop, object root) { TargetObject = obj; TargetProperty = prop; RootObject = root; }
-            public object TargetObject { get; }
-            public object TargetProperty { get; }
-            public object RootObject { get; }
             public object GetService(Type serviceType) => serviceType.IsInstanceOfType(this) ? this : null;
         }
     }
