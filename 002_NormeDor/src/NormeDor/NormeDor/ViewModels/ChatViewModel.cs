@@ -160,7 +160,7 @@ namespace NormeDor.ViewModels
                 }
 
                 //Imposto la sessione corrente
-                newURL = newURL.Replace("?idsessione=", "?idsessione=" + (saxUser is SaxUserOP ? ((SaxUserOP)saxUser).PortalSessionID : ((SaxUserPaz)saxUser).PortalSessionID));
+                newURL = newURL.Replace("?idsessione=", "?idsessione=" + saxUser.GetPropertyValue<string>("PortalSessionID"));
 
                 //Imposto l'ID della conversazione
                 newURL = newURL.Replace("&idc=", "&idc=" + URIChat.Substring(URIChat.LastIndexOf("/") + 1));
