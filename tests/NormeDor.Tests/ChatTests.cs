@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using NormeDor.Models;
 using NormeDor.Views;
+using StandIn;
 using Xamarin.Forms;
 using Xunit;
 
@@ -21,11 +22,11 @@ namespace NormeDor.Tests
         }
 
         // The element on the line of the page's text that contains the text (k lines further).
-        Element At(string text, int k = 0)
+        Element At(string text, int k = 0) => Phone.Ui(() =>
         {
-            var (t, els) = Phone.Snapshot();
-            return els[t.Split('\n').Skip(1).ToList().FindIndex(l => l.Contains(text)) + k];
-        }
+            var els = Screen.Collect(Phone.CurrentPage);
+            return els[els.FindIndex(x => x.Text.Contains(text)) + k].Element;
+        });
 
         void OpenChat(string route, string service, string userHint, string user, string pwd)
         {

@@ -4,6 +4,7 @@ using NormeDor.Models;
 using NormeDor.Services;
 using NormeDor.ViewModels;
 using NormeDor.Views;
+using StandIn;
 using Xamarin.Forms;
 using Xunit;
 
@@ -17,14 +18,13 @@ namespace NormeDor.Tests
         }
 
         // The element of the shown page whose line (as the phone prints it) contains the text; last=true takes the last such line.
-        Element E(string text, bool last = false)
+        Element E(string text, bool last = false) => Phone.Ui(() =>
         {
-            var (t, els) = Phone.Snapshot();
-            var lines = t.Split('\n').Skip(1).ToList();
-            var i = last ? lines.FindLastIndex(l => l.Contains(text)) : lines.FindIndex(l => l.Contains(text));
-            Assert.True(i >= 0, "no '" + text + "' in\n" + t);
-            return els[i];
-        }
+            var els = Screen.Collect(Phone.CurrentPage);
+            var i = last ? els.FindLastIndex(x => x.Text.Contains(text)) : els.FindIndex(x => x.Text.Contains(text));
+            Assert.True(i >= 0, "no '" + text + "' in\n" + Screen.Text(Phone.CurrentPage));
+            return els[i].Element;
+        });
         void Tap(string text, bool last = false) => Phone.Tap(E(text, last));
         bool On<T>() where T : Page => Phone.WaitUntil(() => Phone.CurrentPage is T);
         T Beside<T>(string label) => Phone.Elements().OfType<Label>().First(l => l.Text == label).Parent.LogicalChildren.OfType<T>().FirstOrDefault();
