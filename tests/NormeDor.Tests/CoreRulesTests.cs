@@ -5,13 +5,14 @@ using System.Text;
 using System.Threading.Tasks;
 using NormeDor.Models;
 using NormeDor.Services;
+using SkiaSharp;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace NormeDor.Tests
 {
-    // Rules the jobs rest on that run without a page: parsing.
+    // Rules the jobs rest on that run without a page: parsing, the ticket store, encryption.
     public class CoreRulesTests : IDisposable
     {
         readonly string dataDir = Path.Combine(Path.GetTempPath(), "normedor-core-" + Guid.NewGuid().ToString("N"));
@@ -48,6 +49,49 @@ namespace NormeDor.Tests
             var unknown = new TApplicationJSON();
             await unknown.DeserializeFrom(new StringContent("{\"ClazzName\":\"Nothing\",\"Clazz\":{\"A\":1}"));
             Assert.IsType<Newtonsoft.Json.Linq.JObject>(unknown.Clazz);
+
+            var ticket = new TTicket(7, new MemoryStream(new byte[] { 1, 2, 3 }));
+            var json = new TApplicationJSON(TTicket.TipoDato, ticket);
+            Record.Exception(() => json.Serialize());
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.NotNull(ticket.Payload);
+            GC.KeepAlive(json);
+        }
+
+        static MemoryStream Png()
+        {
+            using (var bitmap = new SKBitmap(2, 2))
+                return new MemoryStream(SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
+        }
+
+        [Fact]
+        public async Task StoreTicketKeepsTheSavedTicketsWhenAnotherCannotBeWritten()
+        {
+            var store = new StoreTicket();
+            var first = new TTicket(1, Png());
+            Assert.True(await store.AddItemAsync(first));
+            first.Dispose(); // as the TRender that brought it does once collected
+            Assert.False(await store.AddItemAsync(new TTicket(2, Png())));
+
+            var saved = new TTicket(1, null);
+            await new StoreTicket().GetItemAsync(saved);
+            Assert.NotNull(saved.Payload);
+        }
+
+        [Fact]
+        public async Task CryptoRijndaelEncryptsAndDecryptsTheCallersStream()
+        {
+            var text = Encoding.UTF8.GetBytes("Referto di Mario Rossi");
+            var stream = new MemoryStream();
+            stream.Write(text, 0, text.Length);
+            using (var crypto = new CryptoRijndael())
+            {
+                await crypto.EncryptStreamAsync(stream);
+                Assert.NotEqual(text, stream.ToArray());
+                await crypto.DecryptStreamAsync(stream);
+            }
+            Assert.Equal(text, stream.ToArray());
         }
     }
 }

@@ -84,6 +84,11 @@ namespace NormeDor.Tests
             string url = null;
             Assert.True(Phone.WaitUntil(() => (url = (Shell.Current.CurrentPage?.FindByName("WebViewMain") as WebView)?.Source is UrlWebViewSource u ? u.Url : null)?.Contains("referti") == true));
             Assert.Matches(@"^http://127\.0\.0\.1:5080/portal/referti/\?idsessione=[^&]+&", url);
+            Phone.Ui(() => Vm.GoToPortalCommand.Execute("30"));
+            Assert.Equal("Login Area Operatore", Vm.PopupLoginTitle);
+            Login(-1, "op.verdi", "Operatore1!", openHandler: false);
+            Assert.True(Phone.WaitUntil(() => Phone.CurrentPage is SpeechToTextPage));
+            Assert.Equal("op.verdi", ((SpeechToTextViewModel)Phone.CurrentPage.BindingContext).Username);
         }
 
         [Fact]
@@ -129,6 +134,9 @@ namespace NormeDor.Tests
             Phone.Ui(() => Assert.Equal("#FF0F5E78", ((Android.Widget.TextView)Renderer.Current.GetNative(user)).HighlightColor.ToString()));
             var carousel = home.FindByName<CarouselView.FormsPlugin.Abstractions.CarouselViewControl>("HomeCarouselView");
             Assert.True(Phone.WaitUntil(() => carousel.Position == 1, 8000));
+            Phone.Ui(() => Vm.StartCarouselEngineCommand.Execute(carousel)); // as the page's next appearing does
+            Assert.True(Phone.WaitUntil(() => carousel.Position != 1, 8000));
+            Assert.Equal(2, carousel.Position);
             Phone.Tap(El<Image>("img"));
             Assert.NotNull(Phone.Ui(() => El<Image>("img").GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command));
             System.Threading.Thread.Sleep(5500);

@@ -99,8 +99,13 @@ namespace NormeDor.Tests
         public void RegistrationChecksItsFieldsComputesTheCodiceFiscaleAndReachesTheQuestions()
         {
             OpenSelectLogin();
+            Phone.Network(false);
             Tap("[Button] 'Registrati'");
             Assert.True(On<RegisterPazPage>());
+            Tap("[Button] 'Seleziona'");
+            Assert.True(Toasted("Errore: Connessione ad Internet assente"));
+            Tap("[Button] 'Chiudi'");
+            Phone.Network(true);
             Tap("[Button] 'Registrami'");
             Assert.True(Toasted("Inserisci il tuo nome"));
             Phone.Type(Phone.Find<Entry>("Name"), "Mario");

@@ -36,7 +36,7 @@ namespace NormeDor.Models
         public string Serialize()
         {
             return JsonConvert.SerializeObject(
-                new TApplicationJSON(ClazzName, Clazz),
+                this,
                 new JsonSerializerSettings { DateFormatString = "dd/MM/yyyy HH:mm:ss.fff" }
                 );
         }

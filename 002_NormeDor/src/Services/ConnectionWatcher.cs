@@ -59,7 +59,7 @@ namespace NormeDor.Services
                         break;
                     }
 
-                    Thread.Sleep(aSecondsConnControl);
+                    Thread.Sleep(aSecondsConnControl * 1000);
 
                     worker.ReportProgress(1);
                 }

@@ -84,21 +84,22 @@ namespace NormeDor.Services
 
             stream.Position = 0;
 
-            using (CryptoStream myCryptStream = new CryptoStream(stream, rmCrypto.CreateEncryptor(key, iv), CryptoStreamMode.Read))
+            using (CryptoStream myCryptStream = new CryptoStream(stream, rmCrypto.CreateEncryptor(key, iv), CryptoStreamMode.Read, true))
             {
-                stream.Dispose();
-                stream = new MemoryStream();
+                MemoryStream myResult = new MemoryStream();
 
                 try
                 {
-                    await myCryptStream.CopyToAsync(stream);
+                    await myCryptStream.CopyToAsync(myResult);
+                    stream.SetLength(0);
+                    myResult.WriteTo(stream);
                     stream.Position = 0;
                 }
                 catch
                 {
-                    if (stream != null)
+                    if (myResult != null)
                     {
-                        stream.Dispose();
+                        myResult.Dispose();
                     }
 
                     throw;
@@ -117,21 +118,22 @@ namespace NormeDor.Services
 
             stream.Position = 0;
 
-            using (CryptoStream myCryptStream = new CryptoStream(stream, rmCrypto.CreateDecryptor(key, iv), CryptoStreamMode.Read))
+            using (CryptoStream myCryptStream = new CryptoStream(stream, rmCrypto.CreateDecryptor(key, iv), CryptoStreamMode.Read, true))
             {
-                stream.Dispose();
-                stream = new MemoryStream();
+                MemoryStream myResult = new MemoryStream();
 
                 try
                 {
-                    await myCryptStream.CopyToAsync(stream);
+                    await myCryptStream.CopyToAsync(myResult);
+                    stream.SetLength(0);
+                    myResult.WriteTo(stream);
                     stream.Position = 0;
                 }
                 catch
                 {
-                    if (stream != null)
+                    if (myResult != null)
                     {
-                        stream.Dispose();
+                        myResult.Dispose();
                     }
 
                     throw;

@@ -204,12 +204,19 @@ namespace NormeDor.ViewModels
             {
                 Toast.ShortAlert(ex.Message);
 
-                SaxUserPaz lTempSaxUser = (await (Login.ExecuteLogin<SaxUserPaz>()) as SaxUserPaz);
-                if (lTempSaxUser is SaxUserPaz && !lTempSaxUser.IsEmpty())
+                try
                 {
-                    Username = lTempSaxUser.Username;
+                    SaxUserPaz lTempSaxUser = (await (Login.ExecuteLogin<SaxUserPaz>()) as SaxUserPaz);
+                    if (lTempSaxUser is SaxUserPaz && !lTempSaxUser.IsEmpty())
+                    {
+                        Username = lTempSaxUser.Username;
+                    }
+                    bioLogin = await this.CheckBioToken(lTempSaxUser);
                 }
-                bioLogin = await this.CheckBioToken(lTempSaxUser);
+                catch (Exception exRetry)
+                {
+                    Toast.ShortAlert(exRetry.Message);
+                }
             }
             catch (Exception ex)
             {

@@ -172,12 +172,19 @@ namespace NormeDor.ViewModels
             catch (PortalSessionException error)
             {
                 Toast.ShortAlert(error.Message);
-                var saxUserOP = await Login.ExecuteLogin<SaxUserOP>() as SaxUserOP;
-                if (saxUserOP is SaxUserOP && !(saxUserOP.IsEmpty()))
+                try
                 {
-                    Username = saxUserOP.Username;
+                    var saxUserOP = await Login.ExecuteLogin<SaxUserOP>() as SaxUserOP;
+                    if (saxUserOP is SaxUserOP && !(saxUserOP.IsEmpty()))
+                    {
+                        Username = saxUserOP.Username;
+                    }
+                    bioLogin = await CheckBioToken(saxUserOP);
                 }
-                bioLogin = await CheckBioToken(saxUserOP);
+                catch (Exception ex)
+                {
+                    Toast.ShortAlert(ex.Message);
+                }
             }
             catch (Exception ex)
             {

@@ -15,10 +15,10 @@ namespace NormeDor.Views
             InitializeComponent();
 
             // Add Handler to avoid Route Change if back to home from another Tab
-            Shell.Current.Navigating += (sender, e) =>
+            Shell.Current.Navigating += async (sender, e) =>
             {
                 if (e.Source == ShellNavigationSource.Pop && e.Current.Location.OriginalString.EndsWith("/homepaz"))
-                    Shell.Current.GoToAsync("//home").Wait();
+                    await Shell.Current.GoToAsync("//home");
             };
 
             BindingContext = viewModel = new HomePazViewModel(new SelectLoginPage(), "ChatPage", "VideoChatPage");

@@ -31,7 +31,7 @@ namespace NormeDor.Services
                         .Encode(SKEncodedImageFormat.Png, 100)
                         .SaveTo(dest);
                 }
-
+                dest.Position = 0;
             }
             catch
             {

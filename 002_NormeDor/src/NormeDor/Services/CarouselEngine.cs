@@ -7,6 +7,7 @@ namespace NormeDor.Services
     public class CarouselEngine
     {
         private BackgroundWorker bgWorkerRollImgs;
+        private ProgressChangedEventHandler rollImgsHandler;
 
         public CarouselEngine()
         {
@@ -54,7 +55,7 @@ namespace NormeDor.Services
                         break;
                     }
 
-                    Thread.Sleep(aSecondsRollImags);
+                    Thread.Sleep(aSecondsRollImags * 1000);
                     worker.ReportProgress(1);
                 }
             };
@@ -62,7 +63,8 @@ namespace NormeDor.Services
 
         public void Start(CarouselViewControl aCarousel, int carouselMaxItem)
         {
-            bgWorkerRollImgs.ProgressChanged += (object sender, ProgressChangedEventArgs e) =>
+            bgWorkerRollImgs.ProgressChanged -= rollImgsHandler;
+            bgWorkerRollImgs.ProgressChanged += rollImgsHandler = (object sender, ProgressChangedEventArgs e) =>
             {
                 try
                 {

@@ -12,11 +12,11 @@ namespace NormeDor.Views
         {
             InitializeComponent();
             ContainerButtons.Children.Remove(BtnAcqDoc);
-            Shell.Current.Navigating += (s, e) =>
+            Shell.Current.Navigating += async (s, e) =>
             {
                 if (e.Source == ShellNavigationSource.ShellItemChanged && e.Current.Location.OriginalString.EndsWith("/saxutilities"))
                 {
-                    Shell.Current.GoToAsync("//home").Wait();
+                    await Shell.Current.GoToAsync("//home");
                 }
             };
             BindingContext = new SaxUtilitiesViewModel();

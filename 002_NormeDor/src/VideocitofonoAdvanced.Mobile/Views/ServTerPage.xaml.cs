@@ -15,11 +15,11 @@ namespace NormeDor.Views
         {
             InitializeComponent();
 
-            Shell.Current.Navigating += (s, e) =>
+            Shell.Current.Navigating += async (s, e) =>
             {
                 if (e.Source == ShellNavigationSource.Pop && e.Current.Location.OriginalString.EndsWith("/servter"))
                 {
-                    Shell.Current.GoToAsync("//home").Wait();
+                    await Shell.Current.GoToAsync("//home");
                 }
             };
             BindingContext = viewModel = new ServTerViewModel();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
@@ -1000,7 +1001,11 @@ namespace NormeDor.ViewModels
                         (user is SaxUserOP ? ((SaxUserOP)user).PortalSessionID : user is SaxUserPaz ? ((SaxUserPaz)user).PortalSessionID : string.Empty));
                         if (uri.Contains("*")) uri = uri.Remove(uri.IndexOf("*"));
 
-                        if (((App)Application.Current).PreSets.Options.GetOption<bool>(Keyword.HOME_LINKS_INTO_EXTERNAL_BROWSER))
+                        if (this.FenneraServices.Any(x => x.IsNative && x.URI == uri))
+                        {
+                            await Shell.Current.GoToAsync(uri + "?saxuserusername=" + Uri.EscapeDataString(user.Username) + "&saxuserpassword=" + Uri.EscapeDataString(user.Password));
+                        }
+                        else if (((App)Application.Current).PreSets.Options.GetOption<bool>(Keyword.HOME_LINKS_INTO_EXTERNAL_BROWSER))
                         {
                             await Browser.OpenAsync(uri, new BrowserLaunchOptions
                             {

@@ -16,12 +16,12 @@ public partial class HomeOPPage : ContentPage
 
 		// https://stackoverflow.com/a/51195982
 		// Ensure that Shell only has a single stack and doesn't have a moment where it temporarily has no pages in the stack.
-		Shell.Current.Navigating += (sender, e) =>
+		Shell.Current.Navigating += async (sender, e) =>
 		{
 			if (e.Source == ShellNavigationSource.Pop &&
 			e.Current.Location.OriginalString.EndsWith("/homepaz"))
 			{
-				Shell.Current.GoToAsync("//home").Wait();
+				await Shell.Current.GoToAsync("//home");
 			}
 		};
 

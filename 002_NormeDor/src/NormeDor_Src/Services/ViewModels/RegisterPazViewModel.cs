@@ -111,6 +111,7 @@ namespace NormeDor.ViewModels
                 PopupBirthplacesIsOpen = true;
                 if (taskLoadBirthplaces != null)
                 {
+                        if (taskLoadBirthplaces.IsFaulted) taskLoadBirthplaces = LoadBirthplaces();
                         await taskLoadBirthplaces;
                         taskLoadBirthplaces = null;
                 }

@@ -237,7 +237,7 @@ namespace NormeDor.Services
             }
             catch
             {
-                stringList = string.Empty;
+                throw;
             }
 
             return stringList;

@@ -158,12 +158,16 @@ namespace NormeDor.ViewModels
             catch (PortalSessionException ex)
             {
                 Toast.ShortAlert(ex.Message);
-                ISaxUser aSaxUser = (ISaxUser)await Login.ExecuteLogin<SaxUserOP>();
-                if (aSaxUser is SaxUserOP && !((SaxUserOP)aSaxUser).IsEmpty())
+                try
                 {
-                    Username = ((SaxUserOP)aSaxUser).Username;
+                    ISaxUser aSaxUser = (ISaxUser)await Login.ExecuteLogin<SaxUserOP>();
+                    if (aSaxUser is SaxUserOP && !((SaxUserOP)aSaxUser).IsEmpty())
+                    {
+                        Username = ((SaxUserOP)aSaxUser).Username;
+                    }
+                    bioLogin = await CheckBioToken(aSaxUser);
                 }
-                bioLogin = await CheckBioToken(aSaxUser);
+                catch (Exception exRetry) { Toast.ShortAlert(exRetry.Message); }
             }
             catch (Exception ex)
             {
