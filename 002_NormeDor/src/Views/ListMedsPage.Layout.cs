@@ -135,7 +135,7 @@ namespace NormeDor.Views
         private object LoadCardiologyTemplate()
         {
             var assembly = typeof(ListMedsPage).Assembly;
-            var resourceName = Array.Find(assembly.GetManifestResourceNames(), (name) => name.EndsWith("Bribenix.NormeDor.NormeDor.Views.ListMedsPage.xaml"));
+            var resourceName = Array.Find(assembly.GetManifestResourceNames(), (name) => name.EndsWith("NormeDor.Views.ListMedsPage.xaml"));
             using (var reader = new System.IO.StreamReader(assembly.GetManifestResourceStream(resourceName)))
             {
                 var xamlPage = new ContentPage().LoadFromXaml(reader.ReadToEnd());
