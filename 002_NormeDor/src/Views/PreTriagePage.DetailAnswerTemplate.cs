@@ -2,9 +2,9 @@ namespace NormeDor.Views
 {
     public partial class PreTriagePage : global::Xamarin.Forms.ContentPage
     {
-        private sealed partial class ag
+        private sealed partial class QuestionTemplate
         {
-            internal sealed partial class ai
+            internal sealed partial class DetailAnswerTemplate
             {
                 internal PreTriagePage root;
 

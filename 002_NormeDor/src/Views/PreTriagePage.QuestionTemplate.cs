@@ -10,7 +10,7 @@ namespace NormeDor.Views
     {
         private object LoadAnswerTemplate() => CreateAnswerCell();
 
-        private object LoadDetailAnswerTemplate() => new ag.ai { root = this }.LoadDataTemplate();
+        private object LoadDetailAnswerTemplate() => new QuestionTemplate.DetailAnswerTemplate { root = this }.LoadDataTemplate();
 
         private object LoadQuestionTemplate()
         {
