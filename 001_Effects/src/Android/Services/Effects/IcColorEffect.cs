@@ -63,11 +63,10 @@ namespace FOG.Droid.Services.Effects
             var _ImageView = Control as ImageView;
             if (_ImageView != null)
             {
-                var _ImageRenderer = _ImageView as Xamarin.Forms.Platform.Android.FastRenderers.ImageRenderer;
                 if (Control is Xamarin.Forms.Platform.Android.FastRenderers.ImageRenderer)
                 {
                     PorterDuffColorFilter ColorFilter = new PorterDuffColorFilter(color, PorterDuff.Mode.SrcIn);
-                    _ImageRenderer.SetColorFilter(ColorFilter);
+                    _ImageView.SetColorFilter(ColorFilter);
                     return;
                 }
             }
