@@ -60,7 +60,7 @@ namespace NormeDor.Views.Components {
                 propertyName: "PopupLoginLoginCommandParameter",
                 returnType: typeof(string),
                 declaringType: typeof(PopupLogin),
-                defaultValue: default(Command),
+                defaultValue: default(string),
                 defaultBindingMode: BindingMode.OneWay);
 
         public static readonly BindableProperty PopupLoginCloseCommandProperty =
