@@ -36,8 +36,6 @@ namespace NormeDor.Services
             {
                 mySaxUser.SetPropertyValue("Token", myLoginInfo.Token);
                 mySaxUser.SetPropertyValue("Alias", myLoginInfo.Alias);
-                mySaxUser.SetPropertyValue("Alias", myLoginInfo.Alias);
-                mySaxUser.SetPropertyValue("PortalSessionID", myLoginInfo.PortalSessionID);
                 mySaxUser.SetPropertyValue("PortalSessionID", myLoginInfo.PortalSessionID);
 
                 //To optimize working on Android, we work on DB like: Add/Update/Delete
@@ -61,7 +59,6 @@ namespace NormeDor.Services
             if (string.IsNullOrWhiteSpace(mySaxUser.Username)) return null;
 
             string myPortalSessionID = mySaxUser.GetPropertyValue<string>("PortalSessionID");
-            if (string.IsNullOrWhiteSpace(myPortalSessionID)) myPortalSessionID = mySaxUser.GetPropertyValue<string>("PortalSessionID");
 
             mySaxUser = await ExecuteLoginPortal<T>(mySaxUser.Username, myPortalSessionID, mySaxUser.Token);
 
@@ -77,7 +74,6 @@ namespace NormeDor.Services
             ISaxUser mySaxUser = (T)Activator.CreateInstance(typeof(T), username, string.Empty);
 
             mySaxUser.SetPropertyValue("PortalSessionID", portalSessionID);
-            mySaxUser.SetPropertyValue("PortalSessionID", portalSessionID);
 
             string myRole = string.Empty;
             if (mySaxUser is SaxUserOP) myRole = "op";
@@ -92,8 +88,6 @@ namespace NormeDor.Services
                 {
                     mySaxUser.SetPropertyValue("Token", aToken); 
                     mySaxUser.SetPropertyValue("Alias", myLoginInfo.Alias);
-                    mySaxUser.SetPropertyValue("Alias", myLoginInfo.Alias);
-                    mySaxUser.SetPropertyValue("PortalSessionID", myLoginInfo.PortalSessionID);
                     mySaxUser.SetPropertyValue("PortalSessionID", myLoginInfo.PortalSessionID);
 
                     //To optimize working on Android, we work on DB like: Add/Update/Delete

@@ -35,7 +35,7 @@ namespace NormeDor.Services
             return database.Table<MedicinaClass>().OrderBy((x) => x.Name).ToListAsync();
         }
 
-        public Task<List<MedicinaClass>> GetComparer(string text)
+        public Task<List<MedicinaClass>> SearchByName(string text)
         {
             return database.QueryAsync<MedicinaClass>("SELECT * FROM MedicinaClass WHERE Name LIKE ? ORDER BY Name", "%" + text + "%");
         }

@@ -95,7 +95,7 @@ namespace NormeDor.Services
 
             // ## + parametri dispositivo (come ad esempio guid, nome, modello, ecc.)
             if (path.Contains("?")) { path += "&"; } else { path += "?"; };
-            path += "deviceguid=" + await SecureStorage.GetAsync("device.guid") + "&devicename=" + DeviceInfo.Name + "&devicemodel=" + DeviceInfo.Model +
+            path += "deviceguid=" + await SecureStorage.GetAsync(App.Consts.DEVICE_GUID) + "&devicename=" + DeviceInfo.Name + "&devicemodel=" + DeviceInfo.Model +
                 "&devicemanufacturer=" + DeviceInfo.Manufacturer + "&deviceidiom=" + DeviceInfo.Idiom.ToString() + "&devicetype=" + DeviceInfo.DeviceType.ToString() +
                 "&deviceplatform=" + DeviceInfo.Platform.ToString() + "&deviceversion=" + DeviceInfo.VersionString.ToString();
 
@@ -176,7 +176,7 @@ namespace NormeDor.Services
 
             // ## + parametri dispositivo (come ad esempio guid, nome, modello, ecc.)
             if (path.Contains("?")) { path += "&"; } else { path += "?"; };
-            path += "deviceguid=" + await SecureStorage.GetAsync("device.guid") + "&devicename=" + DeviceInfo.Name + "&devicemodel=" + DeviceInfo.Model +
+            path += "deviceguid=" + await SecureStorage.GetAsync(App.Consts.DEVICE_GUID) + "&devicename=" + DeviceInfo.Name + "&devicemodel=" + DeviceInfo.Model +
                 "&devicemanufacturer=" + DeviceInfo.Manufacturer + "&deviceidiom=" + DeviceInfo.Idiom.ToString() + "&devicetype=" + DeviceInfo.DeviceType.ToString() +
                 "&deviceplatform=" + DeviceInfo.Platform.ToString() + "&deviceversion=" + DeviceInfo.VersionString.ToString();
 
@@ -492,7 +492,7 @@ namespace NormeDor.Services
                 {
                     // ## + parametri dispositivo e della sessione di invio
                     if (path.Contains("?")) { path += "&"; } else { path += "?"; };
-                    path += "deviceguid=" + await SecureStorage.GetAsync("device.guid") + "&devicename=" + DeviceInfo.Name + "&devicemodel=" + DeviceInfo.Model +
+                    path += "deviceguid=" + await SecureStorage.GetAsync(App.Consts.DEVICE_GUID) + "&devicename=" + DeviceInfo.Name + "&devicemodel=" + DeviceInfo.Model +
                         "&devicemanufacturer=" + DeviceInfo.Manufacturer + "&deviceidiom=" + DeviceInfo.Idiom.ToString() + "&devicetype=" + DeviceInfo.DeviceType.ToString() +
                         "&deviceplatform=" + DeviceInfo.Platform.ToString() + "&deviceversion=" + DeviceInfo.VersionString.ToString() +
                         "&sessionid=" + mySessionID + "&isfinal=" + isFinal.ToString() + "&part=" + part.ToString();

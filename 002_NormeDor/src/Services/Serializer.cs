@@ -72,30 +72,30 @@ namespace NormeDor.Services
             //switch in base al tipo di dato restituito dal server
             switch (item.TipoDato)
             {
-                case "TCodaFilaVia":
+                case TCodaFilaVia.TipoDato:
                     //codci
                     item.DatiRender = ((JObject)item.DatiRender).ToObject<TCodaFilaVia>();
                     break;
-                case "TCodeFilaVia":
+                case TCodeFilaVia.TipoDato:
                     //codci
                     item.DatiRender = ((JObject)item.DatiRender).ToObject<TCodeFilaVia>();
                     break;
-                case "TImmaginiCoda":
+                case TImmaginiCoda.TipoDato:
                     item.DatiRender = JsonConvert.DeserializeObject<TImmaginiCoda>(((JObject)item.DatiRender).ToString(), new StreamConverter());
                     break;
-                case "TImmaginiCode":
+                case TImmaginiCode.TipoDato:
                     //immagini immobili e pubblicita
                     item.DatiRender = JsonConvert.DeserializeObject<TImmaginiCode>(((JObject)item.DatiRender).ToString(), new StreamConverter());
                     break;
-                case "TTicket":
+                case TTicket.TipoDato:
                     //seleziona immobili                        
                     item.DatiRender = JsonConvert.DeserializeObject<TTicket>(((JObject)item.DatiRender).ToString(), new StreamConverter());
                     break;
-                case "TCheckUpdate":
+                case TCheckUpdate.TipoDato:
 
                     item.DatiRender = ((JObject)item.DatiRender).ToObject<TCheckUpdate>();
                     break;
-                case "TRenderError":
+                case TRenderError.TipoDato:
                     
                     item.DatiRender = ((JObject)item.DatiRender).ToObject<TRenderError>();
                     break;
@@ -133,11 +133,11 @@ namespace NormeDor.Services
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            Stream string64 = (Stream)value;
+            Stream stream = (Stream)value;
 
-            using (BinaryReader br = new BinaryReader(string64))
+            using (BinaryReader br = new BinaryReader(stream))
             {
-                byte[] bytearray = br.ReadBytes((Int32)string64.Length);
+                byte[] bytearray = br.ReadBytes((Int32)stream.Length);
                 writer.WriteValue(Convert.ToBase64String(bytearray));
             }
         }

@@ -69,8 +69,7 @@ namespace NormeDor.Services
             }
             try
             {
-                Reminder rem = null;
-                rem = reminders.Find(x => x.ID == item.ID);
+                Reminder rem = reminders.Find(x => x.ID == item.ID);
                 if (rem == null)
                 {
                     rem = item;
@@ -78,7 +77,6 @@ namespace NormeDor.Services
                 else
                 {
                     await RemoveItemAsync(rem);
-                    rem = null;
                     rem = item;
                 }
                 return await Task.FromResult(await AddItemAsync(rem));

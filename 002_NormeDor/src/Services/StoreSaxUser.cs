@@ -116,8 +116,6 @@ namespace NormeDor.Services
                     item.Username = saxUserItem.Username;
                     item.Token = saxUserItem.Token;
                     item.SetPropertyValue<string>("Alias", saxUserItem.GetPropertyValue<string>("Alias"));
-                    item.SetPropertyValue<string>("Alias", saxUserItem.GetPropertyValue<string>("Alias"));
-                    item.SetPropertyValue<string>("PortalSessionID", saxUserItem.GetPropertyValue<string>("PortalSessionID"));
                     item.SetPropertyValue<string>("PortalSessionID", saxUserItem.GetPropertyValue<string>("PortalSessionID"));
 
                 }

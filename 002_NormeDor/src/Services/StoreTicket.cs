@@ -90,8 +90,7 @@ namespace NormeDor.Services
 
             try
             {
-                TTicket _oldItem = null;
-                _oldItem = tickets.Find((x) => x.ID == item.ID);
+                TTicket _oldItem = tickets.Find((x) => x.ID == item.ID);
                 if (_oldItem == null)
                 {
                     _oldItem = item;
@@ -99,7 +98,6 @@ namespace NormeDor.Services
                 else
                 {
                     await RemoveItemAsync(_oldItem);
-                    _oldItem = null;
                     _oldItem = item;
                 }
 
@@ -153,7 +151,6 @@ namespace NormeDor.Services
                         tickets = _preferenceString.ToTicketList();
                     }
 
-                    _oldItem = null;
                     _oldItem = tickets.Find((x) => x.ID == item.ID);
                 }
 

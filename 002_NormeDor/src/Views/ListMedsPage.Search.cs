@@ -38,7 +38,7 @@ namespace NormeDor.Views
 				meds.Clear();
 				/*Take the datas of medication from database*/
 				List<MedicinaClass> t1 = null;
-				t1 = await App.Database.GetComparer(SearchMedicina.Text);
+				t1 = await App.Database.SearchByName(SearchMedicina.Text);
 				var filter = t1.Where(i => i.Name.ToLowerInvariant().Contains(SearchMedicina.Text.ToLowerInvariant())).ToList();
 				/*Add to the collection items*/
 				meds.Replace(filter);
