@@ -33,7 +33,7 @@ namespace NormeDor
 
             if (((App)App.Current).PreSets.Options.GetOption<bool>(Keyword.SHOW_SHELL_SETTINGS))
             {   
-                ShellItem settingsShellSection = new ShellItem()
+                ShellItem settingsShellItem = new ShellItem()
                 {
                     Route = "settings",
                     Title = "Impostazioni",
@@ -46,7 +46,7 @@ namespace NormeDor
                         }
                     }
                 };
-                Items.Add(settingsShellSection);
+                Items.Add(settingsShellItem);
             }
 
             Routing.RegisterRoute("web", typeof(WebPage));
@@ -64,22 +64,22 @@ namespace NormeDor
             Routing.RegisterRoute("BarcodeReaderPage", typeof(BarcodeReaderPage));
             Routing.RegisterRoute("BarcodeReaderResultPage", typeof(BarcodeReaderResultPage));
 
-            Action<string> OnAppShellPropertyChanged = (string areaToHide) => {
+            Action<string> OnAreaToHide = (string areaToHide) => {
                 switch (areaToHide)
                 {
-                    case "Area Operatore":
+                    case App.Consts.Area.OPERATORE:
                         Routing.UnRegisterRoute("homeop");
                         AreaOP.IsVisible = false;
                         break;
-                    case "Area Cliente":
+                    case App.Consts.Area.CLIENTE:
                         Routing.UnRegisterRoute("homepaz");
                         AreaPaz.IsVisible = false;
                         break;
-                    case "Servizi Territoriali":
+                    case App.Consts.Area.SERVIZI_TERRITORIALI:
                         Routing.UnRegisterRoute("servter");
                         ServTer.IsVisible = false;
                         break;
-                    case "Utilità Piattaforma Fennera":
+                    case App.Consts.Area.UTILITA_FENNERA:
                         Routing.UnRegisterRoute("saxutilities");
                         SaxUtilities.IsVisible = false;
                         break;
@@ -88,7 +88,7 @@ namespace NormeDor
                 }
             };
 
-            BindingContext = viewModel = new AppShellViewModel(aConnWatch, OnAppShellPropertyChanged);
+            BindingContext = viewModel = new AppShellViewModel(aConnWatch, OnAreaToHide);
 
             Action OnUserLogged = () => {
                 ShellSection fenneraServicesDisabPage = new ShellSection()

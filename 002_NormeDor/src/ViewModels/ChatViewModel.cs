@@ -148,7 +148,7 @@ namespace NormeDor.ViewModels
                 //Effettuo un login per avviare la sessione dell'utente e aggiornare i dati della webview
                 ISaxUser saxUser = userType == "OP" ? await Services.Login.ExecuteLogin<SaxUserOP>(Username, Password, false) : await Services.Login.ExecuteLogin<SaxUserPaz>(Username, Password, false);
 
-                string newURL = ((string)Application.Current.Resources["url_fennera_portal"]).ToString().Replace("/?", "?");
+                string newURL = Application.Current.Resources["url_fennera_portal"].ToString().Replace("/?", "?");
 
                 if (newURL.Contains("?"))
                 {
@@ -550,11 +550,11 @@ namespace NormeDor.ViewModels
 
                 if (userType == "OP")
                 {
-                    await RESTClient.Instance.FileUploadRequestAsync_OLD("post", ((string)Application.Current.Resources["url_webapi"]).ToString() + "/normedor/upload-file/?option=obj_NormeDor_ChatOp", stream, fileName, new SaxUserOP(username, password), string.Empty);
+                    await RESTClient.Instance.FileUploadRequestAsync_OLD("post", Application.Current.Resources["url_webapi"].ToString() + "/normedor/upload-file/?option=obj_NormeDor_ChatOp", stream, fileName, new SaxUserOP(username, password), string.Empty);
                 }
                 else if (userType == "Paz")
                 {
-                    await RESTClient.Instance.FileUploadRequestAsync_OLD("post", ((string)Application.Current.Resources["url_webapi"]).ToString() + "/normedor/upload-file/?option=obj_NormeDor_ChatPaz", stream, fileName, new SaxUserPaz(username, password), string.Empty);
+                    await RESTClient.Instance.FileUploadRequestAsync_OLD("post", Application.Current.Resources["url_webapi"].ToString() + "/normedor/upload-file/?option=obj_NormeDor_ChatPaz", stream, fileName, new SaxUserPaz(username, password), string.Empty);
                 }
             }
             catch (Exception ex)

@@ -68,7 +68,7 @@ namespace NormeDor.ViewModels
         public ContactViewModel()
         {
             Title = "Contattaci";
-            TelNumber = ((string)Application.Current.Resources["tel_number"]).ToString();
+            TelNumber = Application.Current.Resources["tel_number"].ToString();
 
             SendEmailCommand = new Command(async () => await ExecuteSendEmailCommand());
             TelCommand = new Command<string>(async (telNumber) => await ExecuteTelCommand(telNumber));
@@ -92,7 +92,7 @@ namespace NormeDor.ViewModels
                         {
                             Subject = Oggetto,
                             Body = Messaggio + Environment.NewLine + Environment.NewLine + "Inviato dall'app di " + Nome + ".",
-                            To = new List<string> { ((string)Application.Current.Resources["email_recipient"]).ToString() }
+                            To = new List<string> { Application.Current.Resources["email_recipient"].ToString() }
                         };
                         await Email.ComposeAsync(message);
 

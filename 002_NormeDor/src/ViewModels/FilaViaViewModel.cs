@@ -46,7 +46,7 @@ namespace NormeDor.ViewModels
             {
                 try
                 {
-                    TRender Render = await RESTClient.Instance.JsonRequestAsync_OLD("get", ((string)Application.Current.Resources["url_webapi"]).ToString() + "/clientapp/requestcode/") as TRender;
+                    TRender Render = await RESTClient.Instance.JsonRequestAsync_OLD("get", Application.Current.Resources["url_webapi"].ToString() + "/clientapp/requestcode/") as TRender;
                     
                     if (Render.DatiRender is TCodeFilaVia)
                     {
@@ -126,7 +126,7 @@ namespace NormeDor.ViewModels
 
                     TPresenter myPresenter = new TPresenter(DateTime.Now, DeviceInfos.GetClientName(), nameof(TCodaFilaVia), item);
 
-                    object result = await RESTClient.Instance.JsonRequestAsync_OLD("post", ((string)Application.Current.Resources["url_webapi"]).ToString() + "/clientapp/createticket/", myPresenter);
+                    object result = await RESTClient.Instance.JsonRequestAsync_OLD("post", Application.Current.Resources["url_webapi"].ToString() + "/clientapp/createticket/", myPresenter);
                     TRender myRender = result as TRender;
 
                     if (myRender.DatiRender is TTicket)

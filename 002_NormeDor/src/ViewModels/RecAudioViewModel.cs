@@ -14,10 +14,10 @@ namespace NormeDor.ViewModels
     [QueryProperty("Password", "saxuserpassword")]
     class RecAudioViewModel : BaseViewModel
     {
-        private readonly string TMPVIDFILENAME = "Anteprima Audio";
+        private readonly string TMPAUDIOFILENAME = "Anteprima Audio";
         private Stream recAudioStream = null;
         private string recAudioFilename = string.Empty;
-        private string tmpVidFileName = string.Empty;
+        private string tmpAudioFileName = string.Empty;
         private string username = string.Empty;
         private string password = string.Empty;
         private bool hasError = false;
@@ -97,7 +97,7 @@ namespace NormeDor.ViewModels
         public RecAudioViewModel()
         {
             Title = "Acquisizione Audio";
-            tmpVidFileName = Path.Combine(FileSystem.CacheDirectory, TMPVIDFILENAME);
+            tmpAudioFileName = Path.Combine(FileSystem.CacheDirectory, TMPAUDIOFILENAME);
 
             StartRecAudioCommand = new Command(async () => await ExecuteStartRecAudioCommand());
             StopRecAudioCommand = new Command(async () => await ExecuteStopRecAudioCommand());
@@ -118,9 +118,9 @@ namespace NormeDor.ViewModels
                     recAudioStream.Dispose();
                     recAudioStream = null;
                 }
-                if (File.Exists(tmpVidFileName))
+                if (File.Exists(tmpAudioFileName))
                 {
-                    File.Delete(tmpVidFileName);
+                    File.Delete(tmpAudioFileName);
                 }
                 await Task.CompletedTask;
             }
@@ -162,11 +162,10 @@ namespace NormeDor.ViewModels
                     RecIndicatorState = true;
                     ActText = "Registrazione audio in corso...";
 
-                    string result = await Task.Run(() =>
+                    recAudioFilename = await Task.Run(() =>
                     {
                         return DependencyService.Get<IRecordAudio>().StartRecordAudioAsync();
                     });
-                    recAudioFilename = result;
                     if (string.IsNullOrWhiteSpace(recAudioFilename))
                         throw new Exception("Errore sconosciuto. Riprovare");
                 }
@@ -213,9 +212,9 @@ namespace NormeDor.ViewModels
                     }
                     recAudioStream = myAudioRecordStream;
 
-                    FileInfo myFileInfo = new FileInfo(tmpVidFileName);
-                    if (File.Exists(tmpVidFileName))
-                        File.Delete(tmpVidFileName);
+                    FileInfo myFileInfo = new FileInfo(tmpAudioFileName);
+                    if (File.Exists(tmpAudioFileName))
+                        File.Delete(tmpAudioFileName);
                     using (FileStream myFileStream = myFileInfo.Create())
                     {
                         recAudioStream.Position = 0;

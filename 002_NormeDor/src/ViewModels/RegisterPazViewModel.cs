@@ -15,7 +15,7 @@ namespace NormeDor.ViewModels
     public class RegisterPazViewModel : BaseViewModel
     {
         private const string DEFAULT_BIRTHPLACE_CAPTION = "Seleziona";
-        private string birthplaceCaption = "Seleziona";
+        private string birthplaceCaption = DEFAULT_BIRTHPLACE_CAPTION;
         private bool popupBirthplacesIsOpen;
         private Task taskLoadBirthplaces;
         private Birthplace[] birthplacesOriginal;

@@ -311,7 +311,7 @@ namespace NormeDor.ViewModels
                 bool.TryParse(forceRefresh, out fr);
                 if (fr || AppFenneraServices.Instance.FenneraServices.Count < 1)
                 {
-                    (IsLoadFenneraServices) = true;
+                    IsLoadFenneraServices = true;
                     try
                     {
                         await AppFenneraServices.Instance.LoadFenneraServices(true);
@@ -319,7 +319,7 @@ namespace NormeDor.ViewModels
                     }
                     finally
                     {
-                        (IsLoadFenneraServices) = false;
+                        IsLoadFenneraServices = false;
                     }
                 }
             }
@@ -351,7 +351,7 @@ namespace NormeDor.ViewModels
             {
                 if (FenneraServices.Count < 1)
                 {
-                    (IsServicesDisabled) = true;
+                    IsServicesDisabled = true;
                 }
             }
         }

@@ -72,7 +72,7 @@ namespace NormeDor.ViewModels
             {
                 if (VoiceCommandsPair == null || VoiceCommandsPair.Count < 1)
                 {
-                    (DettVocInterpreter) = false;
+                    DettVocInterpreter = false;
                 }
 
 
@@ -144,7 +144,7 @@ namespace NormeDor.ViewModels
             {
                 if (!dettVocInterpreter)
                 {
-                    (DettVocInterpreter) = true;
+                    DettVocInterpreter = true;
                     foreach (PairVoiceCommand pvc in VoiceCommandsPair)
                     {
                         if (string.IsNullOrWhiteSpace(pvc.Key) || string.IsNullOrWhiteSpace(pvc.Value))

@@ -92,11 +92,11 @@ namespace NormeDor.ViewModels
             IsBusy = true;
             try
             {
-                (SendInfoText) = string.Empty;
+                SendInfoText = string.Empty;
                 var mySettings = new Settings();
                 await Xamarin.Forms.DependencyService.Get<IStore<Settings>>().GetItemAsync(mySettings);
                 var taskCompl = new TaskCompletionSource<Boolean>(false);
-                (ActIndicatorState) = false;
+                ActIndicatorState = false;
                 if (mySettings != null && mySettings.DettVocInterpreter)
                 {
                     await Xamarin.Forms.DependencyService.Get<ISpeechToText>().SpeechRecognizerAsync((string text) =>
@@ -116,13 +116,13 @@ namespace NormeDor.ViewModels
 
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    (IsBusy) = false;
-                    (ActIndicatorState) = true;
+                    IsBusy = false;
+                    ActIndicatorState = true;
                     await Task.Delay(500);
                     await Task.Run(() =>
                     {
                         taskCompl.Task.Wait();
-                        (ActIndicatorState) = false;
+                        ActIndicatorState = false;
                     });
                 }
             }
@@ -148,7 +148,7 @@ namespace NormeDor.ViewModels
                 if (ActIndicatorState && Device.RuntimePlatform == Device.iOS)
                 {
                     await Xamarin.Forms.DependencyService.Get<ISpeechToText>().StopRecording();
-                    (ActIndicatorState) = false;
+                    ActIndicatorState = false;
                 }
             }
             catch (Exception ex)
@@ -184,13 +184,13 @@ namespace NormeDor.ViewModels
                 var myResult = await RESTClient.Instance.StringRequestAsync_OLD("post", Xamarin.Forms.Application.Current.Resources["url_webapi"].ToString() + "/normedor/vocaltext/", myTPresenter, new SaxUserOP(username, password), "");
                 if (string.IsNullOrWhiteSpace(myResult))
                 {
-                    (SendInfoText) = "Errore durante l'invio del testo. Riprovare.";
+                    SendInfoText = "Errore durante l'invio del testo. Riprovare.";
                     throw new Exception(sendInfoText);
                 }
                 if (myResult == Encoding.UTF8.GetString(Convert.FromBase64String(myItem.User)))
                 {
                     RecText = string.Empty;
-                    (SendInfoText) = "Testo inviato alle " + DateTime.Now.ToString("HH:mm");
+                    SendInfoText = "Testo inviato alle " + DateTime.Now.ToString("HH:mm");
                     Toast.ShortAlert("Invio riuscito");
                 }
                 else

@@ -153,12 +153,12 @@ namespace NormeDor.ViewModels
             {
                 IsEnded = false;
 
-                var settingsVelriVan = ((App)App.Current).PreSets.Options.GetOption<AgoraConfig>(Options.Keyword.AGORA_CONFIG);
+                var agoraConfig = ((App)App.Current).PreSets.Options.GetOption<AgoraConfig>(Options.Keyword.AGORA_CONFIG);
 
-                if (settingsVelriVan == null)
+                if (agoraConfig == null)
                     throw new Exception("Funzionalità non disponibile");
 
-                agoraService?.StartSession(Room, settingsVelriVan.AgoraAPI, settingsVelriVan.Token, VideoAgoraProfile.Hd_1280x720E_1, false, true);
+                agoraService?.StartSession(Room, agoraConfig.AgoraAPI, agoraConfig.Token, VideoAgoraProfile.Hd_1280x720E_1, false, true);
 
                 await Task.CompletedTask;
             }
