@@ -124,7 +124,7 @@ namespace NormeDor.ViewModels
                     if (Location.CalculateDistance(latitude, longitude, myLocation.Latitude, myLocation.Longitude, DistanceUnits.Kilometers) <= MAXDISTANCEFORFILAVIA)
                             throw new Exception("Non è possibile prenotare un servizio quando ci si trova entro un raggio di " + (MAXDISTANCEFORFILAVIA*1000).ToString() + " metri dalla struttura");
 
-                    TPresenter myPresenter = new TPresenter(DateTime.Now, DeviceInfos.GetClientName(), nameof(TCodaFilaVia), item);
+                    TPresenter myPresenter = new TPresenter(DateTime.Now, DeviceInfos.GetClientName(), TCodaFilaVia.TipoDato, item);
 
                     object result = await RESTClient.Instance.JsonRequestAsync_OLD("post", Application.Current.Resources["url_webapi"].ToString() + "/clientapp/createticket/", myPresenter);
                     TRender myRender = result as TRender;

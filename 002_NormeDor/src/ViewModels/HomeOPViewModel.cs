@@ -67,7 +67,7 @@ namespace NormeDor.ViewModels
             Title = "Area Operatore";
 
             FenneraServices = new ObservableCollection<TFenneraService>();
-            LoadFenneraService("Area Operatore");
+            LoadFenneraService(App.Consts.Area.OPERATORE);
 
             GoToWebCommand = new Command<string>(async (string fenneraServiceID) => await ExecuteGoToWebCommand(fenneraServiceID));
             GoToInfoCommand = new Command<string>(async (string text) => await ExecuteGoToInfoCommand(text));
@@ -119,10 +119,10 @@ namespace NormeDor.ViewModels
                     if (fenneraService.NeedLogin)
                     {
                         UrlRedirect = fenneraService.URI;
-                        ISaxUser aSaxUser = (ISaxUser)await Login.ExecuteLoginPortal<SaxUserOP>();
-                        if (aSaxUser is SaxUserOP && !((SaxUserOP)aSaxUser).IsEmpty())
+                        ISaxUser aSaxUser = await Login.ExecuteLoginPortal<SaxUserOP>();
+                        if (aSaxUser is SaxUserOP && !aSaxUser.IsEmpty())
                         {
-                            Username = ((SaxUserOP)aSaxUser).Username;
+                            Username = aSaxUser.Username;
                         }
                         bioLogin = await CheckBioToken(aSaxUser);
                     }
@@ -138,8 +138,8 @@ namespace NormeDor.ViewModels
                         string urlPortal = Application.Current.Resources["url_fennera_portal"].ToString().Replace("/?", "?");
                         if (urlPortal.Contains("?")) { UrlRedirect = urlPortal.Substring(0, urlPortal.IndexOf("?")) + fenneraService.URI + "&" + urlPortal.Substring(urlPortal.IndexOf("?") + 1); }
                         else {UrlRedirect = urlPortal+fenneraService.URI;}
-                        ISaxUser aSaxUser = (ISaxUser)await Login.ExecuteLoginPortal<SaxUserOP>();
-                        if (aSaxUser is SaxUserOP && !((SaxUserOP)aSaxUser).IsEmpty())
+                        ISaxUser aSaxUser = await Login.ExecuteLoginPortal<SaxUserOP>();
+                        if (aSaxUser is SaxUserOP && !aSaxUser.IsEmpty())
                         {
                             string url = urlRedirect.Replace("?idsessione=", "?idsessione=" + ((SaxUserOP)aSaxUser).PortalSessionID);
                             await Shell.Current.GoToAsync($"web?usertype=OP&url={Uri.EscapeDataString(url)}");
@@ -160,10 +160,10 @@ namespace NormeDor.ViewModels
                 Toast.ShortAlert(ex.Message);
                 try
                 {
-                    ISaxUser aSaxUser = (ISaxUser)await Login.ExecuteLogin<SaxUserOP>();
-                    if (aSaxUser is SaxUserOP && !((SaxUserOP)aSaxUser).IsEmpty())
+                    ISaxUser aSaxUser = await Login.ExecuteLogin<SaxUserOP>();
+                    if (aSaxUser is SaxUserOP && !aSaxUser.IsEmpty())
                     {
-                        Username = ((SaxUserOP)aSaxUser).Username;
+                        Username = aSaxUser.Username;
                     }
                     bioLogin = await CheckBioToken(aSaxUser);
                 }
@@ -183,7 +183,7 @@ namespace NormeDor.ViewModels
             IsBusy = true;
             try
             {
-                await ((Page)Shell.Current).DisplayAlert("Info", text, "OK");
+                await Shell.Current.DisplayAlert("Info", text, "OK");
             }
             catch (Exception ex)
             { 
@@ -277,7 +277,7 @@ namespace NormeDor.ViewModels
                     try
                     {
                         await AppFenneraServices.Instance.LoadFenneraServices(true);
-                        LoadFenneraService("Area Operatore");
+                        LoadFenneraService(App.Consts.Area.OPERATORE);
                     }
                     finally
                     {
@@ -294,7 +294,7 @@ namespace NormeDor.ViewModels
 
         private void LoadFenneraService(string area = "")
         {
-            bool lcountZeroServices = (AppFenneraServices.Instance.FenneraServices.Count > 0);
+            bool lHasServices = (AppFenneraServices.Instance.FenneraServices.Count > 0);
             FenneraServices.Clear();
             foreach (TFenneraService sos in AppFenneraServices.Instance.FenneraServices)
             {
@@ -305,7 +305,7 @@ namespace NormeDor.ViewModels
                         FenneraServices.Add(sos);
                 }
             }
-            if (lcountZeroServices && FenneraServices.Count < 1) IsServicesDisabled = true;
+            if (lHasServices && FenneraServices.Count < 1) IsServicesDisabled = true;
         }
 
     }

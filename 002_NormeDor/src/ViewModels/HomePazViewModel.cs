@@ -72,7 +72,7 @@ namespace NormeDor.ViewModels
         {
             Title = "Area Cliente";
             FenneraServices = new ObservableCollection<TFenneraService>();
-            LoadFenneraService("Area Cliente");
+            LoadFenneraService(App.Consts.Area.CLIENTE);
             GoToWebCommand = new Command<string>(async (fenneraServiceID) => await ExecuteGoToWebCommand(fenneraServiceID, selectLoginPage));
             GoToInfoCommand = new Command<string>(async (text) => await ExecuteGoToInfoCommand(text));
             GoToHomeCommand = new Command(async () => await ExecuteGoToHomeCommand());
@@ -372,7 +372,7 @@ namespace NormeDor.ViewModels
                     try
                     {
                         await AppFenneraServices.Instance.LoadFenneraServices(true);
-                        LoadFenneraService("Area Cliente");
+                        LoadFenneraService(App.Consts.Area.CLIENTE);
                     }
                     finally
                     {
@@ -396,13 +396,13 @@ namespace NormeDor.ViewModels
 
             FenneraServices.Clear();
 
-            foreach (TFenneraService fenneraServices in AppFenneraServices.Instance.FenneraServices)
+            foreach (TFenneraService fenneraService in AppFenneraServices.Instance.FenneraServices)
             {
-                if (!fenneraServices.IsHide)
+                if (!fenneraService.IsHide)
                 {
-                    if ((fenneraServices.IsActive && String.IsNullOrWhiteSpace(area)) || (fenneraServices.IsActive && !String.IsNullOrWhiteSpace(area) && fenneraServices.Area == area))
+                    if ((fenneraService.IsActive && String.IsNullOrWhiteSpace(area)) || (fenneraService.IsActive && !String.IsNullOrWhiteSpace(area) && fenneraService.Area == area))
                     {
-                        FenneraServices.Add(fenneraServices);
+                        FenneraServices.Add(fenneraService);
                     }
                 }
             }

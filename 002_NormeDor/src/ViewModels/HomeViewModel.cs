@@ -420,8 +420,8 @@ namespace NormeDor.ViewModels
                 if (fenneraService == null || string.IsNullOrWhiteSpace(fenneraService.URI) || !fenneraService.IsActive)
                     throw new Exception("Funzionalità non disponibile");
 
-                userTypes = fenneraService.Area == "Area Operatore" || fenneraService.Area == "Servizi Territoriali" || fenneraService.Area == "Utilità Piattaforma Fennera" ? "SaxUserOP" :
-                        fenneraService.Area == "Area Cliente" ? "SaxUserPaz" :
+                userTypes = fenneraService.Area == App.Consts.Area.OPERATORE || fenneraService.Area == App.Consts.Area.SERVIZI_TERRITORIALI || fenneraService.Area == App.Consts.Area.UTILITA_FENNERA ? "SaxUserOP" :
+                        fenneraService.Area == App.Consts.Area.CLIENTE ? "SaxUserPaz" :
                         string.Empty;
 
                 if (userTypes == "SaxUserOP")
@@ -519,7 +519,7 @@ namespace NormeDor.ViewModels
                 // ovvero devo utilizzare lo switch per utilizzare il web link via login
                 if (fenneraService.NeedLogin)
                 {
-                    var url_login = ((App)Application.Current).Resources["url_fennera_portal"].ToString().Replace("/?", "?");
+                    var url_login = Application.Current.Resources["url_fennera_portal"].ToString().Replace("/?", "?");
                     if (url_login.Contains("?"))
                         SaxUserType = url_login.Substring(0, url_login.IndexOf("?")) + fenneraService.URI + "&" + url_login.Substring(url_login.IndexOf("?") + 1)
                             + (typeof(T) == typeof(SaxUserOP) ? "*SaxUserOP" : typeof(T) == typeof(SaxUserPaz) ? "*SaxUserPaz" : string.Empty);
@@ -756,7 +756,7 @@ namespace NormeDor.ViewModels
                     }
                     else
                     {
-                        if (await ((Page)Shell.Current).DisplayAlert("Attenzione", "Sei veramente sicuro di voler rimuovere l'accesso tramite impronte digitali?", "Sì", "No"))
+                        if (await Shell.Current.DisplayAlert("Attenzione", "Sei veramente sicuro di voler rimuovere l'accesso tramite impronte digitali?", "Sì", "No"))
                         {
                             SaxUserOP mySaxUserOP = new SaxUserOP();
                             await DependencyService.Get<IStore<ISaxUser>>().GetItemAsync(mySaxUserOP);
@@ -781,7 +781,7 @@ namespace NormeDor.ViewModels
                     }
                     else
                     {
-                        if (await ((Page)Shell.Current).DisplayAlert("Attenzione", "Sei veramente sicuro di voler rimuovere l'accesso tramite impronte digitali?", "Sì", "No"))
+                        if (await Shell.Current.DisplayAlert("Attenzione", "Sei veramente sicuro di voler rimuovere l'accesso tramite impronte digitali?", "Sì", "No"))
                         {
                             SaxUserPaz mySaxUserPaz = new SaxUserPaz();
                             await DependencyService.Get<IStore<ISaxUser>>().GetItemAsync(mySaxUserPaz);
@@ -866,7 +866,7 @@ namespace NormeDor.ViewModels
                 }
                 else
                 {
-                    if (await ((Page)Shell.Current).DisplayAlert("Logout", "Sei veramente sicuro di voler effettuare il Logout dall'Area Operatore?", "Sì", "No"))
+                    if (await Shell.Current.DisplayAlert("Logout", "Sei veramente sicuro di voler effettuare il Logout dall'Area Operatore?", "Sì", "No"))
                     {
                         if (this.BiometricsOP)
                         {
@@ -919,7 +919,7 @@ namespace NormeDor.ViewModels
                 }
                 else
                 {
-                    if (await ((Page)Shell.Current).DisplayAlert("Logout", "Sei veramente sicuro di voler effettuare il Logout dall'Area Cliente?", "Sì", "No"))
+                    if (await Shell.Current.DisplayAlert("Logout", "Sei veramente sicuro di voler effettuare il Logout dall'Area Cliente?", "Sì", "No"))
                     {
                         if (this.BiometricsPaz)
                         {

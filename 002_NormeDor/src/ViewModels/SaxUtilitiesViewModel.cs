@@ -74,12 +74,12 @@ namespace NormeDor.ViewModels
                 {
                     Username = mySaxUser.Username;
                     UrlPageAfterLogin = urlpage;
-                    if (!String.IsNullOrWhiteSpace(((SaxUserOP)mySaxUser).Token))
+                    if (!String.IsNullOrWhiteSpace(mySaxUser.Token))
                     {
                         IAuthenticationResult AuthenticationResult = await CrossFingerprint.Current.AuthenticateAsync(new AuthenticationRequestConfiguration("Fennera Biometrics", "Accedi utilizzando le impronte digitali"));
                         if (AuthenticationResult.Authenticated)
                         {
-                            Password = ((SaxUserOP)mySaxUser).Token;
+                            Password = mySaxUser.Token;
                             bioLogin = true;
                         }
                         else

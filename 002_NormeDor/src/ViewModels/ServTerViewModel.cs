@@ -60,7 +60,7 @@ namespace NormeDor.ViewModels
             Title = "Servizi Territoriali";
 
             FenneraServices = new ObservableCollection<TFenneraService>();
-            LoadFenneraService("Servizi Territoriali");
+            LoadFenneraService(App.Consts.Area.SERVIZI_TERRITORIALI);
 
             GoToWebCommand = new Command<string>(async (string fenneraServiceID) =>
                 await ExecuteGoToWebCommand(fenneraServiceID)
@@ -315,7 +315,7 @@ namespace NormeDor.ViewModels
                     try
                     {
                         await AppFenneraServices.Instance.LoadFenneraServices(true);
-                        LoadFenneraService("Servizi Territoriali");
+                        LoadFenneraService(App.Consts.Area.SERVIZI_TERRITORIALI);
                     }
                     finally
                     {

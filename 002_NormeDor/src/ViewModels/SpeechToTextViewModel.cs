@@ -179,7 +179,7 @@ namespace NormeDor.ViewModels
                 var myItem = new TVocText(Convert.ToBase64String(Encoding.UTF8.GetBytes(saxUserOP.Username)), Convert.ToBase64String(Encoding.UTF8.GetBytes(recText)));
                 var myTPresenter = new TPresenter(DateTime.Now,
                                                   NormeDor.Services.DeviceInfos.GetClientName(),
-                                                  typeof(TVocText).Name,
+                                                  TVocText.TipoDato,
                                                   myItem);
                 var myResult = await RESTClient.Instance.StringRequestAsync_OLD("post", Xamarin.Forms.Application.Current.Resources["url_webapi"].ToString() + "/normedor/vocaltext/", myTPresenter, new SaxUserOP(username, password), "");
                 if (string.IsNullOrWhiteSpace(myResult))
