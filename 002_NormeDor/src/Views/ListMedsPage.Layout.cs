@@ -145,13 +145,13 @@ namespace NormeDor.Views
 
         private object LoadGeneralSurgeryTemplate() => CreateMedsList();
         private object LoadVascularSurgeryTemplate() => CreateDoctorsTemplate().CreateContent();
-        private object LoadDermatologyTemplate() => LoadDataTemplate();
+        private object LoadDermatologyTemplate() => CreateDermatologyDoctors();
         private object LoadUltrasoundTemplate() => CreateDoctorItemTemplate().CreateContent();
         private object LoadPhysiatryTemplate() => FirstDoctorTemplate.CreateContent();
         private object LoadGynecologyTemplate() => SecondDoctorTemplate.CreateContent();
         private object LoadNeurosurgeryTemplate() => new DoctorsTemplate().LoadDataTemplate();
         private object LoadNeurologyTemplate() => CreateMedsItemTemplate().CreateContent();
-        private object LoadOphthalmologyTemplate() => CreateDoctorsTemplateB().CreateContent();
+        private object LoadOphthalmologyTemplate() => CreateOphthalmologyDoctorsTemplate().CreateContent();
         private object LoadOrthopedicsTemplate() => CreateDoctorTemplate().CreateContent();
         private object LoadOtolaryngologyTemplate() => LoadFirstMedsTemplate();
         private object LoadRadiologyTemplate() => LoadSecondMedsTemplate();

@@ -8,7 +8,7 @@ namespace NormeDor.Views
 {
     public partial class ListMedsPage : ContentPage
     {
-        private static DataTemplate CreateDoctorsTemplateB()
+        private static DataTemplate CreateOphthalmologyDoctorsTemplate()
         {
             return new DataTemplate(() =>
             {

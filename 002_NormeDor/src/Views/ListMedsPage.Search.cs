@@ -37,9 +37,8 @@ namespace NormeDor.Views
 				/*Clear the observable collection*/
 				meds.Clear();
 				/*Take the datas of medication from database*/
-				List<MedicinaClass> t1 = null;
-				t1 = await App.Database.SearchByName(SearchMedicina.Text);
-				var filter = t1.Where(i => i.Name.ToLowerInvariant().Contains(SearchMedicina.Text.ToLowerInvariant())).ToList();
+				List<MedicinaClass> found = await App.Database.SearchByName(SearchMedicina.Text);
+				var filter = found.Where(i => i.Name.ToLowerInvariant().Contains(SearchMedicina.Text.ToLowerInvariant())).ToList();
 				/*Add to the collection items*/
 				meds.Replace(filter);
 				/*Stop Load Operations*/
@@ -67,9 +66,8 @@ namespace NormeDor.Views
                 mediLoader.IsVisible = true;
 				if (meds != null)
 					meds.Clear();
-				List<MedicinaClass> t1 = null;
-                t1 = await App.Database.Get();
-                meds.Replace(t1);
+				List<MedicinaClass> all = await App.Database.Get();
+                meds.Replace(all);
 				mediLoader.Pause();
                 mediLoader.IsVisible = false;
             }
@@ -92,15 +90,15 @@ namespace NormeDor.Views
 		protected override async void OnAppearing()
 		{
 			base.OnAppearing();
-			List<MedicinaClass> sortedt1 = null;
+			List<MedicinaClass> sortedMeds = null;
 			try
 			{
 				meds = new ObservableCollection<MedicinaClass>();
 				meds.Clear();
 				mediLoader.IsVisible = true;
 				mediLoader.Play();
-				sortedt1 = await App.Database.Get();
-				this.meds.Replace(sortedt1);
+				sortedMeds = await App.Database.Get();
+				this.meds.Replace(sortedMeds);
 				this.BindingContext = new MedsViewModel(this.meds);
 				mediLoader.Pause();
 				mediLoader.IsVisible = false;
