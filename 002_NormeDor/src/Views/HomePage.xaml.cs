@@ -30,7 +30,7 @@ namespace NormeDor.Views
 
             // Setto i loghi
             if (!string.IsNullOrWhiteSpace(((App)Xamarin.Forms.Application.Current).PreSets.Options.GetOption<string>(Keyword.NAVBAR_LOGO_SOURCE)))
-                this.NavBarLogo.Source = (ImageSource)((App)Xamarin.Forms.Application.Current).PreSets.Options.GetOption<string>(Keyword.NAVBAR_LOGO_SOURCE);
+                this.NavBarLogo.Source = ((App)Xamarin.Forms.Application.Current).PreSets.Options.GetOption<string>(Keyword.NAVBAR_LOGO_SOURCE);
             if (Device.RuntimePlatform != Device.Android)
             {
                 // Setto il NavBarLogo al centro

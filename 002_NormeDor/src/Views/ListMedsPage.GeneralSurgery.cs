@@ -9,7 +9,7 @@ namespace NormeDor.Views
 {
     public partial class ListMedsPage : ContentPage
     {
-        private static View CreateMedsList()
+        private static View CreateGeneralSurgeryDoctors()
         {
             var itemExpander1 = CreateMedItem("Dott. Bianchi Luca");
 

@@ -143,19 +143,19 @@ namespace NormeDor.Views
             }
         }
 
-        private object LoadGeneralSurgeryTemplate() => CreateMedsList();
-        private object LoadVascularSurgeryTemplate() => CreateDoctorsTemplate().CreateContent();
+        private object LoadGeneralSurgeryTemplate() => CreateGeneralSurgeryDoctors();
+        private object LoadVascularSurgeryTemplate() => CreateVascularSurgeryDoctorsTemplate().CreateContent();
         private object LoadDermatologyTemplate() => CreateDermatologyDoctors();
-        private object LoadUltrasoundTemplate() => CreateDoctorItemTemplate().CreateContent();
-        private object LoadPhysiatryTemplate() => FirstDoctorTemplate.CreateContent();
-        private object LoadGynecologyTemplate() => SecondDoctorTemplate.CreateContent();
-        private object LoadNeurosurgeryTemplate() => new DoctorsTemplate().LoadDataTemplate();
-        private object LoadNeurologyTemplate() => CreateMedsItemTemplate().CreateContent();
+        private object LoadUltrasoundTemplate() => CreateUltrasoundDoctorsTemplate().CreateContent();
+        private object LoadPhysiatryTemplate() => PhysiatryDoctorsTemplate.CreateContent();
+        private object LoadGynecologyTemplate() => GynecologyDoctorsTemplate.CreateContent();
+        private object LoadNeurosurgeryTemplate() => new NeurosurgeryDoctorsTemplate().LoadDataTemplate();
+        private object LoadNeurologyTemplate() => CreateNeurologyDoctorsTemplate().CreateContent();
         private object LoadOphthalmologyTemplate() => CreateOphthalmologyDoctorsTemplate().CreateContent();
-        private object LoadOrthopedicsTemplate() => CreateDoctorTemplate().CreateContent();
-        private object LoadOtolaryngologyTemplate() => LoadFirstMedsTemplate();
-        private object LoadRadiologyTemplate() => LoadSecondMedsTemplate();
-        private object LoadUrologyTemplate() => LoadSpecialistsTemplate();
+        private object LoadOrthopedicsTemplate() => CreateOrthopedicsDoctorsTemplate().CreateContent();
+        private object LoadOtolaryngologyTemplate() => CreateOtolaryngologyDoctors();
+        private object LoadRadiologyTemplate() => CreateRadiologyDoctors();
+        private object LoadUrologyTemplate() => CreateUrologyDoctors();
 
         #endregion
     }

@@ -8,7 +8,7 @@ namespace NormeDor.Views
     public partial class ListMedsPage : ContentPage
     {
         public StackLayout MedsStackLayout;
-        private DataTemplate CreateMedsItemTemplate()
+        private DataTemplate CreateNeurologyDoctorsTemplate()
         {
             return new DataTemplate(() =>
             {

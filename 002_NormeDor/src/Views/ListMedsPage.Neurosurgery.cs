@@ -6,7 +6,7 @@ namespace NormeDor.Views
     
     public partial class ListMedsPage : global::Xamarin.Forms.ContentPage {
         
-        private sealed partial class DoctorsTemplate {
+        private sealed partial class NeurosurgeryDoctorsTemplate {
             
             internal object LoadDataTemplate() {
                 Xamarin.Forms.StackLayout stackLayout = new Xamarin.Forms.StackLayout {

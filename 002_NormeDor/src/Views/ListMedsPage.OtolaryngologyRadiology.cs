@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace NormeDor.Views {
     public partial class ListMedsPage : ContentPage {
-        private static View LoadFirstMedsTemplate() {
+        private static View CreateOtolaryngologyDoctors() {
             StackLayout layout = new StackLayout {
                 Spacing = 10d,
                 Padding = new Thickness(20d, 0d)
@@ -17,7 +17,7 @@ namespace NormeDor.Views {
             return layout;
         }
 
-        private static View LoadSecondMedsTemplate() {
+        private static View CreateRadiologyDoctors() {
             StackLayout layout = new StackLayout {
                 Spacing = 10d,
                 Padding = new Thickness(20d, 0d)

@@ -9,9 +9,9 @@ namespace NormeDor.Views
 {
     public partial class ListMedsPage : ContentPage
     {
-        private DataTemplate FirstDoctorTemplate => CreateDoctorItemTemplate("Dott. Bianchi Luca");
+        private DataTemplate PhysiatryDoctorsTemplate => CreateDoctorItemTemplate("Dott. Bianchi Luca");
 
-        private DataTemplate SecondDoctorTemplate => CreateDoctorItemTemplate("Dott. Verdi Marco");
+        private DataTemplate GynecologyDoctorsTemplate => CreateDoctorItemTemplate("Dott. Verdi Marco");
 
         private static DataTemplate CreateDoctorItemTemplate (string doctorName) {
             return new DataTemplate(() => {

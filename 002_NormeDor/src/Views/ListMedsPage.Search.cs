@@ -73,7 +73,7 @@ namespace NormeDor.Views
             }
         }
 
-		private static DataTemplate CreateDoctorTemplate()
+		private static DataTemplate CreateOrthopedicsDoctorsTemplate()
 		{
 			return new DataTemplate(() =>
 			{

@@ -4,7 +4,7 @@ namespace NormeDor.Views
 {
     public partial class ListMedsPage : ContentPage
     {
-        private DataTemplate CreateDoctorItemTemplate()
+        private DataTemplate CreateUltrasoundDoctorsTemplate()
         {
             return new DataTemplate(() =>
             {

@@ -11,7 +11,7 @@ namespace NormeDor.Views
         /// <summary>
         ///     Builds the template content with the specialists shown as cards
         /// </summary>
-        private static View LoadSpecialistsTemplate()
+        private static View CreateUrologyDoctors()
         {
             var layout = new StackLayout
             {

@@ -5,7 +5,7 @@ namespace NormeDor.Views
 {
     public partial class ListMedsPage : ContentPage
     {
-        private static DataTemplate CreateDoctorsTemplate()
+        private static DataTemplate CreateVascularSurgeryDoctorsTemplate()
         {
             return new DataTemplate(() =>
             {
