@@ -51,17 +51,17 @@ namespace NormeDor.ViewModels
             {
                 string uT = Uri.UnescapeDataString(value);
 
-                if (uT == "OP")
+                if (uT == UserTypes.OP)
                 {
-                    userType = "OP";
+                    userType = UserTypes.OP;
                 }
-                else if (uT == "Paz")
+                else if (uT == UserTypes.PAZ)
                 {
-                    userType = "Paz";
+                    userType = UserTypes.PAZ;
                 }
                 else
                 {
-                    userType = "Paz";
+                    userType = UserTypes.NONE;
                 }
             }
         }
@@ -146,7 +146,7 @@ namespace NormeDor.ViewModels
                 ActText = "Caricamento in corso";
 
                 //Effettuo un login per avviare la sessione dell'utente e aggiornare i dati della webview
-                ISaxUser saxUser = userType == "OP" ? await Services.Login.ExecuteLogin<SaxUserOP>(Username, Password, false) : await Services.Login.ExecuteLogin<SaxUserPaz>(Username, Password, false);
+                ISaxUser saxUser = userType == UserTypes.OP ? await Services.Login.ExecuteLogin<SaxUserOP>(Username, Password, false) : await Services.Login.ExecuteLogin<SaxUserPaz>(Username, Password, false);
 
                 string newURL = Application.Current.Resources["url_fennera_portal"].ToString().Replace("/?", "?");
 
@@ -170,7 +170,7 @@ namespace NormeDor.ViewModels
             catch (Exception ex)
             {
                 //Cancello il cookie corrente per forzare il rinnovo della sessione
-                if (userType == "OP") CookieManagerPortalOP.Instance.ClearAllCookie();
+                if (userType == UserTypes.OP) CookieManagerPortalOP.Instance.ClearAllCookie();
                 else CookieManagerPortalPaz.Instance.ClearAllCookie();
 
                 //Comunico l'errore
@@ -330,10 +330,9 @@ namespace NormeDor.ViewModels
                 recAudioStream = null;
 
                 //Avvio la registrazione audio
-                string tmpRecAudioFilename = await Task.Run(() => DependencyService.Get<IRecordAudio>().StartRecordAudioAsync());
+                recAudioFilename = await Task.Run(() => DependencyService.Get<IRecordAudio>().StartRecordAudioAsync());
 
                 //Posso avviare la registrazione
-                recAudioFilename = tmpRecAudioFilename;
 
                 if (string.IsNullOrWhiteSpace(recAudioFilename))
                 {
@@ -359,10 +358,10 @@ namespace NormeDor.ViewModels
                 //Terminanomi la registrazione
                 ActText = "Caricamento audio in corso...";
 
-                Stream RecAudioStream = await DependencyService.Get<IRecordAudio>().StopRecordAudioAsync();
+                Stream stoppedAudioStream = await DependencyService.Get<IRecordAudio>().StopRecordAudioAsync();
                 
 
-                if (RecAudioStream != null)
+                if (stoppedAudioStream != null)
                 {
                     if(recAudioStream != null)
                     {
@@ -375,7 +374,7 @@ namespace NormeDor.ViewModels
                     throw new Exception("Errore");
                 }
 
-                recAudioStream = RecAudioStream;
+                recAudioStream = stoppedAudioStream;
                 recAudioStream.Position = 0;
 
                 InfoMediaSend = string.Empty;
@@ -430,9 +429,9 @@ namespace NormeDor.ViewModels
             {
                 ActText = "Acquisizione file in corso...";
 
-                FileData filedata = await CrossFilePicker.Current.PickFile();
+                FileData pickedFile = await CrossFilePicker.Current.PickFile();
 
-                if (filedata == null || filedata.DataArray == null || filedata.DataArray.Length == 0)
+                if (pickedFile == null || pickedFile.DataArray == null || pickedFile.DataArray.Length == 0)
                 {
                     InfoMediaSend = string.Empty;
                     return;
@@ -444,7 +443,7 @@ namespace NormeDor.ViewModels
                     fileData = null;
                 }
 
-                fileData = filedata;
+                fileData = pickedFile;
 
                 using (MemoryStream fileStream = new MemoryStream(fileData.DataArray))
                 {
@@ -483,7 +482,7 @@ namespace NormeDor.ViewModels
                 ActText = "Caricamento in corso";
 
                 //Effettuo un login per avviare la sessione dell'utente
-                ISaxUser saxUser = userType == "OP" ? await Services.Login.ExecuteLogin<SaxUserOP>(Username, Password, false) : await Services.Login.ExecuteLogin<SaxUserPaz>(Username, Password, false);
+                ISaxUser saxUser = userType == UserTypes.OP ? await Services.Login.ExecuteLogin<SaxUserOP>(Username, Password, false) : await Services.Login.ExecuteLogin<SaxUserPaz>(Username, Password, false);
 
                 InfoMediaSend = string.Empty;
 
@@ -548,11 +547,11 @@ namespace NormeDor.ViewModels
                 if (stream == null)
                     throw new Exception("Invio fallito");
 
-                if (userType == "OP")
+                if (userType == UserTypes.OP)
                 {
                     await RESTClient.Instance.FileUploadRequestAsync_OLD("post", Application.Current.Resources["url_webapi"].ToString() + "/normedor/upload-file/?option=obj_NormeDor_ChatOp", stream, fileName, new SaxUserOP(username, password), string.Empty);
                 }
-                else if (userType == "Paz")
+                else if (userType == UserTypes.PAZ)
                 {
                     await RESTClient.Instance.FileUploadRequestAsync_OLD("post", Application.Current.Resources["url_webapi"].ToString() + "/normedor/upload-file/?option=obj_NormeDor_ChatPaz", stream, fileName, new SaxUserPaz(username, password), string.Empty);
                 }

@@ -108,9 +108,9 @@ namespace NormeDor.ViewModels
             try
             {
                 TFenneraService fenneraService = null;
-                foreach (TFenneraService sos in FenneraServices)
+                foreach (TFenneraService service in FenneraServices)
                 {
-                    if (sos.ID == int.Parse(fenneraServiceID)) { fenneraService = sos; break; }
+                    if (service.ID == int.Parse(fenneraServiceID)) { fenneraService = service; break; }
                 }
                 if (fenneraService==null || string.IsNullOrWhiteSpace(fenneraService.URI) || !fenneraService.IsActive) throw new Exception("Funzionalità non disponibile");
 
@@ -296,13 +296,13 @@ namespace NormeDor.ViewModels
         {
             bool lHasServices = (AppFenneraServices.Instance.FenneraServices.Count > 0);
             FenneraServices.Clear();
-            foreach (TFenneraService sos in AppFenneraServices.Instance.FenneraServices)
+            foreach (TFenneraService service in AppFenneraServices.Instance.FenneraServices)
             {
-                if (!sos.IsHide)
+                if (!service.IsHide)
                 {
-                    if ((sos.IsActive && string.IsNullOrWhiteSpace(area))
-                        || (sos.IsActive && !string.IsNullOrWhiteSpace(area) && sos.Area == area))
-                        FenneraServices.Add(sos);
+                    if ((service.IsActive && string.IsNullOrWhiteSpace(area))
+                        || (service.IsActive && !string.IsNullOrWhiteSpace(area) && service.Area == area))
+                        FenneraServices.Add(service);
                 }
             }
             if (lHasServices && FenneraServices.Count < 1) IsServicesDisabled = true;

@@ -179,8 +179,8 @@ namespace NormeDor.ViewModels
                         SaxUserPaz lTempSaxUser = (await (Login.ExecuteLoginPortal<SaxUserPaz>()) as SaxUserPaz);
                         if (lTempSaxUser is SaxUserPaz && !lTempSaxUser.IsEmpty())
                         {
-                            var paramPortalSessionID = this.urlRedirect.Replace("?idsessione=", "?idsessione=" + lTempSaxUser.PortalSessionID);
-                            await Shell.Current.GoToAsync("web?usertype=Paz&url=" + Uri.EscapeDataString(paramPortalSessionID));
+                            var loginUrl = this.urlRedirect.Replace("?idsessione=", "?idsessione=" + lTempSaxUser.PortalSessionID);
+                            await Shell.Current.GoToAsync("web?usertype=Paz&url=" + Uri.EscapeDataString(loginUrl));
                         }
                         else
                         {
@@ -294,28 +294,28 @@ namespace NormeDor.ViewModels
                     this.IsLogin = false;
 
                     //Paz
-                    var paramPortalSessionID = url.Replace("?idsessione=", "?idsessione=" + saxUser.PortalSessionID);
+                    var fenneraServiceUri = url.Replace("?idsessione=", "?idsessione=" + saxUser.PortalSessionID);
 
                     //Chat 
-                    if (paramPortalSessionID == "chatpaz")
+                    if (fenneraServiceUri == "chatpaz")
                     {
                         var chatResult = await RESTClient.Instance.JsonRequestAsync<Dictionary<string, string>>(RESTClient.HTTPMETHOD.GET, Application.Current.Resources["url_webapi"].ToString() + "/api/v1.0/chat/firstvalidchat/", null, new SaxUserPaz(saxUser.Username, saxUser.Password));
                         if (chatResult != null)
                         {
-                            await Shell.Current.GoToAsync(chatPageName + "?saxuserusername=" + Uri.EscapeDataString(username) + "&saxuserpassword=" + Uri.EscapeDataString(password) + "&usertype=" + Uri.EscapeDataString("Paz") + "&urichat=" + Uri.EscapeDataString(chatResult["ref"]));
+                            await Shell.Current.GoToAsync(chatPageName + "?saxuserusername=" + Uri.EscapeDataString(username) + "&saxuserpassword=" + Uri.EscapeDataString(password) + "&usertype=" + Uri.EscapeDataString(UserTypes.PAZ) + "&urichat=" + Uri.EscapeDataString(chatResult["ref"]));
                         }
                     }
                     else
 
                     //Colloquio Medico
-                    if (paramPortalSessionID == "videochatpaz")
+                    if (fenneraServiceUri == "videochatpaz")
                     {
                         throw new Exception("Funzionalità non disponibile");
                     }
                     else
                     {
                         //Altro contenuto
-                        await Shell.Current.GoToAsync("web?usertype=Paz&url=" + Uri.EscapeDataString(paramPortalSessionID));
+                        await Shell.Current.GoToAsync("web?usertype=Paz&url=" + Uri.EscapeDataString(fenneraServiceUri));
                     }
             }
             catch (Exception ex)

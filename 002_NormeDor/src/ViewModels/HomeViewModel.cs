@@ -400,7 +400,7 @@ namespace NormeDor.ViewModels
             {
                 return;
             }
-            string userTypes = string.Empty;
+            string userType = string.Empty;
             IsBusy = true;
 
             try
@@ -420,29 +420,29 @@ namespace NormeDor.ViewModels
                 if (fenneraService == null || string.IsNullOrWhiteSpace(fenneraService.URI) || !fenneraService.IsActive)
                     throw new Exception("Funzionalità non disponibile");
 
-                userTypes = fenneraService.Area == App.Consts.Area.OPERATORE || fenneraService.Area == App.Consts.Area.SERVIZI_TERRITORIALI || fenneraService.Area == App.Consts.Area.UTILITA_FENNERA ? "SaxUserOP" :
+                userType = fenneraService.Area == App.Consts.Area.OPERATORE || fenneraService.Area == App.Consts.Area.SERVIZI_TERRITORIALI || fenneraService.Area == App.Consts.Area.UTILITA_FENNERA ? "SaxUserOP" :
                         fenneraService.Area == App.Consts.Area.CLIENTE ? "SaxUserPaz" :
                         string.Empty;
 
-                if (userTypes == "SaxUserOP")
+                if (userType == "SaxUserOP")
                 {
                     await GoToPortal<SaxUserOP>(fenneraService);
                 }
-                else if (userTypes == "SaxUserPaz")
+                else if (userType == "SaxUserPaz")
                 {
                     await GoToPortal<SaxUserPaz>(fenneraService);
                 }
             }
             catch (PortalSessionException ex)
             {
-                if (userTypes == "SaxUserOP")
+                if (userType == "SaxUserOP")
                 {
                     this.PopupLoginTitle = "Login Area Operatore";
                     this.PopupLoginUsernamePlaceholder = "Username di Fennera";
                     this.UsernameOP = string.Empty;
                     this.AliasOP = string.Empty;
                 }
-                else if (userTypes == "SaxUserPaz")
+                else if (userType == "SaxUserPaz")
                 {
                     this.PopupLoginTitle = "Login Area Cliente";
                     this.PopupLoginUsernamePlaceholder = "Codice Fiscale";
@@ -456,11 +456,11 @@ namespace NormeDor.ViewModels
             }
             catch (Exception ex)
             {
-                if (userTypes == "SaxUserOP")
+                if (userType == "SaxUserOP")
                 {
                     CookieManagerPortalOP.Instance.ClearAllCookie();
                 }
-                else if (userTypes == "SaxUserPaz")
+                else if (userType == "SaxUserPaz")
                 {
                     CookieManagerPortalPaz.Instance.ClearAllCookie();
                 }
@@ -545,7 +545,7 @@ namespace NormeDor.ViewModels
                         }
                         else
                         {
-                            await Shell.Current.GoToAsync($"web?usertype={(user is SaxUserOP ? "OP" : user is SaxUserPaz ? "Paz" : "Paz")}&url={Uri.EscapeDataString(uri)}");
+                            await Shell.Current.GoToAsync($"web?usertype={(user is SaxUserOP ? UserTypes.OP : user is SaxUserPaz ? UserTypes.PAZ : UserTypes.NONE)}&url={Uri.EscapeDataString(uri)}");
                         }
                     }
                     else
@@ -1017,7 +1017,7 @@ namespace NormeDor.ViewModels
                         }
                         else
                         {
-                            await Shell.Current.GoToAsync($"web?usertype={(user is SaxUserOP ? "OP" : user is SaxUserPaz ? "Paz" : "Paz")}&url={Uri.EscapeDataString(uri)}");
+                            await Shell.Current.GoToAsync($"web?usertype={(user is SaxUserOP ? UserTypes.OP : user is SaxUserPaz ? UserTypes.PAZ : UserTypes.NONE)}&url={Uri.EscapeDataString(uri)}");
                         }
                         break;
                 }

@@ -127,7 +127,7 @@ namespace NormeDor.ViewModels
                 }
             });
             ScrollToCommand = new Command<int>(async (scrollToIndex) => await ExecuteScrollToCommand(carouselView, scrollToIndex));
-            SpeakQuestionAndAnswersCommand = new Command<int>(async (scrollToIndex) => await ExecuteSpeakQuestionAndAnswersCommand(scrollToIndex));
+            SpeakQuestionAndAnswersCommand = new Command<int>(async (position) => await ExecuteSpeakQuestionAndAnswersCommand(position));
             SetNextIsVisibleCommand = new Command<int>(async (position) => await ExecuteSetNextIsVisibleCommand(position));
             SaveCommand = new Command(async () => await ExecuteSaveCommand(callbackSave));
             ResetCommand = new Command(async () => await ExecuteResetCommand(carouselView));
@@ -200,7 +200,7 @@ namespace NormeDor.ViewModels
             }
         }
 
-        private async Task ExecuteSpeakQuestionAndAnswersCommand(int scrollToIndex)
+        private async Task ExecuteSpeakQuestionAndAnswersCommand(int position)
         {
             if (IsBusy)
                 return;
@@ -210,7 +210,7 @@ namespace NormeDor.ViewModels
                 if (CanSpeak)
                 {
                     CanSpeak = false;
-                    textToSpeech.SpeakQuestionAndAnswersAsync(FormDataPreTriage.Questions[scrollToIndex]);
+                    textToSpeech.SpeakQuestionAndAnswersAsync(FormDataPreTriage.Questions[position]);
                 }
 
                 await Task.CompletedTask;

@@ -307,9 +307,9 @@ namespace NormeDor.ViewModels
             IsBusy = true;
             try
             {
-                bool fr = false;
-                bool.TryParse(forceRefresh, out fr);
-                if (fr || AppFenneraServices.Instance.FenneraServices.Count < 1)
+                bool forceRefreshBool = false;
+                bool.TryParse(forceRefresh, out forceRefreshBool);
+                if (forceRefreshBool || AppFenneraServices.Instance.FenneraServices.Count < 1)
                 {
                     IsLoadFenneraServices = true;
                     try
