@@ -2,17 +2,18 @@ namespace NormeDor.Views {
 	using System;
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
+	using NormeDor.ViewModels;
 	
 	
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class FileSendPage : global::Xamarin.Forms.ContentPage {
-		private System.Double width;
-		private System.Double height;
-		private NormeDor.ViewModels.FileSendViewModel viewModel;
+	public partial class FileSendPage : ContentPage {
+		private double width;
+		private double height;
+		private FileSendViewModel viewModel;
 		
 		public FileSendPage() {
 			this.InitializeComponent();
-			base.BindingContext = viewModel = new NormeDor.ViewModels.FileSendViewModel();
+			base.BindingContext = viewModel = new FileSendViewModel();
 		}
 		
 		protected override void OnAppearing() {
@@ -29,7 +30,7 @@ namespace NormeDor.Views {
 			base.OnDisappearing();
 		}
 		
-		protected override void OnSizeAllocated(System.Double width, System.Double height) {
+		protected override void OnSizeAllocated(double width, double height) {
 			base.OnSizeAllocated(width, height);
 			if (width != this.width || height != this.height) {
 				this.width = width;
@@ -37,7 +38,7 @@ namespace NormeDor.Views {
 				if (width > height) {
 					BtnSend.ButtonActionText = "Scegli altro File e Invia";
 				} else {
-					BtnSend.ButtonActionText = "Scegli altro File e" + System.Environment.NewLine + "Invia";
+					BtnSend.ButtonActionText = "Scegli altro File e" + Environment.NewLine + "Invia";
 				}
 			}
 		}

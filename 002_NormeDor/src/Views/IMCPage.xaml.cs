@@ -3,9 +3,9 @@ namespace NormeDor.Views {
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\IMCPage.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class IMCPage : global::Xamarin.Forms.ContentPage {
+    [XamlFilePath("Views\\IMCPage.xaml")]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class IMCPage : ContentPage {
 
         public IMCPage() {
             InitializeComponent();

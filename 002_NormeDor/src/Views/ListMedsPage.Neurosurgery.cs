@@ -4,14 +4,14 @@ namespace NormeDor.Views
     using Xamarin.Forms.Xaml;
     
     
-    public partial class ListMedsPage : global::Xamarin.Forms.ContentPage {
+    public partial class ListMedsPage : ContentPage {
         
         private sealed partial class NeurosurgeryDoctorsTemplate {
             
             internal object LoadDataTemplate() {
-                Xamarin.Forms.StackLayout stackLayout = new Xamarin.Forms.StackLayout {
+                StackLayout stackLayout = new StackLayout {
                     Spacing = 10d,
-                    Padding = new Xamarin.Forms.Thickness(20d, 0d)
+                    Padding = new Thickness(20d, 0d)
                 };
                 stackLayout.Children.Add(CreateDoctorView("D.ssa Bianchi Laura"));
                 stackLayout.Children.Add(CreateDoctorView("D.ssa Verdi Chiara"));
@@ -28,13 +28,13 @@ namespace NormeDor.Views
                 return stackLayout;
             }
             
-            private static Xamarin.Forms.ContentView CreateDoctorView(string name) {
-                Xamarin.Forms.Label label = new Xamarin.Forms.Label { Text = name };
-                label.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "LabelItemExpanderSecondaryStyle");
-                Xamarin.Forms.ContentView contentView = new Xamarin.Forms.ContentView {
-                    Padding = new Xamarin.Forms.Thickness(10d)
+            private static ContentView CreateDoctorView(string name) {
+                Label label = new Label { Text = name };
+                label.SetDynamicResource(VisualElement.StyleProperty, "LabelItemExpanderSecondaryStyle");
+                ContentView contentView = new ContentView {
+                    Padding = new Thickness(10d)
                 };
-                contentView.SetDynamicResource(Xamarin.Forms.VisualElement.BackgroundColorProperty, "PrimaryLight");
+                contentView.SetDynamicResource(VisualElement.BackgroundColorProperty, "PrimaryLight");
                 contentView.Content = label;
                 return contentView;
             }
