@@ -158,6 +158,7 @@ namespace Android.Speech
         public void SetRecognitionListener(IRecognitionListener listener) => this.listener = listener;
         public void StopListening() { }
         public void Cancel() { }
+        public void Destroy() => listener = null;
 
         public void StartListening(Intent recognizerIntent)
         {

@@ -74,6 +74,7 @@ namespace FOG.Droid.Services
         public Task<string> StartRecordAudioAsync()
         {
             recording = Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, "AudioRec_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".m4a");
+            recorder?.Release();
             recorder = new MediaRecorder();
             recorder.SetAudioSource(AudioSource.Mic);
             recorder.SetOutputFormat(OutputFormat.Mpeg4);
@@ -102,6 +103,7 @@ namespace FOG.Droid.Services
 
         public Task SpeechRecognizerAsync(Action<string> callback)
         {
+            recognizer?.Destroy();
             recognizer = SpeechRecognizer.CreateSpeechRecognizer(MainActivity.Instance);
             recognizer.SetRecognitionListener(new RecognitionListener(callback));
             var intent = new Intent(RecognizerIntent.ActionRecognizeSpeech);
