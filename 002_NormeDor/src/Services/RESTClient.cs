@@ -57,7 +57,7 @@ namespace NormeDor.Services
             if (!string.IsNullOrWhiteSpace(myServerAddress))
             {
                 myServerAddress = myServerAddress.Replace("http://", "").Replace("https://", "");
-                if (NetUtils.IsAddressIPv4(myServerAddress.Substring(0, myServerAddress.IndexOf(":"))))
+                if (NetUtils.IsAddressIPv4(myServerAddress.Split(':', '/')[0]))
                 {
                     throw new Exception(HTTP_REVERSE_PROXY_ERROR + "." + Environment.NewLine +
                     "Nel caso in cui il server sia in LAN, verificare che il dispositivo sia connesso alla rete WiFi locale.");
@@ -262,8 +262,8 @@ namespace NormeDor.Services
             {
                 // ## + parametri dispositivo (come ad esempio nome, modello, ecc.)
                 if (uri.Contains("?")) { uri += "&"; } else { uri += "?"; };
-                uri += "devicename=" + DeviceInfo.Name + "&devicemodel=" + DeviceInfo.Model +
-                    "&devicemanufacturer=" + DeviceInfo.Manufacturer + "&deviceidiom=" + DeviceInfo.Idiom.ToString() + "&devicetype=" + DeviceInfo.DeviceType.ToString() +
+                uri += "devicename=" + Uri.EscapeDataString(DeviceInfo.Name) + "&devicemodel=" + Uri.EscapeDataString(DeviceInfo.Model) +
+                    "&devicemanufacturer=" + Uri.EscapeDataString(DeviceInfo.Manufacturer) + "&deviceidiom=" + DeviceInfo.Idiom.ToString() + "&devicetype=" + DeviceInfo.DeviceType.ToString() +
                     "&deviceplatform=" + DeviceInfo.Platform.ToString() + "&deviceversion=" + DeviceInfo.VersionString.ToString();
             }
             uint retryCount = 0;

@@ -105,7 +105,7 @@ namespace NormeDor.Services
         public async Task GetItemAsync(ISaxUser item)
         {
 
-            var tmp = SecureStorage.GetAsync(KEYNAME + "_" + item.GetType().Name).Result;
+            var tmp = await SecureStorage.GetAsync(KEYNAME + "_" + item.GetType().Name);
             if (!string.IsNullOrWhiteSpace(tmp))
             {
                 ISaxUser saxUserItem = JsonConvert.DeserializeObject(tmp, Type.GetType(item.GetType().FullName)) as ISaxUser;

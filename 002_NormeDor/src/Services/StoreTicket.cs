@@ -42,7 +42,7 @@ namespace NormeDor.Services
             {
                 try
                 {
-                    tickets = preferenceString.ToTicketList();
+                    tickets = preferenceString.ToTicketList() ?? tickets;
                 }
                 catch
                 {

@@ -305,7 +305,7 @@ namespace NormeDor.ViewModels
                         FenneraServices.Add(service);
                 }
             }
-            if (lHasServices && FenneraServices.Count < 1) IsServicesDisabled = true;
+            if (lHasServices) IsServicesDisabled = FenneraServices.Count < 1;
         }
 
     }

@@ -407,7 +407,7 @@ namespace NormeDor.ViewModels
                 }
             }
 
-            if (oldCount > 0 && FenneraServices.Count < 1) this.IsServicesDisabled = true;
+            if (oldCount > 0) this.IsServicesDisabled = FenneraServices.Count < 1;
         }
     }
 }

@@ -230,6 +230,10 @@ namespace NormeDor.ViewModels
                     }
                 }
             }
+            catch (Exception ex)
+            {
+                Toast.ShortAlert(ex.Message);
+            }
             finally
             {
                 IsBusy = false;

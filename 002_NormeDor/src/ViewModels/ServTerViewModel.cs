@@ -349,10 +349,7 @@ namespace NormeDor.ViewModels
             }
             if (prevFenneraServiceLoaded)
             {
-                if (FenneraServices.Count < 1)
-                {
-                    IsServicesDisabled = true;
-                }
+                IsServicesDisabled = FenneraServices.Count < 1;
             }
         }
     }

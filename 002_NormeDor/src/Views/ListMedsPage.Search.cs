@@ -47,6 +47,8 @@ namespace NormeDor.Views
 			}
 			catch(Exception ex)
 			{
+				mediLoader.Pause();
+				mediLoader.IsVisible = false;
 				await DisplayAlert("Contattare supporto tecnico", ex.Message, "Si");
 			}
 		}

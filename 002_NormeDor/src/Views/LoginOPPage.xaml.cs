@@ -20,15 +20,22 @@ namespace NormeDor.Views
             InitializeComponent();
 
             BindingContext = viewModel = new LoginOPViewModel();
-
-            Shell.Current.Navigating += OnShellNavigating;
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
 
+            Shell.Current.Navigating += OnShellNavigating;
+
             if (viewModel.AutoLoginCommand.CanExecute(null)) { viewModel.AutoLoginCommand.Execute(null); }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            Shell.Current.Navigating -= OnShellNavigating;
         }
 
         private void OnShellNavigating(object sender, ShellNavigatingEventArgs e)

@@ -15,8 +15,20 @@ namespace NormeDor.Views
             InitializeComponent();
 
             BindingContext = viewModel = new SpeechToTextViewModel();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
 
             Shell.Current.Navigating += OnShellNavigating;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            Shell.Current.Navigating -= OnShellNavigating;
         }
 
         private void XEditor_TextChanged(object sender, TextChangedEventArgs e)
